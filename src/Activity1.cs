@@ -1,5 +1,7 @@
+using System;
 using Android.App;
 using Android.Content;
+using Android.Runtime;
 
 namespace Zalrorex
 {
@@ -7,9 +9,13 @@ namespace Zalrorex
     /// Registered as the app's Application class in code, so OnCreate runs once per process before
     /// any activity and starts YourService.
     /// </summary>
-    [Activity(Label = "Activity1")]
+    [Application]
     public class Activity1 : Application
     {
+        public Activity1(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer)
+        {
+        }
+
         public override void OnCreate()
         {
             base.OnCreate();

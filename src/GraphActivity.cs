@@ -147,7 +147,7 @@ namespace Zalrorex
                         else
                         {
                             dev.myChannelInfo[i].medianValue =
-                                (dev.myChannelInfo[i].channelData[countDev / 2] + dev.myChannelInfo[i].channelData[(countDev / 2) + 1]) /
+                                (dev.myChannelInfo[i].channelData[(countDev / 2) - 1] + dev.myChannelInfo[i].channelData[countDev / 2]) /
                                 2;
                         }
                     }
@@ -257,7 +257,7 @@ namespace Zalrorex
                     this.SupportActionBar.Title = "Summary";
                     break;
                 case Resource.Id.nav_sendData:
-                    string mail = Application.Context.GetSharedPreferences("ReceiverEmail", FileCreationMode.Private)
+                    string mail = Application.Context.GetSharedPreferences("Zalrorex", FileCreationMode.Private)
                         .GetString("ReceiverEmail", "");
                     Android.Net.Uri path = Android.Net.Uri.FromFile(new Java.IO.File(mFunction.filePath));
                     Intent emailIntent = new Intent(Intent.ActionSend);
@@ -274,7 +274,7 @@ namespace Zalrorex
                     this.SupportActionBar.Title = "View Data";
                     break;
                 case Resource.Id.nav_receiverEmail:
-                    fragment = new FragmentReceiverEmail();
+                    fragment = new FragmentConfiguration();
                     ReplaceFragment(fragment);
                     this.SupportActionBar.Title = "Configuration";
                     break;
@@ -356,7 +356,7 @@ namespace Zalrorex
                 base.OnPostExecute(result);
 
                 pd.Dismiss();
-                string mail = Application.Context.GetSharedPreferences("ReceiverEmail", FileCreationMode.Private)
+                string mail = Application.Context.GetSharedPreferences("Zalrorex", FileCreationMode.Private)
                     .GetString("ReceiverEmail", "");
 
                 Android.Net.Uri path = Android.Net.Uri.FromFile(new Java.IO.File(pathPdf));
@@ -395,8 +395,8 @@ namespace Zalrorex
                 }
 
                 FileStream fileStream = new FileStream(pathPdf, FileMode.Create);
-                Font font = new Font(Font.HELVETICA, 10, Font.NORMAL, iTextSharp.text.Color.BLACK);
-                Font headFont = new Font(Font.HELVETICA, 15, Font.BOLDITALIC, iTextSharp.text.Color.BLUE);
+                Font font = new Font(Font.HELVETICA, 10, Font.NORMAL, iTextSharp.text.BaseColor.Black);
+                Font headFont = new Font(Font.HELVETICA, 15, Font.BOLDITALIC, iTextSharp.text.BaseColor.Blue);
 
                 Document document = new Document(PageSize.A4, 30f, 10, 20, 20);
                 // step 2

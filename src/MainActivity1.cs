@@ -19,7 +19,7 @@ using System.Xml;
 
 namespace Zalrorex
 {
-	[Activity(Label = "Zalrorex")]
+	[Activity(Label = "Zalrorex", MainLauncher = true, Icon = "@drawable/icon")]
 	//it defined the apaplication's layout MainActiviiy1.axml from Resource/layout of this project
 	public class MainActivity1 : Android.Support.V7.App.AppCompatActivity
 	{
@@ -88,6 +88,8 @@ namespace Zalrorex
 					}
 				}
 			}
+			// The file's copyright comment names no zone: only comments followed by mapZone rows are zones.
+			MyTimeZone.ListTimeZone.RemoveAll(z => z.TimeZoneID == null);
 
 			// This view anchors the permission Snackbar, so it has to be found before
 			// CheckAppPermissions runs.

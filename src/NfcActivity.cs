@@ -21,7 +21,7 @@ using TimeZoneConverter;
 
 namespace Zalrorex
 {
-    [Activity(Label = "Zalrorex", MainLauncher = true, Icon = "@drawable/icon", ScreenOrientation = Android.Content.PM.ScreenOrientation.Portrait)]
+    [Activity(Label = "Zalrorex", Icon = "@drawable/icon", ScreenOrientation = Android.Content.PM.ScreenOrientation.Portrait)]
     public class NfcActivity : AppCompatActivity
     {
         PowerManager.WakeLock mWakelook;
@@ -91,6 +91,8 @@ namespace Zalrorex
                     }    
                 }
             }
+            // The file's copyright comment names no zone: only comments followed by mapZone rows are zones.
+            MyTimeZone.ListTimeZone.RemoveAll(z => z.TimeZoneID == null);
         }       
 
         // Request All permission requiered

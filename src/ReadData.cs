@@ -195,7 +195,7 @@ namespace Zalrorex
                             {
                                 // Each sample is two little-endian-ordered bytes, passed high byte
                                 // first. It is stored in tenths, so it is divided by 10.
-                                int tmp = mFunction.getDatapx55(buf[j + 1], buf[j]);
+                                double tmp = mFunction.getDatapx55(buf[j + 1], buf[j]);
                                 dev.myChannelInfo[0].channelData.Add(tmp / 10.0);
 
                             }
@@ -213,7 +213,7 @@ namespace Zalrorex
                             buf = nfcCmd.readSRAMBlock();
                             for (int j = 0; j < 64; j += 2)
                             {
-                                int tmp = mFunction.getData(buf[j + 1], buf[j]);
+                                double tmp = mFunction.getData(buf[j + 1], buf[j]);
                                 dev.myChannelInfo[0].channelData.Add(tmp / 10.0);
                             }
                             percent = (Math.Round((double)i / (double)size, 2) * 100).ToString() + "%";

@@ -9,6 +9,7 @@ namespace Zalrorex
     /// <summary>
     /// Started service only: OnBind returns null, so clients cannot bind to it.
     /// </summary>
+    [Service]
     public class YourService : Service
     {
         public override IBinder OnBind(Intent intent)

@@ -1145,10 +1145,7 @@ namespace Zalrorex
             }
             dev.myChannelInfo = new List<channelInfo>();
             channelInfo ch1 = new channelInfo();
-            channelInfo ch3 = new channelInfo();
-            ch3.channelData = new List<double>();
             dev.myChannelInfo.Add(ch1);
-            dev.myChannelInfo.Add(ch3);
             //-----myChannelInfo(0)--------
             dev.myChannelInfo[0].channelData = new List<double>();
             strTemp = FindString(ref str, "LoggerData=");

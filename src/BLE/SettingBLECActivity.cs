@@ -937,7 +937,7 @@ namespace Zalrorex.BLE
             {
                 // ClearTop returns to an existing scanner screen instead of stacking a new one on
                 // top of this activity.
-                Intent nextScreen = new Intent(this, typeof(BluetoothDeviceScanner));
+                Intent nextScreen = new Intent(this, typeof(DeviceScanActivity));
                 nextScreen.AddFlags(ActivityFlags.ClearTop);
                 AlertDialog.Builder ab = new AlertDialog.Builder(this);
                 ab.SetTitle("Error");
@@ -1812,7 +1812,7 @@ namespace Zalrorex.BLE
             // the logger is gone.
             if (!connectionHandler.IsConnected)
             {
-                Intent nextScreen = new Intent(this, typeof(BluetoothDeviceScanner));
+                Intent nextScreen = new Intent(this, typeof(DeviceScanActivity));
                 nextScreen.AddFlags(ActivityFlags.ClearTop);
                 ab.SetTitle("Error");
                 ab.SetMessage("Disconnected by logger");

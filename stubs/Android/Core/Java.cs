@@ -1,0 +1,129 @@
+// Stand-in for Mono.Android's Java.* types: plain .NET classes, no Java VM behind them.
+using System;
+using Android.Runtime;
+
+namespace Java.Lang
+{
+    public class Object : IDisposable
+    {
+        public Object() { }
+        public Object(IntPtr handle, JniHandleOwnership transfer) { }
+        public IntPtr Handle => IntPtr.Zero;
+        public void Dispose() { Dispose(true); }
+        protected virtual void Dispose(bool disposing) { }
+        public static implicit operator Object(string s) => s == null ? null : new String(s);
+        public static implicit operator Object(bool b) => new Boxed(b);
+        public static implicit operator Object(int i) => new Boxed(i);
+        public static explicit operator string(Object o) => o?.ToString();
+        public static explicit operator bool(Object o) => (bool)((Boxed)o).Value;
+        public static explicit operator int(Object o) => (int)((Boxed)o).Value;
+
+        class Boxed : Object
+        {
+            public readonly object Value;
+            public Boxed(object value) { Value = value; }
+            public override string ToString() => Value.ToString();
+        }
+    }
+
+    public interface ICharSequence { }
+
+    public class String : Object, ICharSequence
+    {
+        readonly string value;
+        public String(string value) { this.value = value; }
+        public override string ToString() => value;
+    }
+
+    public class Exception : System.Exception
+    {
+        public Exception() { }
+        public Exception(string message) : base(message) { }
+        public void PrintStackTrace() => System.Console.Error.WriteLine(this);
+    }
+
+    public class InterruptedException : Exception { }
+
+    public static class Math
+    {
+        public static double Floor(double d) => System.Math.Floor(d);
+    }
+
+    public class Thread
+    {
+        /// <summary>Sleeps the calling thread; the phone counts it as work in progress.</summary>
+        public static void Sleep(long millis)
+        {
+            Android.StandIn.Phone.Busy(() => System.Threading.Thread.Sleep((int)millis));
+        }
+    }
+
+    public static class JavaSystem
+    {
+        public static void Exit(int status) { Android.StandIn.Phone.Exit(status); }
+        public static long CurrentTimeMillis() => DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+    }
+
+    public interface IRunnable { void Run(); }
+
+    public class Runnable : Object, IRunnable
+    {
+        readonly Action action;
+        public Runnable(Action action) { this.action = action; }
+        public void Run() => action();
+    }
+}
+
+namespace Java.Interop
+{
+    [AttributeUsage(AttributeTargets.Method)]
+    public class ExportAttribute : Attribute
+    {
+        public ExportAttribute() { }
+        public ExportAttribute(string name) { }
+    }
+}
+
+namespace Java.IO
+{
+    public class IOException : Java.Lang.Exception
+    {
+        public IOException() { }
+        public IOException(string message) : base(message) { }
+    }
+
+    public class File : Java.Lang.Object
+    {
+        public File(string path) { AbsolutePath = path; }
+        public File(File dir, string name) { AbsolutePath = System.IO.Path.Combine(dir.AbsolutePath, name); }
+        public File(string dir, string name) { AbsolutePath = System.IO.Path.Combine(dir, name); }
+        public string AbsolutePath { get; }
+        public string Path => AbsolutePath;
+        public string Name => System.IO.Path.GetFileName(AbsolutePath);
+        public bool Exists() => System.IO.File.Exists(AbsolutePath) || System.IO.Directory.Exists(AbsolutePath);
+        public bool IsDirectory => System.IO.Directory.Exists(AbsolutePath);
+        public bool Mkdirs() { System.IO.Directory.CreateDirectory(AbsolutePath); return true; }
+        public bool Mkdir() => Mkdirs();
+        public bool Delete() { if (System.IO.File.Exists(AbsolutePath)) System.IO.File.Delete(AbsolutePath); return true; }
+        public override string ToString() => AbsolutePath;
+    }
+}
+
+namespace Android.Runtime
+{
+    public enum JniHandleOwnership { DoNotTransfer = 0, TransferLocalRef = 1, TransferGlobalRef = 2 }
+
+    [AttributeUsage(AttributeTargets.All)]
+    public class GeneratedEnumAttribute : Attribute { }
+
+    [AttributeUsage(AttributeTargets.All)]
+    public class RegisterAttribute : Attribute
+    {
+        public RegisterAttribute(string name) { }
+    }
+
+    public static class Extensions
+    {
+        public static T JavaCast<T>(this Java.Lang.Object o) where T : class => o as T;
+    }
+}
