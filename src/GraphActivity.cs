@@ -198,13 +198,9 @@ namespace Zalrorex
         {
             base.OnStart();
 
-            if (dev.myChannelInfo[0].channelData.Count > 0)
+            if (dev.myChannelInfo != null && dev.myChannelInfo[0].channelData.Count > 0)
             {
                 DisplayFragment(Resource.Id.nav_graph);
-            }
-            else
-            {
-                ShowDialog("Empty data");
             }
         }
 

@@ -44,7 +44,7 @@ namespace Zalrorex.Fragments
         private PlotModel CreatePlotModel()
         {
             PlotModel model = new PlotModel { Title = dev.loggerName + " " + dev.serialNumber, Subtitle = dev.description };
-            model.Legends.Add(new Legend { LegendPosition = LegendPosition.TopRight });
+            model.Legends.Add(new Legend { LegendPlacement = LegendPlacement.Outside, LegendPosition = LegendPosition.RightTop });
             model.Axes.Add(new DateTimeAxis { Position = AxisPosition.Bottom, Title = "Time", StringFormat = "dd/MM HH:mm" });
             model.Axes.Add(new LinearAxis { Position = AxisPosition.Left, Title = "°" + dev.unit });
 

@@ -56,7 +56,8 @@ namespace Zalrorex.Phone
                 case "nfc": NfcField.Hold(arg); break;
                 case "ble": if (arg == "off") BleRadio.RemoveAll(); else BleRadio.Add(arg); break;
                 default:
-                    Android.StandIn.Phone.Run(() => error = Act(words[0], arg, (arg + " " + rest).Trim(), rest));
+                    try { Android.StandIn.Phone.Run(() => error = Act(words[0], arg, (arg + " " + rest).Trim(), rest)); }
+                    catch (System.Reflection.TargetInvocationException e) { Android.StandIn.Phone.Crashes.Add(e.InnerException); error = "CRASH: " + e.InnerException; }
                     break;
             }
             return (error != null ? "! " + error + "\n" : "") + Settle();

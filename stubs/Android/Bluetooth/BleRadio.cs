@@ -88,6 +88,7 @@ namespace Android.StandIn
 
         static void Report(object callback, BleLogger logger) => Phone.Post(() =>
         {
+            Console.Error.WriteLine("DEBUG report " + callback + " " + scans.Count);
             Action<BleLogger> report;
             lock (scans)
                 if (!scans.TryGetValue(callback, out report))

@@ -171,7 +171,7 @@ namespace Android.App
                 return;
             }
             top = Phone.Foreground;
-            if (top != null && top.resumed) { top.resumed = false; top.DoPause(); }
+            if (top != null && top.resumed) Pause(top);
             var activity = (Activity)Activator.CreateInstance(intent.Component);
             activity.Intent = intent;
             activity.caller = requestCode >= 0 ? from : null;
@@ -196,8 +196,7 @@ namespace Android.App
 
         static void Destroy(Activity activity)
         {
-            bool wasTop = activity.resumed;
-            if (activity.resumed) { activity.resumed = false; activity.DoPause(); }
+            if (activity.resumed) Pause(activity);
             foreach (var d in Phone.Dialogs.Where(d => d.Owner == activity).ToList()) d.Dismiss();
             activity.DoStop();
             activity.DoDestroy();
@@ -217,7 +216,23 @@ namespace Android.App
             if (Phone.Stack.Count == 0) Phone.Print("no screen left: the app is closed");
         }
 
-        public static void DeliverNewIntent(Activity activity, Intent intent) => Phone.Post(() => { if (!activity.IsFinishing) activity.DoNewIntent(intent); });
+        /// <summary>As Android does for a running activity: pause, OnNewIntent, resume.</summary>
+        public static void DeliverNewIntent(Activity activity, Intent intent) => Phone.Post(() =>
+        {
+            if (activity.IsFinishing) return;
+            bool wasResumed = activity.resumed;
+            if (wasResumed) Pause(activity);
+            activity.DoNewIntent(intent);
+            if (wasResumed) { activity.DoResume(); activity.resumed = true; }
+        });
+
+        /// <summary>Pauses an activity and the dialog fragments it shows.</summary>
+        static void Pause(Activity activity)
+        {
+            activity.resumed = false;
+            activity.DoPause();
+            foreach (var d in Phone.Dialogs.Where(d => d.Owner == activity && d.fragment != null).ToList()) d.fragment.OnPause();
+        }
 
         public static void BuildMenu(Activity activity)
         {

@@ -90,9 +90,9 @@ namespace Android.OS
         public AsyncTask Execute(params Java.Lang.Object[] parameters)
         {
             Phone.Run(OnPreExecute);
-            Phone.Busy(() => { });
             var worker = new Thread(() => Phone.Busy(() =>
             {
+                if (cancelled) { Phone.Post(OnCancelled); return; }
                 Java.Lang.Object result = null;
                 try { result = DoInBackground(parameters); }
                 catch (Exception e) { Phone.Print("CRASH in AsyncTask: " + e); lock (Phone.Crashes) Phone.Crashes.Add(e); return; }

@@ -86,14 +86,14 @@ namespace Android.Nfc.Tech
         public int Timeout { get; set; } = 618;
         public int MaxTransceiveLength => 253;
 
-        public void Connect()
+        public void Connect() => Phone.Busy(() =>
         {
             if (Tag.Lost)
                 throw new TagLostException();
             IsConnected = true;
-        }
+        });
 
-        public void Close() => IsConnected = false;
+        public void Close() => Phone.Busy(() => IsConnected = false);
 
         public byte[] Transceive(byte[] data)
         {
