@@ -40,10 +40,9 @@ namespace Zalrorex
 			public const int list_item_device = 0x7f030010;
 			public const int loadingtm = 0x7f030011;
 			public const int row_data = 0x7f030012;
-			public const int row_data2 = 0x7f030013;
-			public const int setting_blec = 0x7f030014;
-			public const int setting_nfc = 0x7f030015;
-			public const int tranfering = 0x7f030016;
+			public const int setting_blec = 0x7f030013;
+			public const int setting_nfc = 0x7f030014;
+			public const int tranfering = 0x7f030015;
 		}
 
 		public partial class Menu
