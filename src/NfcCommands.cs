@@ -1019,9 +1019,7 @@ namespace Zalrorex
             dev.stopTime = dev.stopTime.AddSeconds(mFunction.Bcd2Number(respond128[68]));
             dev.stopTime = dev.stopTime.AddMinutes(mFunction.Bcd2Number(respond128[69]));
             dev.stopTime = dev.stopTime.AddHours(mFunction.Bcd2Number(respond128[70]));
-            // Unlike the start time, a stored day of exactly 1 is added without subtracting 1
-            // here.
-            if (respond128[71] > 1)
+            if (respond128[71] >= 1)
                 dev.stopTime = dev.stopTime.AddDays(mFunction.Bcd2Number(respond128[71]) - 1);
             else
                 dev.stopTime = dev.stopTime.AddDays(mFunction.Bcd2Number(respond128[71]));
@@ -1230,7 +1228,7 @@ namespace Zalrorex
             }
             else if (respond[0] == 0x10 && respond[1] == 0x10)
             {
-                dev.UsageMode = "The end";
+                dev.UsageMode = "The End";
             }
             else 
             {

@@ -305,7 +305,7 @@ namespace Zalrorex
             dev.stopTime = dev.stopTime.AddMinutes(buf[7]);
             dev.stopTime = dev.stopTime.AddHours(buf[8]);
 
-            if (buf[9] > 1)
+            if (buf[9] >= 1)
             {
                 dev.stopTime = dev.stopTime.AddDays(buf[9] - 1);
             }

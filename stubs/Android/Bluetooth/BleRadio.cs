@@ -25,8 +25,10 @@ namespace Android.StandIn
         static Thread binderThread;
 
         /// <summary>Registers Context.BluetoothService; runs by itself when the stand-in loads.</summary>
+#pragma warning disable CA2255 // the stand-in's "system boot"
         [ModuleInitializer]
         public static void Install() => SystemServices.Providers[Context.BluetoothService] = c => Manager;
+#pragma warning restore CA2255
 
         public static IReadOnlyList<BleLogger> Loggers { get { lock (loggers) return loggers.ToList(); } }
 
@@ -88,7 +90,6 @@ namespace Android.StandIn
 
         static void Report(object callback, BleLogger logger) => Phone.Post(() =>
         {
-            Console.Error.WriteLine("DEBUG report " + callback + " " + scans.Count);
             Action<BleLogger> report;
             lock (scans)
                 if (!scans.TryGetValue(callback, out report))
@@ -98,7 +99,9 @@ namespace Android.StandIn
 
         internal static void Open(BluetoothGatt gatt)
         {
-            lock (gatts) gatts.Add(gatt);
+            lock (gatts)
+                if (!gatts.Contains(gatt))
+                    gatts.Add(gatt);
         }
 
         internal static void Closed(BluetoothGatt gatt)

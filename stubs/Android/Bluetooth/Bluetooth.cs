@@ -3,7 +3,6 @@
 // behind it is Android.StandIn.BleRadio; the devices are Android.StandIn.BleLogger.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Android.Bluetooth.LE;
 using Android.Content;
 using Android.Runtime;
@@ -25,13 +24,7 @@ namespace Java.Util
 
 namespace Android.Util
 {
-    public class SparseArray : Java.Lang.Object
-    {
-        readonly SortedDictionary<int, Java.Lang.Object> items = new SortedDictionary<int, Java.Lang.Object>();
-        public void Put(int key, Java.Lang.Object value) => items[key] = value;
-        public Java.Lang.Object Get(int key) => items.TryGetValue(key, out var v) ? v : null;
-        public int Size() => items.Count;
-    }
+    public class SparseArray : Java.Lang.Object { }
 }
 
 namespace Android.Bluetooth
@@ -110,7 +103,6 @@ namespace Android.Bluetooth
         internal BluetoothGatt(BluetoothDevice device, BluetoothGattCallback callback) { Device = device; this.callback = callback; }
         public BluetoothDevice Device { get; }
         public IList<BluetoothGattService> Services => services;
-        public BluetoothGattService GetService(UUID uuid) => services.FirstOrDefault(s => s.Uuid.Equals(uuid));
         BleLogger Logger => BleRadio.InRange(Device.Address);
 
         /// <summary>The logger at the other end of a live link, or null.</summary>
@@ -134,7 +126,12 @@ namespace Android.Bluetooth
         public void Disconnect()
         {
             lock (sync) { if (!connected) return; connected = false; }
-            Deliver(() => callback.OnConnectionStateChange(this, GattStatus.Success, ProfileState.Disconnected));
+            // The link takes a few connection intervals to come down.
+            Deliver(() =>
+            {
+                System.Threading.Thread.Sleep(50);
+                callback.OnConnectionStateChange(this, GattStatus.Success, ProfileState.Disconnected);
+            });
         }
 
         public void Close()
@@ -219,15 +216,11 @@ namespace Android.Bluetooth
     public class BluetoothGattService : Java.Lang.Object
     {
         readonly List<BluetoothGattCharacteristic> characteristics = new List<BluetoothGattCharacteristic>();
-        public BluetoothGattService(UUID uuid, [GeneratedEnum] GattServiceType serviceType) { Uuid = uuid; Type = serviceType; }
+        public BluetoothGattService(UUID uuid, [GeneratedEnum] GattServiceType serviceType) { Uuid = uuid; }
         public UUID Uuid { get; }
-        public GattServiceType Type { get; }
         public IList<BluetoothGattCharacteristic> Characteristics => characteristics;
-        public BluetoothGattCharacteristic GetCharacteristic(UUID uuid) => characteristics.FirstOrDefault(c => c.Uuid.Equals(uuid));
-
         public bool AddCharacteristic(BluetoothGattCharacteristic characteristic)
         {
-            characteristic.Service = this;
             characteristics.Add(characteristic);
             return true;
         }
@@ -238,13 +231,11 @@ namespace Android.Bluetooth
         byte[] value;
         public BluetoothGattCharacteristic(UUID uuid, [GeneratedEnum] GattProperty properties, [GeneratedEnum] GattPermission permissions)
         {
-            Uuid = uuid; Properties = properties; Permissions = permissions;
+            Uuid = uuid; Properties = properties;
         }
         public UUID Uuid { get; }
         public GattProperty Properties { get; }
-        public GattPermission Permissions { get; }
         public GattWriteType WriteType { get; set; } = GattWriteType.Default;
-        public BluetoothGattService Service { get; internal set; }
         public byte[] GetValue() => value;
         public bool SetValue(byte[] value) { this.value = value; return true; }
     }
@@ -269,20 +260,17 @@ namespace Android.Bluetooth.LE
 
     public sealed class ScanResult : Java.Lang.Object
     {
-        internal ScanResult(BleLogger logger) { Device = logger.Device; Rssi = logger.Rssi; ScanRecord = new ScanRecord(logger); }
+        internal ScanResult(BleLogger logger) { Device = logger.Device; Rssi = logger.Rssi; ScanRecord = new ScanRecord(); }
         public BluetoothDevice Device { get; }
         public int Rssi { get; }
         public ScanRecord ScanRecord { get; }
     }
 
+    /// <summary>The loggers advertise no manufacturer data.</summary>
     public sealed class ScanRecord : Java.Lang.Object
     {
-        readonly byte[] bytes;
-        internal ScanRecord(BleLogger logger) { DeviceName = logger.Name; bytes = logger.Advertisement(); }
-        public string DeviceName { get; }
-        /// <summary>The loggers advertise no manufacturer data.</summary>
+        internal ScanRecord() { }
         public Android.Util.SparseArray ManufacturerSpecificData { get; } = new Android.Util.SparseArray();
         public byte[] GetManufacturerSpecificData(int manufacturerId) => null;
-        public byte[] GetBytes() => bytes;
     }
 }

@@ -66,11 +66,13 @@ namespace Android.StandIn
             Touch();
         }
 
+        /// <summary>A delay of up to two seconds counts as work in progress; a longer one (a scan's timeout) does not.</summary>
         public static void PostDelayed(Action action, long delayMillis)
         {
-            Interlocked.Increment(ref busy);
+            int counts = delayMillis <= 2000 ? 1 : 0;
+            Interlocked.Add(ref busy, counts);
             Timer t = null;
-            t = new Timer(_ => { lock (timers) timers.Remove(t); Post(action); Interlocked.Decrement(ref busy); });
+            t = new Timer(_ => { lock (timers) timers.Remove(t); Post(action); Interlocked.Add(ref busy, -counts); });
             lock (timers) timers.Add(t);
             t.Change(delayMillis, Timeout.Infinite);
         }
