@@ -51,15 +51,8 @@ namespace Android.StandIn
         public static BleLogger Parse(IEnumerable<string> lines)
         {
             var l = new BleLogger();
-            foreach (string raw in lines)
+            foreach (var (key, value, raw) in LoggerFile.Entries(lines))
             {
-                string line = raw.Split('#')[0].Trim();
-                if (line == "")
-                    continue;
-                int colon = line.IndexOf(':');
-                if (colon < 0)
-                    throw new FormatException("logger file: no ':' in " + raw);
-                string key = line.Substring(0, colon).Trim().ToLowerInvariant(), value = line.Substring(colon + 1).Trim();
                 if (key.StartsWith("reply "))
                     l.Replies[Convert.ToHexString(Bytes(key.Substring(6)))] = Bytes(value);
                 else if (key == "name") l.Name = value;
@@ -119,8 +112,7 @@ namespace Android.StandIn
                 }
                 if (command == 0xA6)
                     Status = Stopped;
-                string hex = Convert.ToHexString(frame);
-                string key = Replies.Keys.Where(k => hex.StartsWith(k)).OrderByDescending(k => k.Length).FirstOrDefault();
+                string key = LoggerFile.Match(Replies.Keys, frame);
                 reply = key != null ? Replies[key] : word != null ? Pad(Encoding.ASCII.GetBytes(word), 10) : new byte[0];
             }
         }
@@ -137,8 +129,8 @@ namespace Android.StandIn
 
         static UUID Short(string id) => UUID.FromString($"0000{id}-0000-1000-8000-00805f9b34fb");
 
-        static byte[] Bytes(string hex) => Convert.FromHexString(string.Concat(hex.Where(ch => !char.IsWhiteSpace(ch))));
+        static byte[] Bytes(string hex) => LoggerFile.Bytes(hex);
 
-        public static string Hex(IEnumerable<byte> bytes) => string.Join(" ", bytes.Select(b => b.ToString("X2")));
+        public static string Hex(IEnumerable<byte> bytes) => LoggerFile.Hex(bytes);
     }
 }

@@ -49,15 +49,8 @@ namespace Android.StandIn
         public static NfcLogger Parse(IEnumerable<string> lines)
         {
             var l = new NfcLogger();
-            foreach (string raw in lines)
+            foreach (var (key, value, raw) in LoggerFile.Entries(lines))
             {
-                string line = raw.Split('#')[0].Trim();
-                if (line == "")
-                    continue;
-                int colon = line.IndexOf(':');
-                if (colon < 0)
-                    throw new FormatException("logger file: no ':' in " + raw);
-                string key = line.Substring(0, colon).Trim().ToLowerInvariant(), value = line.Substring(colon + 1).Trim();
                 if (key.StartsWith("reply "))
                 {
                     string command = Convert.ToHexString(Bytes(key.Substring(6)));
@@ -138,8 +131,7 @@ namespace Android.StandIn
                 int end = Array.FindLastIndex(c, b => b != 0) + 1;
                 Phone.Print($"{Name} received {Hex(c.Take(Math.Max(end, 2)))}{(end < c.Length ? " 00..." : "")} ({c.Length} bytes)");
             }
-            string hex = Convert.ToHexString(c);
-            string key = Replies.Keys.Where(k => hex.StartsWith(k)).OrderByDescending(k => k.Length).FirstOrDefault();
+            string key = LoggerFile.Match(Replies.Keys, c);
             var blocks = key != null ? Replies[key]
                 : Blocks(Encoding.ASCII.GetBytes(c[0] == 0x01 && c[1] == 0x02 ? Model + Status : ack ?? "")).ToList();
             next.Clear();
@@ -148,7 +140,7 @@ namespace Android.StandIn
                 next.Enqueue(b);
         }
 
-        static byte[] Bytes(string hex) => Convert.FromHexString(string.Concat(hex.Where(ch => !char.IsWhiteSpace(ch))));
+        static byte[] Bytes(string hex) => LoggerFile.Bytes(hex);
 
         static IEnumerable<byte[]> Blocks(byte[] bytes)
         {
@@ -160,6 +152,6 @@ namespace Android.StandIn
             }
         }
 
-        public static string Hex(IEnumerable<byte> bytes) => string.Join(" ", bytes.Select(b => b.ToString("X2")));
+        public static string Hex(IEnumerable<byte> bytes) => LoggerFile.Hex(bytes);
     }
 }
