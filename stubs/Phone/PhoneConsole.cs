@@ -97,8 +97,8 @@ namespace Zalrorex.Phone
                     field.Type(rest);
                     return null;
                 case "pick":
-                    if (dialog is DatePickerDialog dp) { var d = DateTime.Parse(args); dialog.Dismiss(); dp.Picked(d.Year, d.Month - 1, d.Day); return null; }
-                    if (dialog is TimePickerDialog tp) { var t = TimeSpan.Parse(args); dialog.Dismiss(); tp.Picked(t.Hours, t.Minutes); return null; }
+                    if (dialog is DatePickerDialog dp) { var d = DateTime.Parse(rest); dialog.Dismiss(); dp.Picked(d.Year, d.Month - 1, d.Day); return null; }
+                    if (dialog is TimePickerDialog tp) { var t = TimeSpan.Parse(rest); dialog.Dismiss(); tp.Picked(t.Hours, t.Minutes); return null; }
                     if (!(Find(dialog, activity, arg) is AdapterView list)) return "no list " + arg;
                     int row = Enumerable.Range(0, list.Count).FirstOrDefault(i => list.GetItemAtPosition(i)?.ToString() == rest, -1);
                     if (row < 0) row = Enumerable.Range(0, list.Count).FirstOrDefault(i => list.GetItemAtPosition(i)?.ToString().Contains(rest) == true, -1);

@@ -15,6 +15,8 @@ namespace Zalrorex.Tests
         protected static readonly string Loggers = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/Phone/loggers"));
         protected string Screen;
 
+        static PhoneTest() => System.Globalization.CultureInfo.DefaultThreadCurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
+
         protected PhoneTest()
         {
             Android.StandIn.Phone.Storage = Storage;
