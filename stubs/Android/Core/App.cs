@@ -52,7 +52,6 @@ namespace Android.App
         public abstract IBinder OnBind(Intent intent);
         public virtual StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId) => StartCommandResult.Sticky;
         public virtual void OnDestroy() { }
-        public void StopSelf() => Phone.Services.Remove(this);
         public void SendBroadcast(Intent intent) => Phone.Print("broadcast: " + intent.Action);
     }
 
@@ -70,13 +69,12 @@ namespace Android.App
         internal int requestCode = -1;
         internal Result result = Result.Canceled;
         internal Intent resultData;
-        internal bool resumed, destroyed;
+        internal bool resumed;
         internal Menu optionsMenu;
         View content;
 
         public Intent Intent { get; set; }
         public bool IsFinishing { get; internal set; }
-        public bool IsDestroyed => destroyed;
         public Window Window { get; } = new Window();
         public LayoutInflater LayoutInflater => LayoutInflater.From(this);
         public MenuInflater MenuInflater { get; } = new MenuInflater();
@@ -200,7 +198,6 @@ namespace Android.App
             foreach (var d in Phone.Dialogs.Where(d => d.Owner == activity).ToList()) d.Dismiss();
             activity.DoStop();
             activity.DoDestroy();
-            activity.destroyed = true;
             Phone.Stack.Remove(activity);
             Phone.Print("activity finished: " + activity.GetType().Name);
             var next = Phone.Foreground;
@@ -424,7 +421,6 @@ namespace Android.App
             public Builder SetTitle(string title) { dialog.SetTitle(title); return this; }
             public Builder SetMessage(string message) { dialog.SetMessage(message); return this; }
             public Builder SetCancelable(bool cancelable) { dialog.SetCancelable(cancelable); return this; }
-            public Builder SetIcon(int iconId) => this;
             public Builder SetView(View view) { dialog.SetContentView(view); return this; }
             public Builder SetView(int layoutResId) { dialog.SetContentView(LayoutInflater.From(dialog.context).Inflate(layoutResId, null)); return this; }
             public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) => Button(text, handler, -1);
@@ -443,14 +439,7 @@ namespace Android.App
     public class ProgressDialog : AlertDialog
     {
         public ProgressDialog(Context context) : base(context) { }
-        public int Progress { get; set; }
-        public int Max { get; set; } = 100;
-        public bool Indeterminate { get; set; }
-        public void SetProgressStyle(ProgressDialogStyle style) { }
-        public static ProgressDialog Show(Context context, string title, string message) { var d = new ProgressDialog(context); d.SetTitle(title); d.SetMessage(message); d.Show(); return d; }
     }
-
-    public enum ProgressDialogStyle { Spinner = 0, Horizontal = 1 }
 
     public class DatePickerDialog : AlertDialog
     {

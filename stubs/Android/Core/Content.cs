@@ -17,9 +17,7 @@ namespace Android.Content
         public const string BluetoothService = "bluetooth";
         public const string PowerService = "power";
         public const string PrintService = "print";
-        public const string NfcService = "nfc";
 
-        public virtual Context ApplicationContext => Phone.Application;
         public virtual Context BaseContext => this;
         public string PackageName => "com.zalrorex.app";
         public PM.PackageManager PackageManager { get; } = new PM.PackageManager();
@@ -69,7 +67,6 @@ namespace Android.Content
     public class Intent : Java.Lang.Object, IParcelable
     {
         public const string ActionSend = "android.intent.action.SEND";
-        public const string ActionMain = "android.intent.action.MAIN";
         public const string ExtraEmail = "android.intent.extra.EMAIL";
         public const string ExtraSubject = "android.intent.extra.SUBJECT";
         public const string ExtraText = "android.intent.extra.TEXT";
@@ -101,8 +98,6 @@ namespace Android.Content
         public Intent PutExtra(string name, int value) { Extras[name] = value; return this; }
         public Intent PutExtra(string name, bool value) { Extras[name] = value; return this; }
         public Intent PutExtra(string name, IParcelable value) { Extras[name] = value; return this; }
-        public string GetStringExtra(string name) => Extras.TryGetValue(name, out var v) ? v as string : null;
-        public int GetIntExtra(string name, int def) => Extras.TryGetValue(name, out var v) && v is int i ? i : def;
         public Java.Lang.Object GetParcelableExtra(string name) => Extras.TryGetValue(name, out var v) ? v as Java.Lang.Object : null;
 
         public static Intent CreateChooser(Intent target, string title)
@@ -128,12 +123,7 @@ namespace Android.Content
         public IntentFilter(string action) { Actions.Add(action); }
         public IntentFilter() { }
         public List<string> Actions { get; } = new List<string>();
-        public void AddAction(string action) => Actions.Add(action);
-        public void AddCategory(string category) { }
-        public void AddDataType(string type) { }
     }
-
-    public class BroadcastReceiver : Java.Lang.Object { }
 
     public interface IDialogInterface
     {
@@ -144,11 +134,6 @@ namespace Android.Content
     public interface IDialogInterfaceOnDismissListener
     {
         void OnDismiss(IDialogInterface dialog);
-    }
-
-    public interface IDialogInterfaceOnClickListener
-    {
-        void OnClick(IDialogInterface dialog, int which);
     }
 
     public class DialogClickEventArgs : EventArgs
@@ -213,15 +198,11 @@ namespace Android.Content.PM
 
     public enum ScreenOrientation { Unspecified = -1, Landscape = 0, Portrait = 1 }
 
-    [Flags]
-    public enum ConfigChanges { Orientation = 128, ScreenSize = 1024, KeyboardHidden = 32 }
-
     public enum PackageInfoFlags { None = 0 }
 
     public class PackageInfo : Java.Lang.Object
     {
         public string VersionName { get; set; } = "1.0";
-        public int VersionCode { get; set; } = 1;
     }
 
     public class PackageManager : Java.Lang.Object

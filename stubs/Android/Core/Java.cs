@@ -8,7 +8,6 @@ namespace Java.Lang
     {
         public Object() { }
         public Object(IntPtr handle, JniHandleOwnership transfer) { }
-        public IntPtr Handle => IntPtr.Zero;
         public void Dispose() { Dispose(true); }
         protected virtual void Dispose(bool disposing) { }
         public static implicit operator Object(string s) => s == null ? null : new String(s);
@@ -61,7 +60,6 @@ namespace Java.Lang
     public static class JavaSystem
     {
         public static void Exit(int status) { Android.StandIn.Phone.Exit(status); }
-        public static long CurrentTimeMillis() => DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
     }
 
     public interface IRunnable { void Run(); }
@@ -101,9 +99,7 @@ namespace Java.IO
         public string Path => AbsolutePath;
         public string Name => System.IO.Path.GetFileName(AbsolutePath);
         public bool Exists() => System.IO.File.Exists(AbsolutePath) || System.IO.Directory.Exists(AbsolutePath);
-        public bool IsDirectory => System.IO.Directory.Exists(AbsolutePath);
         public bool Mkdirs() { System.IO.Directory.CreateDirectory(AbsolutePath); return true; }
-        public bool Mkdir() => Mkdirs();
         public bool Delete() { if (System.IO.File.Exists(AbsolutePath)) System.IO.File.Delete(AbsolutePath); return true; }
         public override string ToString() => AbsolutePath;
     }

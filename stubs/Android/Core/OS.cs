@@ -35,7 +35,6 @@ namespace Android.OS
     public static class Environment
     {
         public static Java.IO.File ExternalStorageDirectory => new Java.IO.File(Phone.Storage);
-        public const string DirectoryDocuments = "Documents";
     }
 
     [Flags]
@@ -56,26 +55,16 @@ namespace Android.OS
         }
     }
 
-    public class Looper : Java.Lang.Object
-    {
-        public static Looper MainLooper { get; } = new Looper();
-        public static void Prepare() { }
-    }
-
     public class Handler : Java.Lang.Object
     {
-        public Handler() { }
-        public Handler(Looper looper) { }
         public bool Post(Action action) { Phone.Post(action); return true; }
         public bool PostDelayed(Action action, long delayMillis) { Phone.PostDelayed(action, delayMillis); return true; }
-        public void RemoveCallbacksAndMessages(Java.Lang.Object token) { }
     }
 
     /// <summary>Runs DoInBackground on a worker thread, then OnPostExecute on the UI thread.</summary>
     public abstract class AsyncTask : Java.Lang.Object
     {
         volatile bool cancelled;
-        public bool IsCancelled => cancelled;
 
         protected virtual void OnPreExecute() { }
         protected abstract Java.Lang.Object DoInBackground(params Java.Lang.Object[] native_parms);
@@ -160,7 +149,6 @@ namespace Android
         {
             public const int SimpleSpinnerItem = 17367048;
             public const int SimpleSpinnerDropDownItem = 17367049;
-            public const int SimpleListItem1 = 17367043;
         }
     }
 
@@ -180,4 +168,4 @@ namespace Android
     }
 }
 namespace Android.Icu.Util { public class ULocale : Java.Lang.Object { } }
-namespace Android.Preferences { public static class PreferenceManager { public static Android.Content.ISharedPreferences GetDefaultSharedPreferences(Android.Content.Context context) => context.GetSharedPreferences("default", Android.Content.FileCreationMode.Private); } }
+namespace Android.Preferences { public static class PreferenceManager { } }

@@ -53,8 +53,6 @@ namespace Android.Support.V7.App
         readonly Android.App.Activity activity;
         public ActionBar(Android.App.Activity activity) { this.activity = activity; }
         public string Title { get => activity.Title; set => activity.Title = value; }
-        public void SetDisplayHomeAsUpEnabled(bool showHomeAsUp) { }
-        public void SetHomeButtonEnabled(bool enabled) { }
         public void Hide() { }
     }
 
@@ -114,9 +112,7 @@ namespace Android.Support.V4.Widget
         public DrawerLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public interface IDrawerListener { }
         public void SetDrawerListener(IDrawerListener listener) { }
-        public void AddDrawerListener(IDrawerListener listener) { }
         public void CloseDrawers() { }
-        public void OpenDrawer(int gravity) { }
     }
 }
 
@@ -156,8 +152,6 @@ namespace Android.Support.Design.Widget
     public class Snackbar : Java.Lang.Object
     {
         public const int LengthIndefinite = -2;
-        public const int LengthShort = -1;
-        public const int LengthLong = 0;
         readonly View view;
         readonly string text;
         Snackbar(View view, string text) { this.view = view; this.text = text; }

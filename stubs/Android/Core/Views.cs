@@ -43,8 +43,6 @@ namespace Android.Views
         public void BuildDrawingCache(bool autoScale) { }
         public void DestroyDrawingCache() { }
         public virtual Android.Graphics.Bitmap GetDrawingCache(bool autoScale) => null;
-        public void SetBackgroundColor(Android.Graphics.Color color) { }
-        public virtual void Invalidate() { }
 
         public bool PerformClick()
         {
@@ -69,20 +67,16 @@ namespace Android.Views
         public ViewGroup(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         readonly List<View> children = new List<View>();
-        public int ChildCount => children.Count;
-        public View GetChildAt(int index) => children[index];
         public IReadOnlyList<View> Children => children;
 
         public virtual void AddView(View child) { children.Add(child); child.Parent = this; }
         public void AddView(View child, LayoutParams p) => AddView(child);
         public void RemoveAllViews() { foreach (var c in children) c.Parent = null; children.Clear(); }
-        public void RemoveView(View child) { children.Remove(child); child.Parent = null; }
 
         public override IEnumerable<View> Descendants() => new[] { (View)this }.Concat(children.SelectMany(c => c.Descendants()));
 
         public class LayoutParams : Java.Lang.Object
         {
-            public const int MatchParent = -1;
             public const int WrapContent = -2;
             public LayoutParams(int width, int height) { Width = width; Height = height; }
             public int Width { get; set; }
@@ -216,7 +210,6 @@ namespace Android.Views
     {
         public WindowManagerFlags Flags { get; private set; }
         public void AddFlags(WindowManagerFlags flags) { Flags |= flags; Phone.Print("window flags: " + Flags); }
-        public void ClearFlags(WindowManagerFlags flags) { Flags &= ~flags; }
         public void SetSoftInputMode(SoftInput mode) { }
     }
 }

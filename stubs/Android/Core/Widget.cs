@@ -38,8 +38,6 @@ namespace Android.Text
         public IEnumerable<char> Text { get; }
     }
 
-    [Flags]
-    public enum InputTypes { ClassText = 1, ClassNumber = 2, NumberFlagSigned = 4096, NumberFlagDecimal = 8192 }
 }
 
 namespace Android.Text.Method { public interface IKeyListener { } }
@@ -66,8 +64,6 @@ namespace Android.Widget
         IInputFilter[] filters = new IInputFilter[0];
         public event EventHandler<AfterTextChangedEventArgs> AfterTextChanged;
         public event EventHandler<TextChangedEventArgs> TextChanged;
-        public string Hint { get; set; }
-        public InputTypes InputType { get; set; }
 
         /// <summary>Setting the text runs the filters against an empty field, as Android's setText does.</summary>
         public string Text
@@ -101,19 +97,15 @@ namespace Android.Widget
         }
 
         public void SetFilters(IInputFilter[] filters) { this.filters = filters; }
-        public IInputFilter[] GetFilters() => filters;
         public void SetText(string value, BufferType type) => Text = value;
         public void SetText(int resid) => Text = Context.GetString(resid);
         public void SetTextColor(Android.Graphics.Color color) { }
-        public void SetTextSize(ComplexUnitType unit, float size) { }
         public void SetTypeface(Android.Graphics.Typeface tf, Android.Graphics.TypefaceStyle style) { }
 
         public override string Describe() => "\"" + text + "\"";
 
         public enum BufferType { Normal, Spannable, Editable }
     }
-
-    public enum ComplexUnitType { Px = 0, Dip = 1, Sp = 2 }
 
     public class EditText : TextView
     {
@@ -214,26 +206,10 @@ namespace Android.Widget
         public FrameLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
-    public class RelativeLayout : ViewGroup
-    {
-        public RelativeLayout(Context context) : base(context) { }
-        public RelativeLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
-    }
-
     public class ScrollView : FrameLayout
     {
         public ScrollView(Context context) : base(context) { }
         public ScrollView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public void ScrollTo(int x, int y) { }
-        public bool FullScroll(FocusSearchDirection direction) => true;
-    }
-
-    public enum FocusSearchDirection { Up = 33, Down = 130 }
-
-    public class HorizontalScrollView : FrameLayout
-    {
-        public HorizontalScrollView(Context context) : base(context) { }
-        public HorizontalScrollView(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
     public class ImageView : View
@@ -393,6 +369,5 @@ namespace Android.Widget
         public DatePicker(Context context) : base(context) { }
         public DatePicker(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public long MinDate { get; set; }
-        public long MaxDate { get; set; }
     }
 }

@@ -15,8 +15,7 @@ namespace Android.Print
 
     public sealed class PrintAttributes : Java.Lang.Object
     {
-        MediaSize mediaSize = MediaSize.IsoA4;
-        public MediaSize GetMediaSize() => mediaSize;
+        public MediaSize GetMediaSize() => MediaSize.IsoA4;
 
         public sealed class MediaSize : Java.Lang.Object
         {
@@ -25,13 +24,6 @@ namespace Android.Print
             public string Id { get; }
             public int WidthMils { get; }
             public int HeightMils { get; }
-        }
-
-        public sealed class Builder : Java.Lang.Object
-        {
-            readonly PrintAttributes attributes = new PrintAttributes();
-            public Builder SetMediaSize(MediaSize mediaSize) { attributes.mediaSize = mediaSize; return this; }
-            public PrintAttributes Build() => attributes;
         }
     }
 
@@ -97,7 +89,6 @@ namespace Android.Print
         public PdfDocument Document { get; internal set; }
         public string Error { get; internal set; }
         public bool IsCompleted => WrittenPages != null;
-        public bool IsFailed => Error != null;
     }
 
     public sealed class PrintManager : Java.Lang.Object

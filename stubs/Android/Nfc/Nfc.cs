@@ -14,8 +14,6 @@ namespace Android.Nfc
     /// <summary>The phone's NFC adapter: present and enabled.</summary>
     public sealed class NfcAdapter : Java.Lang.Object
     {
-        public const string ActionNdefDiscovered = "android.nfc.action.NDEF_DISCOVERED";
-        public const string ActionTechDiscovered = "android.nfc.action.TECH_DISCOVERED";
         public const string ActionTagDiscovered = "android.nfc.action.TAG_DISCOVERED";
         public const string ExtraTag = "android.nfc.extra.TAG";
 
@@ -49,7 +47,6 @@ namespace Android.Nfc
         }
 
         public string[] GetTechList() => (string[])techs.Clone();
-        public byte[] GetId() => (byte[])Logger.Id.Clone();
 
         internal byte[] Exchange(byte[] frame)
         {
