@@ -50,6 +50,7 @@ namespace Zalrorex
                 string s = File.ReadAllText(mFunction.filePath);
                 bool haveEncrypt = false;
                 s = mFunction.DecodeFrom64(s);
+                USBDevice.destroyDevice();
                 dev = mFunction.Convert_String_2_My_rData(ref s, ref haveEncrypt);
             }
 
@@ -138,16 +139,17 @@ namespace Zalrorex
                     dev.myChannelInfo[i].highestValue = dev.myChannelInfo[i].channelData.Max();
                     dev.myChannelInfo[i].lowestValue = dev.myChannelInfo[i].channelData.Min();
 
+                    double[] sorted = dev.myChannelInfo[i].channelData.OrderBy(x => x).ToArray();
                     if (countDev > 2)
                     {
                         if (countDev % 2 != 0)
                         {
-                            dev.myChannelInfo[i].medianValue = dev.myChannelInfo[i].channelData[countDev / 2];
+                            dev.myChannelInfo[i].medianValue = sorted[countDev / 2];
                         }
                         else
                         {
                             dev.myChannelInfo[i].medianValue =
-                                (dev.myChannelInfo[i].channelData[(countDev / 2) - 1] + dev.myChannelInfo[i].channelData[countDev / 2]) /
+                                (sorted[(countDev / 2) - 1] + sorted[countDev / 2]) /
                                 2;
                         }
                     }

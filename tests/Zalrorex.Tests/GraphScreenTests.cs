@@ -86,9 +86,9 @@ namespace Zalrorex.Tests
             Assert.Contains("== GraphActivity \"Summary\"", Screen);
             Assert.Equal(new[] { "3C\\Temp LN2", "Freezer 3", "G21701234", "Multiple use", "Celsius", "0h:10m:0s", "4", Start.ToString(), Time(3) },
                 new[] { "txtLoggerName", "txtDescription", "txtSerialNumber", "txtUsageMode", "txtTemperatureUnit", "txtMeasureInterval", "txtNumberOfData", "txtStartTime", "txtStopTime" }.Select(Text));
-            // Ambient 21.5, 19, 26, 22: one reading over 25 and one under 20; the median is taken from stored order, readings 2 and 3.
+            // Ambient 21.5, 19, 26, 22: one reading over 25 and one under 20; the median is the mean of the sorted middle two, 21.5 and 22.
             Assert.Equal(new[] { "00:20:00", "00:10:00", "00:10:00" }, new[] { "txtCh1TotalSensorBreakTime", "txtCh1TotalHigh", "txtCh1TotalLow" }.Select(Text));
-            Assert.Equal(new[] { 26, 19, 22.12, 22.5, 22.47 }.Select(v => v.ToString()),
+            Assert.Equal(new[] { 26, 19, 22.12, 21.75, 22.47 }.Select(v => v.ToString()),
                 new[] { "txtCh1HighestValue", "txtCh1LowestValue", "txtCh1AvgValue", "txtCh1MedValue", "txtCh1MKTValue" }.Select(Text));
             Assert.Equal(new[] { -80, -83, -81.5, -81.5, -81.34 }.Select(v => v.ToString(".00") + "°C"),
                 new[] { "txtCh2HighestValue", "txtCh2LowestValue", "txtCh2AvgValue", "txtCh2MedValue", "txtCh2MKTValue" }.Select(Text));
@@ -136,7 +136,7 @@ namespace Zalrorex.Tests
             Assert.Equal(3, reader.NumberOfPages);
             Assert.Contains("Maxthermal 2 Data Logger", Strings(reader, 1));
             Assert.Contains(" Do", System.Text.Encoding.ASCII.GetString(reader.GetPageContent(1))); // the graph image drawn
-            Assert.Contains(string.Join("|", "Median temperature", 22.5, -81.5), string.Join("|", Strings(reader, 2)));
+            Assert.Contains(string.Join("|", "Median temperature", 21.75, -81.5), string.Join("|", Strings(reader, 2)));
             Assert.Contains(string.Join("|", "1", Time(0), 21.5, -80, "2", Time(1), 19, -81), string.Join("|", Strings(reader, 3)));
         }
 
@@ -223,7 +223,24 @@ namespace Zalrorex.Tests
             Assert.Contains("== GraphActivity \"Graph\"", Screen);
             Assert.Contains("plotView PlotView chart \"2C\\Temp LCD G21701234\": Channel 1 (6 points)", Screen);
             Do("tap nav_summary");
-            Assert.Equal(new[] { "Data Information", "6", "24" }, new[] { "txt_summaryDeviceType", "txtNumberOfData", "txtCh1MedValue" }.Select(Text));
+            Assert.Equal(new[] { "Data Information", "6", "21.5" }, new[] { "txt_summaryDeviceType", "txtNumberOfData", "txtCh1MedValue" }.Select(Text));
+        }
+
+        [Fact]
+        public void SecondMpElgrFileOpenedShowsItsOwnNameTimesAndUnit()
+        {
+            string first = Save("SaveFilePexo41", Device(6));
+            string text = System.Text.Encoding.ASCII.GetString(Convert.FromBase64String(File.ReadAllText(first)));
+            text = text.Replace("Unit=Celsius", "Unit=Fahrenheit").Replace("Device name=pexo11n", "Device name=PEXO33N").Replace("2026/03/02 08:", "2026/02/03 18:");
+            File.WriteAllText(Path.Combine(Path.GetDirectoryName(first), "second.Mp_Elgr"), Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes(text)));
+            Do("tap btnOpenfile");
+            Do("pick listFiles " + Path.GetFileName(first));
+            Do("tap nav_back");
+            Do("tap btnOpenfile");
+            Do("pick listFiles second.Mp_Elgr");
+            Assert.Contains("plotView PlotView chart \"Maxilog G21701234\"", Screen);
+            Do("tap nav_viewData");
+            Assert.Equal(new[] { "Pos | Time | Ambient Temp (°F)", $"1 | {new DateTime(2026, 2, 3, 18, 0, 0)} | 21.5" }, Rows().Take(2));
         }
     }
 }
