@@ -200,9 +200,13 @@ namespace Zalrorex
         {
             base.OnStart();
 
-            if (dev.myChannelInfo != null && dev.myChannelInfo[0].channelData.Count > 0)
+            if (dev.myChannelInfo[0].channelData.Count > 0)
             {
                 DisplayFragment(Resource.Id.nav_graph);
+            }
+            else
+            {
+                ShowDialog("Empty data");
             }
         }
 

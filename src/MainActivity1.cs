@@ -88,8 +88,6 @@ namespace Zalrorex
 					}
 				}
 			}
-			// The file's copyright comment names no zone: only comments followed by mapZone rows are zones.
-			MyTimeZone.ListTimeZone.RemoveAll(z => z.TimeZoneID == null);
 
 			// This view anchors the permission Snackbar, so it has to be found before
 			// CheckAppPermissions runs.

@@ -91,8 +91,6 @@ namespace Zalrorex
                     }    
                 }
             }
-            // The file's copyright comment names no zone: only comments followed by mapZone rows are zones.
-            MyTimeZone.ListTimeZone.RemoveAll(z => z.TimeZoneID == null);
         }       
 
         // Request All permission requiered

@@ -3,13 +3,12 @@ using Android.App;
 using Android.Bluetooth;
 using Android.Content;
 using Android.OS;
-using Android.Util;
 
 namespace Zalrorex.BLE
 {
     /// <summary>
-    /// Connects to a logger by address and turns its GATT callbacks (through BGattCallback) into
-    /// broadcasts. The connection state and client are static, as BGattCallback reads them.
+    /// Turns a logger's GATT callbacks (through BGattCallback) into broadcasts. The connection
+    /// state and client are static, as BGattCallback reads them.
     /// </summary>
     [Service]
     public class BluetoothLeService : Service
@@ -26,32 +25,7 @@ namespace Zalrorex.BLE
 
         public override IBinder OnBind(Intent intent)
         {
-            return new LocalBinder(this);
-        }
-
-        public bool Connect(string address)
-        {
-            var manager = (BluetoothManager)GetSystemService(BluetoothService);
-            if (manager == null || manager.Adapter == null || address == null)
-            {
-                Log.Warn(TAG, "BluetoothAdapter not initialized or unspecified address.");
-                return false;
-            }
-            mBluetoothGatt?.Close();
-            mBluetoothGatt = manager.Adapter.GetRemoteDevice(address).ConnectGatt(this, false, new BGattCallback(this));
-            mConnectionState = State.Connecting;
-            return true;
-        }
-
-        public void Disconnect()
-        {
-            mBluetoothGatt?.Disconnect();
-        }
-
-        public void Close()
-        {
-            mBluetoothGatt?.Close();
-            mBluetoothGatt = null;
+            return null;
         }
 
         public void BroadcastUpdate(string action)
@@ -71,16 +45,6 @@ namespace Zalrorex.BLE
                 intent.PutExtra(EXTRA_DATA, BitConverter.ToString(data));
             }
             SendBroadcast(intent);
-        }
-
-        public class LocalBinder : Binder
-        {
-            public LocalBinder(BluetoothLeService service)
-            {
-                Service = service;
-            }
-
-            public BluetoothLeService Service { get; }
         }
     }
 }

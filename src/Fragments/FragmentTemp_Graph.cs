@@ -2,7 +2,6 @@ using Android.OS;
 using Android.Support.V4.App;
 using Android.Views;
 using OxyPlot;
-using OxyPlot.Annotations;
 using OxyPlot.Axes;
 using OxyPlot.Legends;
 using OxyPlot.Series;
@@ -12,7 +11,7 @@ namespace Zalrorex.Fragments
 {
     /// <summary>
     /// Plots every channel's readings against their times, one reading per dev.interval from
-    /// dev.startofGraph, with the alarm limits of the channels that have them.
+    /// dev.startofGraph.
     /// </summary>
     public class FragmentTemp_Graph : Fragment
     {
@@ -58,11 +57,6 @@ namespace Zalrorex.Fragments
                 }
                 model.Series.Add(series);
 
-                if (channel.hasAlarm)
-                {
-                    model.Annotations.Add(new LineAnnotation { Type = LineAnnotationType.Horizontal, Y = channel.channelHA, Color = OxyColors.Red, Text = series.Title + " high " + channel.channelHA });
-                    model.Annotations.Add(new LineAnnotation { Type = LineAnnotationType.Horizontal, Y = channel.channelLA, Color = OxyColors.Blue, Text = series.Title + " low " + channel.channelLA });
-                }
             }
             return model;
         }

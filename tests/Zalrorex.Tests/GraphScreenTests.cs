@@ -1,6 +1,5 @@
 using System.Reflection;
 using iTextSharp.text.pdf;
-using OxyPlot.Annotations;
 using OxyPlot.Axes;
 using OxyPlot.Series;
 using Zalrorex.Fragments;
@@ -66,7 +65,7 @@ namespace Zalrorex.Tests
         }
 
         [Fact]
-        public void GraphPagePlotsEveryChannelAgainstTimeWithAlarmLimits()
+        public void GraphPagePlotsEveryChannelAgainstTime()
         {
             OpenGraph(4);
             Assert.Contains("== GraphActivity \"Graph\"", Screen);
@@ -75,7 +74,6 @@ namespace Zalrorex.Tests
             var probe = (LineSeries)model.Series[1];
             Assert.Equal(Enumerable.Range(0, 4).Select(i => DateTimeAxis.ToDouble(Start.AddMinutes(10 * i))), probe.Points.Select(p => p.X));
             Assert.Equal(new[] { -80.0, -81, -82, -83 }, probe.Points.Select(p => p.Y));
-            Assert.Equal(new[] { 25.0, 20 }, model.Annotations.Cast<LineAnnotation>().Select(a => a.Y));
         }
 
         [Fact]

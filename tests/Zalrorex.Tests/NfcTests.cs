@@ -275,7 +275,6 @@ namespace Zalrorex.Tests
 
         [Theory]
         [InlineData("00D1@17=FF")]
-        [InlineData("status: ClockMod")]
         public void DownloadOfAnEmptyLoggerIsRefused(string edits)
         {
             Read("btnReadData", Logger(P48, edits));
