@@ -57,7 +57,7 @@ namespace Zalrorex.Phone
                 case "ble": if (arg == "off") BleRadio.RemoveAll(); else BleRadio.Add(arg); break;
                 default:
                     try { Android.StandIn.Phone.Run(() => error = Act(words[0], arg, (arg + " " + rest).Trim(), rest)); }
-                    catch (System.Reflection.TargetInvocationException e) { Android.StandIn.Phone.Crashes.Add(e.InnerException); error = "CRASH: " + e.InnerException; }
+                    catch (System.Reflection.TargetInvocationException e) { error = "CRASH: " + e.InnerException; }
                     break;
             }
             return (error != null ? "! " + error + "\n" : "") + Settle();

@@ -14,8 +14,8 @@ namespace Android.StandIn
 {
     public static class BleRadio
     {
-        /// <summary>Bluetooth is on unless a test turns it off.</summary>
-        public static bool Enabled { get; set; } = true;
+        /// <summary>Bluetooth is always on: nothing turns it off.</summary>
+        public static bool Enabled { get; } = true;
         public static BluetoothManager Manager { get; } = new BluetoothManager();
 
         static readonly List<BleLogger> loggers = new List<BleLogger>();
@@ -121,7 +121,7 @@ namespace Android.StandIn
                             Phone.Busy(() =>
                             {
                                 try { work(); }
-                                catch (Exception e) { lock (Phone.Crashes) Phone.Crashes.Add(e); Phone.Print("CRASH in a Bluetooth callback: " + e); }
+                                catch (Exception e) { Phone.Print("CRASH in a Bluetooth callback: " + e); }
                             });
                     }) { IsBackground = true, Name = "Binder:bluetooth" };
                     binderThread.Start();

@@ -14,7 +14,6 @@ namespace Android.App
     public enum Result { Canceled = 0, FirstUser = 1, Ok = -1 }
     public enum StartCommandResult { StickyCompatibility = 0, Sticky = 1, NotSticky = 2, RedeliverIntent = 3 }
     [Flags] public enum StartCommandFlags { Redelivery = 1, Retry = 2 }
-    [Flags] public enum PendingIntentFlags { UpdateCurrent = 134217728, Immutable = 67108864 }
     public enum DialogFragmentStyle { Normal = 0, NoTitle = 1 }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -25,15 +24,10 @@ namespace Android.App
         public string Icon { get; set; }
         public string Theme { get; set; }
         public Android.Content.PM.ScreenOrientation ScreenOrientation { get; set; }
-        public Android.Content.PM.LaunchMode LaunchMode { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
-    public sealed class ApplicationAttribute : Attribute
-    {
-        public string Label { get; set; }
-        public string Icon { get; set; }
-    }
+    public sealed class ApplicationAttribute : Attribute { }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ServiceAttribute : Attribute { }
@@ -51,7 +45,6 @@ namespace Android.App
         public virtual void OnCreate() { }
         public abstract IBinder OnBind(Intent intent);
         public virtual StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId) => StartCommandResult.Sticky;
-        public virtual void OnDestroy() { }
         public void SendBroadcast(Intent intent) => Phone.Print("broadcast: " + intent.Action);
     }
 
@@ -59,7 +52,6 @@ namespace Android.App
     {
         PendingIntent(Intent intent) { Intent = intent; }
         public Intent Intent { get; }
-        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent(intent);
         public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, int flags) => new PendingIntent(intent);
     }
 
@@ -79,7 +71,6 @@ namespace Android.App
         public LayoutInflater LayoutInflater => LayoutInflater.From(this);
         public MenuInflater MenuInflater { get; } = new MenuInflater();
         public FragmentManager FragmentManager { get; }
-        public Application Application => Phone.Application;
         public string Title { get; set; }
         public View ContentView => content;
 
@@ -258,7 +249,6 @@ namespace Android.App
         public void StartActivity(Intent intent) => Activity.StartActivity(intent);
         public Context Context => Activity;
         public View View { get; internal set; }
-        public FragmentManager FragmentManager => Activity?.FragmentManager;
         public virtual void OnCreate(Bundle savedInstanceState) { }
         public virtual View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) => null;
         public virtual void OnActivityCreated(Bundle savedInstanceState) { }
@@ -274,7 +264,6 @@ namespace Android.App
         readonly Activity host;
         public FragmentManager(Activity host) { this.host = host; }
         internal Activity Host => host;
-        public FragmentTransaction BeginTransaction() => new FragmentTransaction(host);
     }
 
     public class FragmentTransaction : Java.Lang.Object
@@ -289,8 +278,6 @@ namespace Android.App
             return this;
         }
 
-        public FragmentTransaction Add(Fragment fragment, string tag) { steps.Add(() => FragmentHost.Attach(host, 0, fragment)); return this; }
-        public FragmentTransaction AddToBackStack(string name) => this;
         public int Commit() { Phone.Post(() => steps.ForEach(s => s())); return 0; }
     }
 
@@ -359,8 +346,6 @@ namespace Android.App
         public bool IsCancelable { get; private set; } = true;
         public View Content { get; private set; }
         public bool IsShowing { get; private set; }
-        public event EventHandler DismissEvent;
-        public event EventHandler CancelEvent;
         IDialogInterfaceOnDismissListener dismissListener;
 
         /// <summary>The dialog's buttons: text and what pressing it does.</summary>
@@ -392,18 +377,14 @@ namespace Android.App
                 IsShowing = false;
                 Phone.Dialogs.Remove(this);
                 fragment?.OnPause();
-                DismissEvent?.Invoke(this, EventArgs.Empty);
                 dismissListener?.OnDismiss(this);
                 fragment?.OnDismiss(this);
             }
             if (Phone.IsUiThread) dismiss(); else Phone.Post(dismiss);
         }
 
-        public void Hide() => Dismiss();
-
         public void Cancel()
         {
-            CancelEvent?.Invoke(this, EventArgs.Empty);
             fragment?.OnCancel(this);
             Dismiss();
         }
@@ -421,7 +402,6 @@ namespace Android.App
             public Builder SetTitle(string title) { dialog.SetTitle(title); return this; }
             public Builder SetMessage(string message) { dialog.SetMessage(message); return this; }
             public Builder SetCancelable(bool cancelable) { dialog.SetCancelable(cancelable); return this; }
-            public Builder SetView(View view) { dialog.SetContentView(view); return this; }
             public Builder SetView(int layoutResId) { dialog.SetContentView(LayoutInflater.From(dialog.context).Inflate(layoutResId, null)); return this; }
             public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) => Button(text, handler, -1);
             public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) => Button(text, handler, -2);
@@ -479,9 +459,4 @@ namespace Android.App
             public int Minute { get; }
         }
     }
-}
-
-namespace Android.Content.PM
-{
-    public enum LaunchMode { Multiple = 0, SingleTop = 1, SingleTask = 2, SingleInstance = 3 }
 }

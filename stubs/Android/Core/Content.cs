@@ -76,27 +76,18 @@ namespace Android.Content
         public const string ActionChooser = "android.intent.action.CHOOSER";
 
         public readonly Dictionary<string, object> Extras = new Dictionary<string, object>();
-        public Intent() { }
         public Intent(string action) { Action = action; }
         public Intent(Context context, Type type) { Component = type; }
-        public Intent(Intent other)
-        {
-            Action = other.Action; Component = other.Component; Flags = other.Flags; Type = other.Type;
-            foreach (var kv in other.Extras) Extras[kv.Key] = kv.Value;
-        }
         public string Action { get; set; }
         public Type Component { get; set; }
         public ActivityFlags Flags { get; set; }
         public string Type { get; set; }
 
-        public Intent SetAction(string action) { Action = action; return this; }
         public Intent SetType(string type) { Type = type; return this; }
         public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
         public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
         public Intent PutExtra(string name, string value) { Extras[name] = value; return this; }
         public Intent PutExtra(string name, string[] value) { Extras[name] = value; return this; }
-        public Intent PutExtra(string name, int value) { Extras[name] = value; return this; }
-        public Intent PutExtra(string name, bool value) { Extras[name] = value; return this; }
         public Intent PutExtra(string name, IParcelable value) { Extras[name] = value; return this; }
         public Java.Lang.Object GetParcelableExtra(string name) => Extras.TryGetValue(name, out var v) ? v as Java.Lang.Object : null;
 
@@ -121,7 +112,6 @@ namespace Android.Content
     public class IntentFilter : Java.Lang.Object
     {
         public IntentFilter(string action) { Actions.Add(action); }
-        public IntentFilter() { }
         public List<string> Actions { get; } = new List<string>();
     }
 
@@ -145,19 +135,13 @@ namespace Android.Content
     public interface ISharedPreferences
     {
         string GetString(string key, string defValue);
-        int GetInt(string key, int defValue);
-        bool GetBoolean(string key, bool defValue);
         ISharedPreferencesEditor Edit();
     }
 
     public interface ISharedPreferencesEditor
     {
         ISharedPreferencesEditor PutString(string key, string value);
-        ISharedPreferencesEditor PutInt(string key, int value);
-        ISharedPreferencesEditor PutBoolean(string key, bool value);
-        ISharedPreferencesEditor Remove(string key);
         bool Commit();
-        void Apply();
     }
 
     /// <summary>Preferences kept as an XML file per name under the phone's app data folder.</summary>
@@ -175,14 +159,8 @@ namespace Android.Content
         }
 
         public string GetString(string key, string defValue) => values.TryGetValue(key, out var v) ? v : defValue;
-        public int GetInt(string key, int defValue) => values.TryGetValue(key, out var v) ? int.Parse(v) : defValue;
-        public bool GetBoolean(string key, bool defValue) => values.TryGetValue(key, out var v) ? bool.Parse(v) : defValue;
         public ISharedPreferencesEditor Edit() => this;
         public ISharedPreferencesEditor PutString(string key, string value) { values[key] = value; return this; }
-        public ISharedPreferencesEditor PutInt(string key, int value) { values[key] = value.ToString(); return this; }
-        public ISharedPreferencesEditor PutBoolean(string key, bool value) { values[key] = value.ToString(); return this; }
-        public ISharedPreferencesEditor Remove(string key) { values.Remove(key); return this; }
-        public void Apply() => Commit();
         public bool Commit()
         {
             Directory.CreateDirectory(Path.GetDirectoryName(file));
@@ -197,8 +175,6 @@ namespace Android.Content.PM
     public enum Permission { Denied = -1, Granted = 0 }
 
     public enum ScreenOrientation { Unspecified = -1, Landscape = 0, Portrait = 1 }
-
-    public enum PackageInfoFlags { None = 0 }
 
     public class PackageInfo : Java.Lang.Object
     {
@@ -215,7 +191,6 @@ namespace Android.Content.PM
         public bool HasSystemFeature(string name) => Features.Contains(name);
         public Permission CheckPermission(string permName, string packageName) => Phone.Granted.Contains(permName) ? Permission.Granted : Permission.Denied;
         public PackageInfo GetPackageInfo(string packageName, int flags) => new PackageInfo();
-        public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags) => new PackageInfo();
     }
 }
 

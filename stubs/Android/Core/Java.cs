@@ -1,21 +1,16 @@
 // Stand-in for Mono.Android's Java.* types: plain .NET classes, no Java VM behind them.
 using System;
-using Android.Runtime;
 
 namespace Java.Lang
 {
     public class Object : IDisposable
     {
         public Object() { }
-        public Object(IntPtr handle, JniHandleOwnership transfer) { }
         public void Dispose() { Dispose(true); }
         protected virtual void Dispose(bool disposing) { }
         public static implicit operator Object(string s) => s == null ? null : new String(s);
         public static implicit operator Object(bool b) => new Boxed(b);
-        public static implicit operator Object(int i) => new Boxed(i);
-        public static explicit operator string(Object o) => o?.ToString();
         public static explicit operator bool(Object o) => (bool)((Boxed)o).Value;
-        public static explicit operator int(Object o) => (int)((Boxed)o).Value;
 
         class Boxed : Object
         {
@@ -61,15 +56,6 @@ namespace Java.Lang
     {
         public static void Exit(int status) { Android.StandIn.Phone.Exit(status); }
     }
-
-    public interface IRunnable { void Run(); }
-
-    public class Runnable : Object, IRunnable
-    {
-        readonly Action action;
-        public Runnable(Action action) { this.action = action; }
-        public void Run() => action();
-    }
 }
 
 namespace Java.Interop
@@ -86,7 +72,6 @@ namespace Java.IO
 {
     public class IOException : Java.Lang.Exception
     {
-        public IOException() { }
         public IOException(string message) : base(message) { }
     }
 
@@ -94,13 +79,8 @@ namespace Java.IO
     {
         public File(string path) { AbsolutePath = path; }
         public File(File dir, string name) { AbsolutePath = System.IO.Path.Combine(dir.AbsolutePath, name); }
-        public File(string dir, string name) { AbsolutePath = System.IO.Path.Combine(dir, name); }
         public string AbsolutePath { get; }
         public string Path => AbsolutePath;
-        public string Name => System.IO.Path.GetFileName(AbsolutePath);
-        public bool Exists() => System.IO.File.Exists(AbsolutePath) || System.IO.Directory.Exists(AbsolutePath);
-        public bool Mkdirs() { System.IO.Directory.CreateDirectory(AbsolutePath); return true; }
-        public bool Delete() { if (System.IO.File.Exists(AbsolutePath)) System.IO.File.Delete(AbsolutePath); return true; }
         public override string ToString() => AbsolutePath;
     }
 }
@@ -111,15 +91,4 @@ namespace Android.Runtime
 
     [AttributeUsage(AttributeTargets.All)]
     public class GeneratedEnumAttribute : Attribute { }
-
-    [AttributeUsage(AttributeTargets.All)]
-    public class RegisterAttribute : Attribute
-    {
-        public RegisterAttribute(string name) { }
-    }
-
-    public static class Extensions
-    {
-        public static T JavaCast<T>(this Java.Lang.Object o) where T : class => o as T;
-    }
 }

@@ -1,17 +1,11 @@
 // Stand-in for Mono.Android's Android.OS, Android.Util, Android.Provider and Android.Manifest. Not Android.
 using System;
-using System.Collections.Generic;
 using System.Threading;
 using Android.StandIn;
 
 namespace Android.OS
 {
-    public class Bundle : Java.Lang.Object
-    {
-        readonly Dictionary<string, object> values = new Dictionary<string, object>();
-        public void PutString(string key, string value) => values[key] = value;
-        public string GetString(string key) => values.TryGetValue(key, out var v) ? v as string : null;
-    }
+    public class Bundle : Java.Lang.Object { }
 
     public interface IParcelable { }
 
@@ -29,7 +23,6 @@ namespace Android.OS
             public static BuildVersionCodes SdkInt => BuildVersionCodes.O;
             public static string Sdk => ((int)SdkInt).ToString();
         }
-        public static string Model => "Stand-in phone";
     }
 
     public static class Environment
@@ -57,7 +50,6 @@ namespace Android.OS
 
     public class Handler : Java.Lang.Object
     {
-        public bool Post(Action action) { Phone.Post(action); return true; }
         public bool PostDelayed(Action action, long delayMillis) { Phone.PostDelayed(action, delayMillis); return true; }
     }
 
@@ -84,7 +76,7 @@ namespace Android.OS
                 if (cancelled) { Phone.Post(OnCancelled); return; }
                 Java.Lang.Object result = null;
                 try { result = DoInBackground(parameters); }
-                catch (Exception e) { Phone.Print("CRASH in AsyncTask: " + e); lock (Phone.Crashes) Phone.Crashes.Add(e); return; }
+                catch (Exception e) { Phone.Print("CRASH in AsyncTask: " + e); return; }
                 Phone.Post(() => { if (cancelled) OnCancelled(); else OnPostExecute(result); });
             })) { IsBackground = true };
             worker.Start();
@@ -113,7 +105,6 @@ namespace Android.Net
         readonly string uri;
         Uri(string uri) { this.uri = uri; }
         public static Uri FromFile(Java.IO.File file) => new Uri("file://" + file.AbsolutePath);
-        public static Uri Parse(string uriString) => new Uri(uriString);
         public override string ToString() => uri;
     }
 }
@@ -126,7 +117,6 @@ namespace Android.Util
     {
         public static int Debug(string tag, string msg) { Console.Error.WriteLine($"D/{tag}: {msg}"); return 0; }
         public static int Info(string tag, string msg) { Console.Error.WriteLine($"I/{tag}: {msg}"); return 0; }
-        public static int Error(string tag, string msg) { Console.Error.WriteLine($"E/{tag}: {msg}"); return 0; }
         public static int Warn(string tag, string msg) { Console.Error.WriteLine($"W/{tag}: {msg}"); return 0; }
     }
 }

@@ -23,7 +23,6 @@ namespace Android.StandIn
         public static readonly List<Dialog> Dialogs = new List<Dialog>();
         public static readonly List<object> Services = new List<object>();
         public static readonly List<string> Output = new List<string>();
-        public static readonly List<Exception> Crashes = new List<Exception>();
         public static bool Exited { get; private set; }
         /// <summary>What RequestPermissions grants; the phone grants everything it is asked.</summary>
         public static readonly HashSet<string> Granted = new HashSet<string>();
@@ -135,7 +134,6 @@ namespace Android.StandIn
                 catch (ThreadInterruptedException) when (Exited) { }
                 catch (Exception e)
                 {
-                    lock (Crashes) Crashes.Add(e);
                     Print("CRASH: " + e);
                 }
             }

@@ -35,7 +35,6 @@ namespace Android.Support.V4.App
         readonly Android.App.FragmentTransaction inner;
         public FragmentTransaction(Android.App.Activity host) { inner = new Android.App.FragmentTransaction(host); }
         public FragmentTransaction Replace(int containerViewId, Fragment fragment) { inner.Replace(containerViewId, fragment); return this; }
-        public FragmentTransaction AddToBackStack(string name) => this;
         public int Commit() => inner.Commit();
     }
 
@@ -53,7 +52,6 @@ namespace Android.Support.V7.App
         readonly Android.App.Activity activity;
         public ActionBar(Android.App.Activity activity) { this.activity = activity; }
         public string Title { get => activity.Title; set => activity.Title = value; }
-        public void Hide() { }
     }
 
     public class AppCompatActivity : Android.Support.V4.App.FragmentActivity
@@ -84,12 +82,8 @@ namespace Android.Support.V7.App
             public Builder SetTitle(string title) { inner.SetTitle(title); return this; }
             public Builder SetMessage(string message) { inner.SetMessage(message); return this; }
             public Builder SetCancelable(bool cancelable) { inner.SetCancelable(cancelable); return this; }
-            public Builder SetView(View view) { inner.SetView(view); return this; }
-            public Builder SetView(int layoutResId) { inner.SetView(layoutResId); return this; }
             public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) { inner.SetPositiveButton(text, handler); return this; }
             public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) { inner.SetNegativeButton(text, handler); return this; }
-            public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) { inner.SetNeutralButton(text, handler); return this; }
-            public Android.App.AlertDialog Create() => inner.Create();
             public Android.App.AlertDialog Show() => inner.Show();
         }
     }

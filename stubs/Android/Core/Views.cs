@@ -151,26 +151,17 @@ namespace Android.Views
         string TitleFormatted { get; }
         bool IsVisible { get; }
         IMenuItem SetVisible(bool visible);
-        IMenuItem SetEnabled(bool enabled);
-        IMenuItem SetTitle(string title);
-        IMenuItem SetChecked(bool isChecked);
     }
 
     public interface IMenu
     {
         IMenuItem FindItem(int id);
-        IMenuItem Add(string title);
-        int Size();
-        IMenuItem GetItem(int index);
     }
 
     public class Menu : Java.Lang.Object, IMenu
     {
         public readonly List<MenuItem> Items = new List<MenuItem>();
         public IMenuItem FindItem(int id) => Items.FirstOrDefault(i => i.ItemId == id);
-        public IMenuItem Add(string title) { var i = new MenuItem(0, title); Items.Add(i); return i; }
-        public int Size() => Items.Count;
-        public IMenuItem GetItem(int index) => Items[index];
     }
 
     public class MenuItem : Java.Lang.Object, IMenuItem
@@ -179,11 +170,7 @@ namespace Android.Views
         public int ItemId { get; }
         public string TitleFormatted { get; private set; }
         public bool IsVisible { get; private set; } = true;
-        public bool IsEnabled { get; private set; } = true;
         public IMenuItem SetVisible(bool visible) { IsVisible = visible; return this; }
-        public IMenuItem SetEnabled(bool enabled) { IsEnabled = enabled; return this; }
-        public IMenuItem SetTitle(string title) { TitleFormatted = title; return this; }
-        public IMenuItem SetChecked(bool isChecked) => this;
         public override string ToString() => TitleFormatted;
     }
 

@@ -32,12 +32,6 @@ namespace Android.Text
         public IEditable Editable { get; }
     }
 
-    public class TextChangedEventArgs : EventArgs
-    {
-        public TextChangedEventArgs(IEnumerable<char> text) { Text = text; }
-        public IEnumerable<char> Text { get; }
-    }
-
 }
 
 namespace Android.Text.Method { public interface IKeyListener { } }
@@ -63,7 +57,6 @@ namespace Android.Widget
         string text = "";
         IInputFilter[] filters = new IInputFilter[0];
         public event EventHandler<AfterTextChangedEventArgs> AfterTextChanged;
-        public event EventHandler<TextChangedEventArgs> TextChanged;
 
         /// <summary>Setting the text runs the filters against an empty field, as Android's setText does.</summary>
         public string Text
@@ -92,19 +85,14 @@ namespace Android.Widget
         void SetTextChanged(string value)
         {
             text = value;
-            TextChanged?.Invoke(this, new TextChangedEventArgs(value));
             AfterTextChanged?.Invoke(this, new AfterTextChangedEventArgs(new SpannedString(value)));
         }
 
         public void SetFilters(IInputFilter[] filters) { this.filters = filters; }
-        public void SetText(string value, BufferType type) => Text = value;
         public void SetText(int resid) => Text = Context.GetString(resid);
         public void SetTextColor(Android.Graphics.Color color) { }
-        public void SetTypeface(Android.Graphics.Typeface tf, Android.Graphics.TypefaceStyle style) { }
 
         public override string Describe() => "\"" + text + "\"";
-
-        public enum BufferType { Normal, Spannable, Editable }
     }
 
     public class EditText : TextView
@@ -227,7 +215,6 @@ namespace Android.Widget
         public ProgressBar(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public int Progress { get; set; }
         public int Max { get; set; } = 100;
-        public bool Indeterminate { get; set; }
         public override string Describe() => $"{Progress}/{Max}";
     }
 
@@ -248,8 +235,7 @@ namespace Android.Widget
         public abstract Java.Lang.Object GetItem(int position);
         public abstract long GetItemId(int position);
         public abstract View GetView(int position, View convertView, ViewGroup parent);
-        public event EventHandler Changed;
-        public void NotifyDataSetChanged() { Changed?.Invoke(this, EventArgs.Empty); Phone.Touch(); }
+        public void NotifyDataSetChanged() { Phone.Touch(); }
     }
 
     public abstract class BaseAdapter<T> : BaseAdapter
@@ -286,14 +272,11 @@ namespace Android.Widget
         public override long GetItemId(int position) => position;
         public override View GetView(int position, View convertView, ViewGroup parent)
             => new TextView(context) { Text = items[position]?.ToString() };
-        public void Add(object item) { items.Add(item); NotifyDataSetChanged(); }
-        public void Clear() { items.Clear(); NotifyDataSetChanged(); }
     }
 
     public class ArrayAdapter<T> : ArrayAdapter
     {
         public ArrayAdapter(Context context, int textViewResourceId, IList<T> objects) : base(context, textViewResourceId, objects) { }
-        public ArrayAdapter(Context context, int textViewResourceId, T[] objects) : base(context, textViewResourceId, objects) { }
     }
 
     public abstract class AdapterView : ViewGroup

@@ -36,9 +36,7 @@ namespace Android.Graphics
 
         public sealed class CompressFormat : Java.Lang.Object
         {
-            public static readonly CompressFormat Jpeg = new CompressFormat(SKEncodedImageFormat.Jpeg);
             public static readonly CompressFormat Png = new CompressFormat(SKEncodedImageFormat.Png);
-            public static readonly CompressFormat Webp = new CompressFormat(SKEncodedImageFormat.Webp);
             internal readonly SKEncodedImageFormat Skia;
             CompressFormat(SKEncodedImageFormat skia) { Skia = skia; }
         }

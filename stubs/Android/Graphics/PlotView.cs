@@ -19,8 +19,6 @@ namespace OxyPlot.Xamarin.Android
 
         public PlotModel Model { get; set; }
 
-        public void InvalidatePlot(bool updateData = true) { Model?.InvalidatePlot(updateData); }
-
         public override string Describe() => Model == null ? "no chart" : $"chart \"{Model.Title}\": "
             + string.Join(", ", Model.Series.Select(s => $"{s.Title} ({(s as OxyPlot.Series.DataPointSeries)?.Points.Count} points)"));
 

@@ -63,15 +63,12 @@ namespace Android.Print
         public abstract class LayoutResultCallback : Java.Lang.Object
         {
             public virtual void OnLayoutFinished(PrintDocumentInfo info, bool changed) { }
-            public virtual void OnLayoutFailed(string error) { }
-            public virtual void OnLayoutCancelled() { }
         }
 
         public abstract class WriteResultCallback : Java.Lang.Object
         {
             public virtual void OnWriteFinished(PageRange[] pages) { }
             public virtual void OnWriteFailed(string error) { }
-            public virtual void OnWriteCancelled() { }
         }
     }
 
@@ -128,9 +125,6 @@ namespace Android.Print
                 PdfDocument.LastWritten = null;
                 adapter.OnWrite(new[] { PageRange.AllPages }, new ParcelFileDescriptor(job.Path), signal, new Write(job));
             }
-
-            public override void OnLayoutFailed(string error) { job.Error = error; }
-            public override void OnLayoutCancelled() { job.Error = "layout cancelled"; }
         }
 
         class Write : PrintDocumentAdapter.WriteResultCallback
@@ -139,24 +133,18 @@ namespace Android.Print
             public Write(PrintJob job) { this.job = job; }
             public override void OnWriteFinished(PageRange[] pages) { job.WrittenPages = pages; job.Document = PdfDocument.LastWritten; }
             public override void OnWriteFailed(string error) { job.Error = error; }
-            public override void OnWriteCancelled() { job.Error = "write cancelled"; }
         }
     }
 }
 
 namespace Android.OS
 {
-    public class CancellationSignal : Java.Lang.Object
-    {
-        public bool IsCanceled { get; private set; }
-        public void Cancel() { IsCanceled = true; }
-    }
+    public class CancellationSignal : Java.Lang.Object { }
 
     public class ParcelFileDescriptor : Java.Lang.Object
     {
         internal ParcelFileDescriptor(string path) { FileDescriptor = new Java.IO.FileDescriptor(path); }
         public Java.IO.FileDescriptor FileDescriptor { get; }
-        public void Close() { }
     }
 }
 

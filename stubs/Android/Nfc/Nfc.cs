@@ -68,7 +68,6 @@ namespace Android.Nfc
     public class FormatException : Java.Lang.Exception
     {
         public FormatException() { }
-        public FormatException(string message) : base(message) { }
     }
 }
 
