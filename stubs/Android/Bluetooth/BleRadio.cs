@@ -66,8 +66,6 @@ namespace Android.StandIn
             lock (loggers) return loggers.FirstOrDefault(l => l.Address == address);
         }
 
-        internal static BluetoothDevice Device(string address) => InRange(address)?.Device ?? new BluetoothDevice(address, null, BluetoothDeviceType.Unknown);
-
         /// <summary>Scan results come on the UI thread, as Android posts them to the main looper. A
         /// callback already scanning is refused (Android's SCAN_FAILED_ALREADY_STARTED).</summary>
         internal static bool StartScan(object callback, Action<BleLogger> report)

@@ -53,8 +53,6 @@ namespace Android.Bluetooth
 
         public bool IsEnabled => BleRadio.Enabled;
         public BluetoothLeScanner BluetoothLeScanner => IsEnabled ? scanner : null;
-        public BluetoothDevice GetRemoteDevice(string address) => BleRadio.Device(address);
-
         public bool StartLeScan(ILeScanCallback callback) => BleRadio.StartScan(callback, l => callback.OnLeScan(l.Device, l.Rssi, l.Advertisement()));
 
         public void StopLeScan(ILeScanCallback callback) => BleRadio.StopScan(callback);

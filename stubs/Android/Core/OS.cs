@@ -11,8 +11,6 @@ namespace Android.OS
 
     public interface IBinder { }
 
-    public class Binder : Java.Lang.Object, IBinder { }
-
     public enum BuildVersionCodes { Lollipop = 21, M = 23, N = 24, O = 26, P = 28 }
 
     public static class Build
