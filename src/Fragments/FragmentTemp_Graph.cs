@@ -56,7 +56,6 @@ namespace Zalrorex.Fragments
                     series.Points.Add(new DataPoint(DateTimeAxis.ToDouble(dev.startofGraph.AddSeconds(j * dev.interval.TotalSeconds)), channel.channelData[j]));
                 }
                 model.Series.Add(series);
-
             }
             return model;
         }

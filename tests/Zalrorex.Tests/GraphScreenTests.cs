@@ -36,9 +36,15 @@ namespace Zalrorex.Tests
         string OpenGraph(int n)
         {
             string file = Save("WriteObject", Device(n));
+            Open(file);
+            return file;
+        }
+
+        /// <summary>Taps Open file on the home screen and picks the file by its name.</summary>
+        void Open(string file)
+        {
             Do("tap btnOpenfile");
             Do("pick listFiles " + Path.GetFileName(file));
-            return file;
         }
 
         IEnumerable<string> Rows() => Screen.Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith("- ")).Select(l => l[2..]);
@@ -195,8 +201,7 @@ namespace Zalrorex.Tests
         {
             Directory.CreateDirectory(Path.Combine(Storage, "Zalrorex", "Data"));
             File.WriteAllText(Path.Combine(Storage, "Zalrorex", "Data", "readings.csv"), "1,21.5");
-            Do("tap btnOpenfile");
-            Do("pick listFiles readings.csv");
+            Open("readings.csv");
             Assert.Contains("toast: Unrecognize file's format", Screen);
             Assert.Contains("== MainActivity1", Screen);
             Assert.DoesNotContain("[dialog]", Screen);
@@ -216,8 +221,7 @@ namespace Zalrorex.Tests
         public void MpElgrFileWithReadingsOpensTheGraphScreen()
         {
             string file = Save("SaveFilePexo41", Device(6));
-            Do("tap btnOpenfile");
-            Do("pick listFiles " + Path.GetFileName(file));
+            Open(file);
             Assert.Contains("== GraphActivity \"Graph\"", Screen);
             Assert.Contains("plotView PlotView chart \"2C\\Temp LCD G21701234\": Channel 1 (6 points)", Screen);
             Do("tap nav_summary");
@@ -231,11 +235,9 @@ namespace Zalrorex.Tests
             string text = System.Text.Encoding.ASCII.GetString(Convert.FromBase64String(File.ReadAllText(first)));
             text = text.Replace("Unit=Celsius", "Unit=Fahrenheit").Replace("Device name=pexo11n", "Device name=PEXO33N").Replace("2026/03/02 08:", "2026/02/03 18:");
             File.WriteAllText(Path.Combine(Path.GetDirectoryName(first), "second.Mp_Elgr"), Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes(text)));
-            Do("tap btnOpenfile");
-            Do("pick listFiles " + Path.GetFileName(first));
+            Open(first);
             Do("tap nav_back");
-            Do("tap btnOpenfile");
-            Do("pick listFiles second.Mp_Elgr");
+            Open("second.Mp_Elgr");
             Assert.Contains("plotView PlotView chart \"Maxilog G21701234\"", Screen);
             Do("tap nav_viewData");
             Assert.Equal(new[] { "Pos | Time | Ambient Temp (°F)", $"1 | {new DateTime(2026, 2, 3, 18, 0, 0)} | 21.5" }, Rows().Take(2));
