@@ -422,7 +422,7 @@ namespace Zalrorex
             //Check device type:
             dev.deviceType = Encoding.ASCII.GetString(respond, 0, 7);
 
-            if (dev.deviceType == "")
+            if (dev.deviceType.Trim('\0') == "")
                 return false;
             // These four models use 7833 as the record capacity; every other model uses 7788.
             if (dev.deviceType == "27LN2RF" || dev.deviceType == "27RTDRF" || dev.deviceType == "27RTD8K" || dev.deviceType == "27LN28K")
@@ -504,7 +504,7 @@ namespace Zalrorex
             //Check device type:
             dev.deviceType = Encoding.ASCII.GetString(respond, 0, 7);
 
-            if (dev.deviceType == "")
+            if (dev.deviceType.Trim('\0') == "")
                 return false;
             if (dev.deviceType == "27LN2RF" || dev.deviceType == "27RTDRF" || dev.deviceType == "27RTD8K" || dev.deviceType == "27LN28K")
                 dev.maxDataDevice = 7833;
@@ -1056,7 +1056,7 @@ namespace Zalrorex
                 // number gives the hundreds of days, and the last byte written as hex gives the
                 // remaining days.
                 bintime_temp1 = bintime_temp1_cahr[1] + bintime_temp1_cahr[0].ToString();
-                bintime_temp_25 = Convert.ToString(mFunction.Bcd2Number(respond128[77]), 16);
+                bintime_temp_25 = Convert.ToString(respond128[77], 16);
                 // A days byte that gives no decimal digits when written as hex makes the parse
                 // throw. That case is read as 0 days.
                 try
@@ -1112,7 +1112,7 @@ namespace Zalrorex
                 time_run_hour = Convert.ToInt32(bintime_temp, 2);
 
                 bintime_temp1 = bintime_temp1_cahr[1] + bintime_temp1_cahr[0].ToString();
-                bintime_temp_25 = Convert.ToString(mFunction.Bcd2Number(respond128[85]), 16);
+                bintime_temp_25 = Convert.ToString(respond128[85], 16);
                 day_time = Convert.ToInt32(bintime_temp1, 2) * 100 + Convert.ToInt32(bintime_temp_25, 10);
                 dev.lowAlarmNtc = new TimeSpan(day_time, time_run_hour, mFunction.Bcd2Number(respond128[83]), mFunction.Bcd2Number(respond128[82]));
             }
@@ -1172,7 +1172,7 @@ namespace Zalrorex
                     time_run_hour = Convert.ToInt32(bintime_temp, 2);
 
                     bintime_temp1 = bintime_temp1_cahr[1] + bintime_temp1_cahr[0].ToString();
-                    bintime_temp_25 = Convert.ToString(mFunction.Bcd2Number(respond128[103]), 16);
+                    bintime_temp_25 = Convert.ToString(respond128[103], 16);
                     try
                     {
                         day_time = Convert.ToInt32(bintime_temp1, 2) * 100 + Convert.ToInt32(bintime_temp_25, 10);
@@ -1196,7 +1196,7 @@ namespace Zalrorex
                     time_run_hour = Convert.ToInt32(bintime_temp, 2);
 
                     bintime_temp1 = bintime_temp1_cahr[1] + bintime_temp1_cahr[0].ToString();
-                    bintime_temp_25 = Convert.ToString(mFunction.Bcd2Number(respond128[107]), 16);
+                    bintime_temp_25 = Convert.ToString(respond128[107], 16);
                     try
                     {
                         day_time = Convert.ToInt32(bintime_temp1, 2) * 100 + Convert.ToInt32(bintime_temp_25, 10);
@@ -1350,8 +1350,8 @@ namespace Zalrorex
             else
                 dev.timeRun = new TimeSpan(0, 0, 0);
 
-            if (respond[15] < 60)
-                dev.tttAlarmNtc = new TimeSpan((int)mFunction.getData(respond[21], respond[20]), respond[19], respond[17], respond[15]);
+            if (respond[17] < 60)
+                dev.tttAlarmNtc = new TimeSpan((int)mFunction.getData(respond[21], respond[20]), respond[19], respond[18], respond[17]);
             else dev.tttAlarmNtc = new TimeSpan(0, 0, 0);
 
             if (respond[22] < 60)

@@ -330,20 +330,16 @@ namespace Zalrorex
             // Android date pickers use zero-based months, so the month is passed minus one.
             DatePickerDialog datePickerDialog = new DatePickerDialog(this, DatepickerDialogSet,
                 dtnow.Year, dtnow.Month - 1, dtnow.Day);
-            datePickerDialog.DatePicker.MinDate = dtnow.Millisecond;
+            datePickerDialog.DatePicker.MinDate = DateTimeOffset.Now.ToUnixTimeMilliseconds();
             datePickerDialog.Show();
         }
 
         /// <summary>
-        /// Moves datetimePicker onto the picked date one part at a time, which keeps the time of
-        /// day already set. The date is shifted first, then the month, then the year, each by its
-        /// difference.
+        /// Moves datetimePicker onto the picked date, which keeps the time of day already set.
         /// </summary>
         private void DatepickerDialogSet(object sender, DatePickerDialog.DateSetEventArgs e)
         {
-            datetimePicker = datetimePicker.AddDays(e.Date.Day - datetimePicker.Day)
-                .AddMonths(e.Date.Month - datetimePicker.Month)
-                .AddYears(e.Date.Year - datetimePicker.Year);
+            datetimePicker = e.Date.Date.Add(datetimePicker.TimeOfDay);
             tvDate.Text = datetimePicker.ToShortDateString();
         }
         /// <summary>
@@ -497,6 +493,7 @@ namespace Zalrorex
 
                     tvTime.Text = dev.startAt.ToString("HH:mm");
                     tvDate.Text = dev.startAt.ToShortDateString();
+                    datetimePicker = dev.startAt;
                 }
                 else
                 {
@@ -864,11 +861,15 @@ namespace Zalrorex
                             else
                             {
                                 ShowErrorSeting2("Cannot check device", "stop");
+                                pd.Dismiss();
+                                return;
                             }
                         }
                         else
                         {
                             ShowErrorSeting2("Cannot connect to logger", "stop");
+                            pd.Dismiss();
+                            return;
                         }
                     }
                     catch (Exception)
@@ -994,12 +995,16 @@ namespace Zalrorex
                             else
                             {
                                 ShowErrorSeting2("Cannot check device", "write");
+                                pd.Dismiss();
+                                return;
                             }
                         }
                         else
                         {
 
                             ShowErrorSeting2("Cannot connect to logger", "write");
+                            pd.Dismiss();
+                            return;
                         }
                     }
                     catch (Exception)
@@ -1032,7 +1037,7 @@ namespace Zalrorex
                                 {
                                     Thread.Sleep(50);
                                     bool st27 = WritesettingPx27();
-                                    st27 = WriteTimezonePx27();
+                                    st27 &= WriteTimezonePx27();
                                     RunOnUiThread(() =>
                                     {
                                         if (st27 == true)
@@ -1129,6 +1134,11 @@ namespace Zalrorex
                                             btnWrite.Visibility = ViewStates.Gone;
                                             btnStop.Visibility = ViewStates.Gone;
                                             pd.Dismiss();
+                                        }
+                                        else
+                                        {
+                                            tvStatus.Text = "Write setting fail! Please try again!\n";
+                                            Toast.MakeText(this, tvStatus.Text, ToastLength.Long).Show();
                                         }
 
                                     });
@@ -2662,7 +2672,7 @@ namespace Zalrorex
 
                     buffers[0] = 0x01;
                     buffers[1] = 0xC9;
-                    buffers[2] = (byte)(highRTD % 2560);
+                    buffers[2] = (byte)(highRTD % 256);
                     buffers[3] = (byte)(highRTD / 256);
                     buffers[4] = (byte)(lowRTD % 256);
                     buffers[5] = (byte)(lowRTD / 256);
@@ -3146,7 +3156,7 @@ namespace Zalrorex
                     {
                         Thread.Sleep(50);
                         bool st27 = WritesettingPx27();
-                        st27 = WriteTimezonePx27();
+                        st27 &= WriteTimezonePx27();
                         RunOnUiThread(() =>
                         {
                             if (st27 == true)
@@ -3236,6 +3246,11 @@ namespace Zalrorex
                                 btnWrite.Visibility = ViewStates.Gone;
                                 btnStop.Visibility = ViewStates.Gone;
                                 pd.Dismiss();
+                            }
+                            else
+                            {
+                                tvStatus.Text = "Write setting fail! Please try again!\n";
+                                Toast.MakeText(this, tvStatus.Text, ToastLength.Long).Show();
                             }
                            
                         });

@@ -19,7 +19,7 @@ namespace Zalrorex.Tests
 
         static NfcLogger Logger(string file, string edits = "")
         {
-            var items = edits.Split(';', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+            var items = Dates(edits).Split(';', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
             var l = NfcLogger.Parse(File.ReadAllLines(Path.Combine(Loggers, file)).Concat(items.Where(e => !e.Contains('@'))));
             foreach (var e in items.Where(e => e.Contains('@')))
             {
@@ -39,8 +39,16 @@ namespace Zalrorex.Tests
 
         void Run(string script)
         {
+            foreach (var c in script.Split(';', StringSplitOptions.RemoveEmptyEntries)) Do(Dates(c));
+        }
+
+        /// <summary>{date} is a week from today, {dmy} its day, month and year in hex; {year} is next year, {yy} in hex.</summary>
+        static string Dates(string s)
+        {
             var day = DateTime.Today.AddDays(7);
-            foreach (var c in script.Split(';', StringSplitOptions.RemoveEmptyEntries)) Do(c.Replace("{date}", day.ToString("yyyy-MM-dd")));
+            int year = DateTime.Today.Year + 1;
+            return s.Replace("{date}", day.ToString("yyyy-MM-dd")).Replace("{dmy}", $"{day.Day:X2}{day.Month:X2}{day.Year - 2000:X2}")
+                .Replace("{year}", year.ToString()).Replace("{yy}", $"{year - 2000:X2}");
         }
 
         /// <summary>Waits for work the app does on its own threads, until the screen shows the text.</summary>
@@ -78,8 +86,7 @@ namespace Zalrorex.Tests
         static void Frames(NfcLogger logger, string heads, string bytes = "")
         {
             Assert.Equal(heads, string.Join(" ", logger.Received.Select(f => Convert.ToHexString(f, 0, 2))));
-            var day = DateTime.Today.AddDays(7);
-            foreach (var e in bytes.Replace("{dmy}", $"{day.Day:X2}{day.Month:X2}{day.Year - 2000:X2}").Split(';', StringSplitOptions.RemoveEmptyEntries))
+            foreach (var e in Dates(bytes).Split(';', StringSplitOptions.RemoveEmptyEntries))
             {
                 var frame = logger.Received.Single(f => Convert.ToHexString(f, 0, 2) == e[..4]);
                 int at = int.Parse(e[5..e.IndexOf('=')]);
@@ -161,14 +168,17 @@ namespace Zalrorex.Tests
             "00A0 01C8 00FC", "01C8@2=AC015000EC0F0100200100001000;01C8@22=\"GMT Standard Time\";01C8@40=\"Vaccine fridge 3\"")]
         [InlineData(P27, "type txtDes Autoclave 4;type txtDelayMin 30;type txtRh1 121;tap rdbContinuous;tap rdbNoStopKey",
             "01E7 01E8", "01E7@2=0000B80BDC05BA045802;01E7@34=00001E03;01E7@38=\"Autoclave 4\";01E7@58=1E000000043A;01E8@2=\"W. Europe Standard Time\"")]
-        public void WriteSendsTheTypedSettings(string file, string script, string heads, string bytes)
+        [InlineData(P48, "", "00A0 01C8 00C9 00FC", "00C9@46=AE001E0E{dmy}", "00D2@41=001E0E{dmy}")]
+        [InlineData(P48, "tap tvDate;pick date {year}-03-31", "00A0 01C8 00C9 00FC", "00C9@46=AE001E0E1F03{yy}", "00D2@41=001E0E0202{yy}")]
+        [InlineData(P27, "tap rdbNoStopKey", "01E7 01E8", "", "reply 01 E7: 00", "Write setting fail!")]
+        public void WriteSendsTheTypedSettings(string file, string script, string heads, string bytes, string edits = "", string status = "Write done!\"")
         {
-            var logger = Read("btnStatusMonitoring", Logger(file));
+            var logger = Read("btnStatusMonitoring", Logger(file, edits));
             Run(script);
             Do("tap btnWrireSetting");
             Assert.Contains("[dialog] To write Setting", Screen);
             Hold(logger);
-            Until("txtStatus TextView \"Write done!\"");
+            Until("txtStatus TextView \"" + status);
             Frames(logger, heads, bytes);
         }
 
@@ -214,6 +224,7 @@ namespace Zalrorex.Tests
             }
         }
 
+        /// <summary>A write or stop held to another logger asks for a read; held to one that doesn't answer, it sends nothing.</summary>
         [Fact]
         public void WriteOrStopOnAnotherLoggerAsksForARead()
         {
@@ -229,6 +240,17 @@ namespace Zalrorex.Tests
             Until("[dialog] Error | Logger has changed, Please Read setting first");
             Frames(other, "");
             Frames(third, "");
+            Do("tap OK");
+            Do("tap btnWrireSetting");
+            var silent = Hold(Logger(P48, "reply 01 02: 00"));
+            Until("[dialog] Error | Cannot check device");
+            Do("tap OK");
+            Do("tap tranferingModal_btnCancel");
+            Do("tap btnStop");
+            Hold(silent);
+            Until("[dialog] Error | Cannot check device");
+            Do("wait 2000");
+            Frames(silent, "");
         }
 
         [Theory]
@@ -263,14 +285,18 @@ namespace Zalrorex.Tests
             Assert.DoesNotContain($"- {count + 1} |", Screen);
         }
 
-        /// <summary>A stop on the first of a month keeps its day (GetSetting2, ReadSettingPx55).</summary>
+        /// <summary>A stop on the first of a month keeps its day (GetSetting2, ReadSettingPx55); alarm times come from
+        /// their own bytes, days in BCD (ReadSettingPexo27, ReadSettingPx55).</summary>
         [Theory]
-        [InlineData(P48, "00D1@0=00000801011B00000D01011B", "2027-01-01 13:00:00")]
-        [InlineData(P55, "00AB02@62=000017010127000522010127", "2027-01-01 22:05:00")]
-        public void StopTimeOnTheFirstOfAMonth(string file, string edits, string stop)
+        [InlineData(P48, "00D1@0=00000801011B00000D01011B", "stopTime", "01/01/2027 13:00:00")]
+        [InlineData(P55, "00AB02@62=000017010127000522010127", "stopTime", "01/01/2027 22:05:00")]
+        [InlineData(P27, "00D5@81=141E020100", "tttAlarmNtc", "1.02:30:20")]
+        [InlineData(P55, "00AB02@74=00000025", "tttAlarmNtc", "25.00:00:00")]
+        [InlineData(P55, "00AB02@82=00000010", "lowAlarmNtc", "10.00:00:00")]
+        public void TimesFromTheSettingsBytes(string file, string edits, string field, string value)
         {
             Read("btnReadData", Logger(file, edits));
-            Assert.Equal(DateTime.Parse(stop), Saved().stopTime);
+            Assert.Equal(value, typeof(USBDevice).GetProperty(field).GetValue(Saved()).ToString());
         }
 
         [Theory]
