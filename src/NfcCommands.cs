@@ -207,7 +207,7 @@ namespace Zalrorex
                 command = new byte[2];
                 command[0] = 0x30;
                 command[1] = blockNr;
-                mfu.Transceive(command);
+                answer = mfu.Transceive(command);
             }
             catch (Java.IO.IOException)
             {
@@ -267,7 +267,7 @@ namespace Zalrorex
         /// </summary>
         public byte[] readEEPROM(int absStart, int absEnd)
         {
-            Connect();
+            ConnectMU();
             var eeprom = new byte[0];
             var tmp = new byte[0];
             if (absStart > 0xFF)
@@ -275,31 +275,37 @@ namespace Zalrorex
             if (absEnd > 0xFF)
                 absEnd = 0xFF;
             int ptr;
-            // Steps in windows of 4 pages. For example, with start 0 and end 10, the loop reads
-            // pages 0–3 and 4–7 and stops at ptr = 8.
-            for (ptr = absStart; ptr <= (absEnd - 3); ptr += 4)
+            try
             {
-                tmp = mfu.ReadPages(ptr);
-                answer = concat(answer, tmp);
+                // Steps in windows of 4 pages. For example, with start 0 and end 10, the loop reads
+                // pages 0–3 and 4–7 and stops at ptr = 8.
+                for (ptr = absStart; ptr <= (absEnd - 3); ptr += 4)
+                {
+                    tmp = mfu.ReadPages(ptr);
+                    eeprom = concat(eeprom, tmp);
+                }
+                // Any tail shorter than 4 pages is fetched by reading the last 4-page window, which
+                // ends at absEnd, and then copying from the offset that matches ptr.
+                if (ptr <= absEnd)
+                {
+                    tmp = mfu.ReadPages(absEnd - 3);
+                    byte[] dangtru = new byte[16 - ((ptr - (absEnd - 3)) * 4)];
+                    Array.Copy(tmp, (ptr - (absEnd - 3)) * 4, dangtru, 0, 16 - ((ptr - (absEnd - 3)) * 4));
+                    eeprom = concat(eeprom, dangtru);
+                }
             }
-            // Any tail shorter than 4 pages is fetched by reading the last 4-page window, which
-            // ends at absEnd, and then copying from the offset that matches ptr.
-            if (ptr < absEnd)
+            finally
             {
-                tmp = mfu.ReadPages(absEnd - 3);
-                byte[] dangtru = new byte[64];
-                Array.Copy(tmp, (ptr - (absEnd - 3)) * 4, dangtru, 0, 16 - ((ptr - (absEnd - 3)) * 4));
-                answer = concat(answer, dangtru);
+                CloseMU();
             }
-            Close();
-            return answer;
+            return eeprom;
         }
         public void writeSRAM(byte[] data, NfcCommands.R_W_Methods method)
         {
             int totalPackets = (int)Math.Ceiling((double)(data.Length) / 64);
             for (int i = 0; i < totalPackets; i++)
             {
-                writeSRAMBlock(data);
+                writeSRAMBlock(data.Take(64).ToArray());
                 if (method == R_W_Methods.Polling_Mode)
                     waitforI2Cread(100);
                 else
@@ -314,9 +320,8 @@ namespace Zalrorex
                     }
                 }
                 if (data.Length > 64)
-                    Array.Copy(data, 64, data, 64, data.Length);
+                    data = data.Skip(64).ToArray();
             }
-            throw new Android.Nfc.FormatException();
         }
         /// <summary>
         /// Send errors are swallowed here. Every command below then goes on to read SRAM whatever
@@ -1427,16 +1432,16 @@ namespace Zalrorex
                 command[1] = 0x00;
                 command[2] = 0x00;
                 command[3] = 0x00;
-                mfu.Timeout = sector_select_timout;
+                nfca.Timeout = sector_select_timout;
                 try
                 {
-                    answer = mfu.Transceive(command);
+                    answer = nfca.Transceive(command);
                 }
                 catch (Java.IO.IOException err)
                 {
                     err.PrintStackTrace();
                 }
-                mfu.Timeout = timeout;
+                nfca.Timeout = timeout;
                 current_sec = sector;
             }
             catch (Java.IO.IOException)
