@@ -61,7 +61,7 @@ namespace Zalrorex
             // The list is rebuilt every time OnCreate runs, so any entries from an earlier run are
             // replaced.
             MyTimeZone.ListTimeZone = new List<MyTimeZone>();
-            using (XmlReader reader = XmlReader.Create(Assets.Open("windowsZones.xml")))
+            using (XmlReader reader = XmlReader.Create(Assets.Open("windowsZones.xml"), new XmlReaderSettings { CloseInput = true }))
             {
                 while (reader.Read())
                 {
@@ -123,13 +123,10 @@ namespace Zalrorex
                 RequestPermissions(arrayPermission,  1);
             }
 
-            // The rationale check is for fine location, but the request that follows asks for
-            // storage permissions.
-            if (ActivityCompat.ShouldShowRequestPermissionRationale(this, Android.Manifest.Permission.AccessFineLocation))
+            if (ActivityCompat.ShouldShowRequestPermissionRationale(this, Android.Manifest.Permission.WriteExternalStorage))
             {
                 requiredPermissions = new string[]{ Android.Manifest.Permission.WriteExternalStorage, Android.Manifest.Permission.ReadExternalStorage};
-                // view is never assigned in this class, so Snackbar.Make gets null here.
-                Snackbar.Make(view, Resource.String.permission_read_storage_rationale, Snackbar.LengthIndefinite)
+                Snackbar.Make(FindViewById(Resource.Id.btnExit), Resource.String.permission_read_storage_rationale, Snackbar.LengthIndefinite)
                          .SetAction("OK", new Action<View>(delegate (View obj) {
                                 ActivityCompat.RequestPermissions(this, requiredPermissions, 1);
                           })).Show();
