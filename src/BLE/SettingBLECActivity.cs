@@ -981,6 +981,7 @@ namespace Zalrorex.BLE
 
                     tvTime.Text = dev.startAt.ToString("HH:mm");
                     tvDate.Text = dev.startAt.ToShortDateString();
+                    datetimePicker = dev.startAt;
                 }
                 else
                 {
@@ -1291,8 +1292,8 @@ namespace Zalrorex.BLE
             {
                 bufW[46] = 0xad;
             }
-            // datetimePicker keeps its default value until auto-start has been chosen, so an
-            // unused start time can be sent as year 1 minus 2000, cast to a byte.
+            // datetimePicker keeps its default value until auto-start has been chosen or read, so
+            // an unused start time can be sent as year 1 minus 2000, cast to a byte.
             bufW[47] = (byte)datetimePicker.Second;
             bufW[48] = (byte)datetimePicker.Minute;
             bufW[49] = (byte)datetimePicker.Hour;
@@ -1392,7 +1393,7 @@ namespace Zalrorex.BLE
             }
 
             //delay showTime(minute); quarantine time
-            bufW[8] = byte.Parse(spnDelay.SelectedItem.ToString());
+            bufW[8] = lnloDelay27.Visibility == ViewStates.Visible ? (byte)(int.Parse(txtDelayDay.Text) * 1440 + int.Parse(txtDelayHour.Text) * 60 + int.Parse(txtDelayMin.Text)) : byte.Parse(spnDelay.SelectedItem.ToString());
 
             bufW[9] = byte.Parse(txtQuarantine.Text, enuCulture);
             // The duration in days is split in decimal, not binary: 365 days gives byte 11 = 3 and
@@ -1611,8 +1612,8 @@ namespace Zalrorex.BLE
                     txtDelayHour.RequestFocus();
                     return;
                 }
-                // Non-numeric delay fields are reset to zero instead of blocking the write. These
-                // fields are not copied into any frame written from here.
+                // Non-numeric delay fields are reset to zero instead of blocking the write. The
+                // first settings frame carries them as total minutes in byte 8.
                 try
                 {
                     var d = int.Parse(txtDelayDay.Text);
@@ -1796,12 +1797,11 @@ namespace Zalrorex.BLE
             Window.SetSoftInputMode(SoftInput.StateAlwaysHidden);
             string v = null;
             dev = USBDevice.GetInstance();
-            // deviceStt comes from the last status read. The "run" test is case-sensitive, so
-            // "Measurem" is only matched through the stop/run check in FillData, not by the
-            // lowercase "measurem" here.
+            // deviceStt comes from the last status read. The tests are case-sensitive; a
+            // 27-series logger reports "Measurem" while recording.
             if ((dev.deviceStt).Contains("stop"))
                 v = "Logger has data!\nDo you want to continue?";
-            else if (dev.deviceStt.Contains("run") || dev.deviceStt.Contains("measurem"))
+            else if (dev.deviceStt.Contains("run") || dev.deviceStt.Contains("Measurem"))
                 v = "Logger is recording!\nDo you want to stop?";
             else
                 v = null;

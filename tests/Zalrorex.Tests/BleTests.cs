@@ -148,6 +148,37 @@ namespace Zalrorex.Tests
         }
 
         [Fact]
+        public void WriteToA27SeriesLoggerThatIsMeasuringAsksFirstAndSendsTheTypedDelay()
+        {
+            var logger = Connect(Variant("PEXO-48 3CtempRH", "12:34:56", "model: 27RTDRF", "status: Measurem"));
+            Do("tap btnSetting");
+            Do("type txtDelayHour 2");
+            Do("type txtDelayMin 30");
+            Do("type txtHighProbe 100");
+            Do("type txtLowProbe 50");
+            Do("tap btnWrite");
+            Shows("[dialog] Warning! | Logger is recording!");
+            Assert.Empty(logger.Received);
+            Do("tap Yes");
+            Frames(logger, "01A0 01C8 01C9 01FC", "01C8@8=96"); // 2 h 30 min
+        }
+
+        [Fact]
+        public void WriteWithoutRepickingSendsTheAutoStartTimeRead()
+        {
+            // Settings 3 with auto start (AE) at 2049-01-02 03:04:00: seconds, minutes, hours, day, month, year - 2000.
+            var p48 = BleLogger.Load(Path.Combine(Loggers, P48));
+            byte[] reply = p48.Replies["01D2"].ToArray();
+            new byte[] { 0xAE, 0x00, 0x04, 0x03, 0x02, 0x01, 0x31 }.CopyTo(reply, 40);
+            var logger = Connect(Variant("PEXO-48 3CtempRH", "12:34:56", $"reply 01 D2: {BleLogger.Hex(reply)}"));
+            Do("tap btnSetting");
+            Shows("rdbAutoStartY RadioButton \"Auto start\" [x]", $"TvDate EditText \"{new DateTime(2049, 1, 2).ToShortDateString()}\"", "TvTime EditText \"03:04\"");
+            Do("tap btnWrite");
+            Do("tap Yes");
+            Frames(logger, "01A0 01C8 01C9 01FC", "01C9@46=AE000403020131");
+        }
+
+        [Fact]
         public void StopAfterConfirmStopsTheLogger()
         {
             var logger = Connect();
