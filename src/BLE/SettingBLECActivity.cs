@@ -333,13 +333,6 @@ namespace Zalrorex.BLE
             cmdName = "";
             if (status == GattStatus.Success)
             {
-                RunOnUiThread(() =>
-                {
-                    // This toast shows the status kept from the previous read, because deviceStt
-                    // is only updated a few lines further down.
-                    Toast.MakeText(this, "Logger: " + dev.deviceStt, ToastLength.Short).Show();
-                });
-
                 // A reply shorter than 10 bytes cannot hold byte 0, 8 status bytes and a trailer.
                 // The chain stops here and the error dialog's OK button closes the progress
                 // dialog.
@@ -349,6 +342,10 @@ namespace Zalrorex.BLE
                     return;
                 }
                 dev.deviceStt = mFunction.ArrayToStr(ref data, 1, 8);
+                RunOnUiThread(() =>
+                {
+                    Toast.MakeText(this, "Logger: " + dev.deviceStt, ToastLength.Short).Show();
+                });
                 Thread.Sleep(10);
                 ReadSetting1();
             }
@@ -399,8 +396,8 @@ namespace Zalrorex.BLE
             cmdName = "";
             if (status == GattStatus.Success)
             {
-                // FillData runs only when the third reply is long enough. Otherwise the progress
-                // dialog is never dismissed on this path.
+                // FillData runs only when the third reply is long enough. Otherwise the error
+                // dialog's OK button closes the progress dialog.
                 if (dataSetting.Length > 45)
                 {
                     mFunction.GetSetting3(dataSetting.Skip(1).ToArray(), dev);
@@ -414,6 +411,8 @@ namespace Zalrorex.BLE
                             currentDialog.Dismiss();
                     });
                 }
+                else
+                    ShowErrorSeting3("Read setting 3 fail!  " + Encoding.ASCII.GetString(dataSetting));
             }
         }
         /// <summary>
