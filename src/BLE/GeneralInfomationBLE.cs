@@ -485,6 +485,9 @@ namespace Zalrorex.BLE
         protected override void OnPause()
         {
             base.OnPause();
+            // OnResume creates new handlers, so the old ones stop listening here.
+            readingHandler.Dispose();
+            writingHandler.Dispose();
         }
         public void setNfcForeground()
         {

@@ -95,6 +95,15 @@ namespace Zalrorex.BLE
             InitializeBLE();
         }
 
+        protected override void OnPause()
+        {
+            base.OnPause();
+            // OnResume creates new handlers and starts the flow again, so the old ones stop
+            // listening here.
+            this.writingHandler.Dispose();
+            this.readingHandler.Dispose();
+        }
+
 
         private void InitializeBLE()
         {
@@ -381,6 +390,7 @@ namespace Zalrorex.BLE
                 // setting 3, which checks the status again.
                 if (dataSetting.Length == 12)
                 {
+                    readCount = 0;
                     ReadData(0);
                 }
                 else

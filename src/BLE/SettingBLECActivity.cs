@@ -196,8 +196,8 @@ namespace Zalrorex.BLE
         public override void OnBackPressed()
         {
             base.OnBackPressed();
-            // The handlers are created in OnResume. Disposing them here ties their lifetime to
-            // leaving through Back; other ways of leaving the screen do not dispose them.
+            // The handlers are created in OnResume. OnPause disposes them as well, whichever way
+            // the screen is left.
             readingHandler.Dispose();
             writingHandler.Dispose();
             // Clears the pending name so a late acknowledgement after leaving does not start a
@@ -1532,6 +1532,9 @@ namespace Zalrorex.BLE
         protected override void OnPause()
         {
             base.OnPause();
+            // OnResume creates new handlers, so the old ones stop listening here.
+            readingHandler.Dispose();
+            writingHandler.Dispose();
         }
         /// <summary>
         /// Checks the form first, then asks for confirmation if the logger holds data or is
