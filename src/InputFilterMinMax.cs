@@ -7,7 +7,8 @@ namespace Zalrorex
 {
     /// <summary>
     /// Input filter that accepts an edit only when the full field text parses as an integer inside
-    /// the range; otherwise the typed text is dropped.
+    /// the range, or below a positive range that more digits can reach; otherwise the typed text
+    /// is dropped.
     /// </summary>
     public class InputFilterMinMax : Java.Lang.Object, IInputFilter
     {
@@ -31,19 +32,24 @@ namespace Zalrorex
         {
             try
             {
-                // The candidate is the old text with the new text appended, so an insert in the
-                // middle is judged as if typed at the end.
-                string input = dest.ToString()+source.ToString();
+                // The candidate is the old text with dstart..dend replaced by the new text.
+                string input = dest.ToString().Substring(0, dstart) + source.ToString().Substring(start, end - start) + dest.ToString().Substring(dend);
                 if(input != "")
                 {
                     try
                     {
                         // Any text that does not parse, such as "-" or "1.5", makes the catch
-                        // return null, and the edit is kept.
+                        // return null, and the edit is kept; a number too large for an int is
+                        // dropped.
                         Int32 input_ = Int32.Parse(input);
                         if (IsInRange(min, max, input_))
                             return null;
+                        // A number below a positive range may still grow into it, as "1" does on
+                        // the way to "15" in 10..20.
+                        for (long low = input_, high = input_; input_ >= 0 && low <= System.Math.Max(min, max); low *= 10, high = high * 10 + 9)
+                            if (high >= System.Math.Min(min, max)) return null;
                     }
+                    catch (System.OverflowException) { }
                     catch (System.Exception) { return null; }
                 }
             }
