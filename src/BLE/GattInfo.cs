@@ -175,13 +175,12 @@ namespace Zalrorex.BLE
         }
 
         /// <summary>
-        /// Looks up the upper-cased 4-character short form, e.g.
-        /// f000aa01-0451-4000-b000-000000000000 gives "AA01". A key absent from the map throws
-        /// KeyNotFoundException.
+        /// Looks up the full lower-case text, the form the constructor stores its keys in. A key
+        /// absent from the map throws KeyNotFoundException.
         /// </summary>
         public static string uuidToName(UUID uuid)
         {
-            return uuidToName(toShortUuidStr(uuid).ToUpper());
+            return uuidToName(uuid.ToString());
         }
 
         /// <summary>
