@@ -740,6 +740,8 @@ namespace Zalrorex
 
             var deviceName = item.mBtDevice.Name;
 
+            // A recycled row may still show an earlier device's icon.
+            viewHolder.Icon.SetImageResource(0);
             if (deviceName != null && deviceName.Length > 0)
             {
                 viewHolder.DeviceName.Text = deviceName;

@@ -61,7 +61,7 @@ namespace Zalrorex
 			// The list is rebuilt on every OnCreate, so reopening this activity does not add
 			// duplicates.
 			MyTimeZone.ListTimeZone = new List<MyTimeZone>();
-			using (XmlReader rd = XmlReader.Create(Assets.Open("windowsZones.xml")))
+			using (XmlReader rd = XmlReader.Create(Assets.Open("windowsZones.xml"), new XmlReaderSettings { CloseInput = true }))
 			{
 				while (rd.Read())
 				{
@@ -164,9 +164,9 @@ namespace Zalrorex
 				RequestPermissions(permissions, 1);
 			}
 
-			// The rationale check is made for fine location, but the Snackbar and the else branch
-			// both request the storage permissions.
-			if (Android.Support.V4.App.ActivityCompat.ShouldShowRequestPermissionRationale(this, Manifest.Permission.AccessFineLocation))
+			// The rationale check, the Snackbar and the else branch are all for the storage
+			// permissions.
+			if (Android.Support.V4.App.ActivityCompat.ShouldShowRequestPermissionRationale(this, Manifest.Permission.WriteExternalStorage))
 			{
 				string[] requiredPermissions = { Manifest.Permission.WriteExternalStorage, Manifest.Permission.ReadExternalStorage };
 				Android.Support.Design.Widget.Snackbar.Make(view, Resource.String.permissionrationale, Snackbar.LengthIndefinite).SetAction("OK", obj => { ActivityCompat.RequestPermissions(this, requiredPermissions, 1); }).Show();

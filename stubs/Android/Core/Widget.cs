@@ -205,7 +205,7 @@ namespace Android.Widget
         public ImageView(Context context) : base(context) { }
         public ImageView(Context context, IAttributeSet attrs) : base(context, attrs) { }
         string image = "";
-        public void SetImageResource(int resId) => image = "@drawable/" + Phone.ResourceName("Drawable", resId);
+        public void SetImageResource(int resId) => image = resId == 0 ? "" : "@drawable/" + Phone.ResourceName("Drawable", resId);
         public override string Describe() => image;
     }
 
