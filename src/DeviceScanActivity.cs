@@ -488,9 +488,11 @@ namespace Zalrorex
             }
             if (enable)
             {
-                // Stops scanning after a pre-defined scan period.
+                // Stops scanning after a pre-defined scan period; an earlier scan's pending stop is
+                // dropped first.
                 if (mBluetoothAdapter.IsEnabled)
                 {
+                    mHandler.RemoveCallbacksAndMessages(null);
                     mHandler.PostDelayed(() =>
                     {
                         mScanning = false;

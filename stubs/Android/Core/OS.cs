@@ -48,7 +48,10 @@ namespace Android.OS
 
     public class Handler : Java.Lang.Object
     {
-        public bool PostDelayed(Action action, long delayMillis) { Phone.PostDelayed(action, delayMillis); return true; }
+        int generation;
+        public bool PostDelayed(Action action, long delayMillis) { int g = generation; Phone.PostDelayed(() => { if (g == generation) action(); }, delayMillis); return true; }
+        /// <summary>Only null (every pending action) is used: the pending actions then do nothing when their time comes.</summary>
+        public void RemoveCallbacksAndMessages(Java.Lang.Object token) => generation++;
     }
 
     /// <summary>Runs DoInBackground on a worker thread, then OnPostExecute on the UI thread.</summary>
