@@ -196,8 +196,8 @@ namespace Zalrorex.BLE
         public override void OnBackPressed()
         {
             base.OnBackPressed();
-            // The handlers are created in OnResume. OnPause disposes them as well, whichever way
-            // the screen is left.
+            // The handlers are created in OnResume. Disposing them here ties their lifetime to
+            // leaving through Back; other ways of leaving the screen do not dispose them.
             readingHandler.Dispose();
             writingHandler.Dispose();
             // Clears the pending name so a late acknowledgement after leaving does not start a
@@ -1519,6 +1519,10 @@ namespace Zalrorex.BLE
             bleCmd = new BleCommand();
             connectionHandler = Zalrorex.BLE.Control.BluetoothClient.Instance.ConnectionHandler;
 
+            // The handlers of an earlier resume stop listening before new ones are made. They are
+            // kept while the screen is paused, so a write chain goes on to its end.
+            readingHandler?.Dispose();
+            writingHandler?.Dispose();
             readingHandler = new DeviceReadingHandler(connectionHandler.GattValue, Zalrorex.BLE.Control.GattClientObserver.Instance);
             writingHandler = new DeviceWritingHandler(connectionHandler.GattValue, Zalrorex.BLE.Control.GattClientObserver.Instance);
             // This subscription is the only link between a write and its reply read. Without it no
@@ -1532,9 +1536,6 @@ namespace Zalrorex.BLE
         protected override void OnPause()
         {
             base.OnPause();
-            // OnResume creates new handlers, so the old ones stop listening here.
-            readingHandler.Dispose();
-            writingHandler.Dispose();
         }
         /// <summary>
         /// Checks the form first, then asks for confirmation if the logger holds data or is
