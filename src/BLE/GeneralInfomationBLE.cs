@@ -442,6 +442,10 @@ namespace Zalrorex.BLE
         {
             base.OnResume();
             connectionHandler = BluetoothClient.Instance.ConnectionHandler;
+            // The handlers of an earlier resume stop listening before new ones are made. They are
+            // kept while the screen is paused, so a read under way ends and closes its dialog.
+            readingHandler?.Dispose();
+            writingHandler?.Dispose();
             readingHandler = new DeviceReadingHandler(connectionHandler.GattValue, GattClientObserver.Instance);
             writingHandler = new DeviceWritingHandler(connectionHandler.GattValue, GattClientObserver.Instance);
             writingHandler.ReceivedWriteResponce += WritingHandler_ReceivedWriteResponce1;
@@ -485,9 +489,6 @@ namespace Zalrorex.BLE
         protected override void OnPause()
         {
             base.OnPause();
-            // OnResume creates new handlers, so the old ones stop listening here.
-            readingHandler.Dispose();
-            writingHandler.Dispose();
         }
         public void setNfcForeground()
         {
