@@ -38,10 +38,12 @@ namespace Zalrorex
             {
                 try
                 {
-                    Stream openStream = File.Open(mFunction.filePath, FileMode.Open, FileAccess.Read, FileShare.None);
-                    BinaryFormatter binaryFormatter = new BinaryFormatter();
-                    dev = (USBDevice)binaryFormatter.Deserialize(openStream);
-                    openStream.Close();
+                    using (Stream openStream = File.Open(mFunction.filePath, FileMode.Open, FileAccess.Read, FileShare.None))
+                    {
+                        BinaryFormatter binaryFormatter = new BinaryFormatter();
+                        binaryFormatter.Binder = new DataFileBinder();
+                        dev = (USBDevice)binaryFormatter.Deserialize(openStream);
+                    }
                 }
                 catch { throw; }
             }
@@ -90,6 +92,11 @@ namespace Zalrorex
                     dev.interval = TimeSpan.FromSeconds(dev.intervalHour * 3600 + dev.intervalMin * 60 + dev.intervalSec);
                 }
 
+
+                if (dev.stopTime == default(DateTime))
+                {
+                    dev.stopTime = dev.startTime.Add(dev.timeRun).AddMinutes(dev.delayMinutes);
+                }
 
                 dev.startofGraph = dev.stopTime.AddSeconds((-dev.myChannelInfo[0].channelData.Count) * dev.interval.TotalSeconds + dev.interval.TotalSeconds);
             }
@@ -200,7 +207,7 @@ namespace Zalrorex
         {
             base.OnStart();
 
-            if (dev.myChannelInfo[0].channelData.Count > 0)
+            if (dev.myChannelInfo != null && dev.myChannelInfo[0].channelData.Count > 0)
             {
                 DisplayFragment(Resource.Id.nav_graph);
             }
@@ -324,6 +331,23 @@ namespace Zalrorex
                 .SetNegativeButton("OK", (a, b) => { Finish(); })
                 .SetCancelable(true)
                 .Show();
+        }
+
+        /// <summary>
+        /// Lets a .hidmpl file bring back only what mFunction.WriteObject writes: the device, its
+        /// channels and their readings. Any other type stops the read with a SerializationException.
+        /// </summary>
+        private class DataFileBinder : System.Runtime.Serialization.SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName);
+                if (type == typeof(USBDevice) || type == typeof(channelInfo) || type == typeof(System.Collections.Generic.List<channelInfo>) || type == typeof(System.Collections.Generic.List<double>))
+                {
+                    return type;
+                }
+                throw new System.Runtime.Serialization.SerializationException("Not a type of a data file: " + typeName);
+            }
         }
 
         private class CreattingPDFFile : AsyncTask

@@ -207,14 +207,48 @@ namespace Zalrorex.Tests
             Assert.DoesNotContain("[dialog]", Screen);
         }
 
-        [Fact]
-        public void FileWithoutReadingsShowsEmptyData()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void FileWithoutReadingsShowsEmptyData(bool noChannels)
         {
-            OpenGraph(0);
+            var dev = Device(0);
+            if (noChannels) dev.myChannelInfo = null;
+            Open(Save("WriteObject", dev));
+            Assert.DoesNotContain("CRASH", Screen);
             Assert.Contains("[dialog] Error | Empty data  buttons: OK", Screen);
             Do("tap OK");
             Assert.Contains("activity finished: GraphActivity", Screen);
             Assert.Contains("== MainActivity1", Screen);
+        }
+
+        /// <summary>An older file keeps its run time in runtimeDay..runtimeSecond and has neither a graph start nor a stop time.</summary>
+        [Fact]
+        public void OlderFileWithoutStopTimeGraphsFromStartPlusRunTime()
+        {
+            var dev = Device(4);
+            dev.stopTime = default;
+            dev.runtimeMinute = 30;
+            Open(Save("WriteObject", dev));
+            Assert.Contains("== GraphActivity \"Graph\"", Screen);
+            Assert.Equal(DateTimeAxis.ToDouble(Start), ((LineSeries)FragmentTemp_Graph.plotViewModel.Model.Series[0]).Points[0].X);
+            Do("tap nav_summary");
+            Assert.Equal(new[] { Start.ToString(), Time(3) }, new[] { "txtStartTime", "txtStopTime" }.Select(Text));
+        }
+
+        /// <summary>A .hidmpl file that does not hold a saved device (cut short, or another record) stops the screen before any of it is read back.</summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void HidmplFileHoldingNoDeviceIsRefused(bool otherRecord)
+        {
+            string file = Save("WriteObject", Device(4));
+            var bytes = File.ReadAllBytes(file);
+            using (var s = File.Create(file))
+                if (otherRecord) new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(s, new List<Version> { new Version(1, 2) });
+                else s.Write(bytes, 0, bytes.Length / 2);
+            Open(file);
+            Assert.Contains("CRASH: System.Runtime.Serialization.SerializationException", Screen);
         }
 
         [Fact]
