@@ -93,7 +93,7 @@ namespace Zalrorex
                 }
 
 
-                if (dev.stopTime == default(DateTime))
+                if (dev.stopTime == default(DateTime) || dev.stopTime == new DateTime(1, 1, 1, 1, 1, 1))
                 {
                     dev.stopTime = dev.startTime.Add(dev.timeRun).AddMinutes(dev.delayMinutes);
                 }
@@ -101,7 +101,7 @@ namespace Zalrorex
                 dev.startofGraph = dev.stopTime.AddSeconds((-dev.myChannelInfo[0].channelData.Count) * dev.interval.TotalSeconds + dev.interval.TotalSeconds);
             }
 
-            if (dev.stopTime == default(DateTime))
+            if (dev.stopTime == default(DateTime) || dev.stopTime == new DateTime(1, 1, 1, 1, 1, 1))
             {
                 dev.stopTime = dev.startTime.Add(dev.timeRun).AddMinutes(dev.delayMinutes);
             }

@@ -133,7 +133,7 @@ namespace Zalrorex
         public static USBDevice GetSetting1(byte[] buf, USBDevice dev)
         {
             //-------------GetSetting1--------------
-            if ((buf[0] == 17) && (buf[1] == 17) || (buf[0] == 16) && (buf[1] == 16))
+            if ((buf[0] == 17) && (buf[1] == 17))
             {
                 dev.UsageMode = "Single use";
             }
@@ -396,7 +396,7 @@ namespace Zalrorex
             }
 
             // Determine if the device is over memory or not
-            double totalTimeOfTestTemp = (dev.runtimeDay * 24 * 3600) + (dev.runtimeHour * 3600) + (dev.runtimeMinute * 60) + dev.runtimeSecond;
+            double totalTimeOfTestTemp = dev.timeRun.TotalSeconds;
             double totalTimeInMemory = (dev.durationDay * 24 * 3600) + (dev.durationHour * 3600);
             if (totalTimeOfTestTemp > totalTimeInMemory)
             {
@@ -409,8 +409,8 @@ namespace Zalrorex
 
             double totalTimeOfTest;
             // With a stop time, the test length is stop − start minus the delay. Without one
-            // (default DateTime), the elapsed run time is used.
-            if (dev.stopTime != new DateTime())
+            // (default DateTime, or the year-1 mark of an unset stop), the elapsed run time is used.
+            if (dev.stopTime != new DateTime() && dev.stopTime != new DateTime(1, 1, 1, 1, 1, 1))
             {
                 totalTimeOfTest = (dev.stopTime - dev.startTime).TotalSeconds - dev.delayMinutes * 60;
             }
@@ -481,7 +481,7 @@ namespace Zalrorex
                 // The first list entry whose ID contains the stored text wins, and its full ID
                 // replaces the stored text. With no match, the raw text is kept and
                 // DisplayTimezone is left unchanged.
-                if (t.TimeZoneID.Contains(dev.timezoneID))
+                if (dev.timezoneID != "" && t.TimeZoneID.Contains(dev.timezoneID))
                 {
                     dev.timezoneID = t.TimeZoneID;
                     //displayTimeZone            
@@ -640,7 +640,7 @@ namespace Zalrorex
             string num12a = ArrayToStr(ref buf, 31, 40);
             foreach (MyTimeZone t in MyTimeZone.ListTimeZone)
             {
-                if (t.TimeZoneID.Contains(num12a))
+                if (num12a != "" && t.TimeZoneID.Contains(num12a))
                 {
                     dev.DisplayTimezone = t.DispalayName;
                     dev.timezoneID = t.TimeZoneID;

@@ -210,6 +210,19 @@ namespace Zalrorex.Tests
                 new[] { 0, 29 }.Select(i => series[1].Points[i].X));
         }
 
+        /// <summary>Still running with its stop time unset (seconds byte FF): the 5 h run time gives the packets to read, 60 readings ending 13:00.</summary>
+        [Fact]
+        public void ReadLoggerWithoutStopTimeReadsThePacketsOfItsRunTime()
+        {
+            var lines = File.ReadAllLines(Path.Combine(Loggers, P48));
+            string D1 = lines.Single(l => l.StartsWith("reply 01 D1: ")), data = string.Join("\n", lines.Where(l => l.StartsWith("reply 01 05 00 0")));
+            Connect(Variant("PEXO-48 3CtempRH", "12:34:56", D1[..31] + "FF" + D1[33..64] + "00 00 05" + D1[72..], data.Replace("00 00:", "00 02:").Replace("00 01:", "00 03:")));
+            Do("tap btnReadLogger");
+            Shows("Channel 1 (60 points), Channel 2 (60 points)");
+            var probe = (LineSeries)FragmentTemp_Graph.plotViewModel.Model.Series[1];
+            Assert.Equal(new[] { new DateTime(2024, 5, 6, 8, 5, 0), new DateTime(2024, 5, 6, 13, 0, 0) }.Select(DateTimeAxis.ToDouble), new[] { 0, 59 }.Select(i => probe.Points[i].X));
+        }
+
         [Fact]
         public void ReadLoggerOfALoggerNotStartedSaysEmpty()
         {

@@ -299,6 +299,15 @@ namespace Zalrorex.Tests
             Assert.Equal(value, typeof(USBDevice).GetProperty(field).GetValue(Saved()).ToString());
         }
 
+        /// <summary>An empty time zone field takes no zone from the list (GetSetting3).</summary>
+        [Fact]
+        public void EmptyTimeZoneIsSavedEmpty()
+        {
+            Read("btnReadData", Logger(P48, "00D2@0=00"));
+            var saved = Saved();
+            Assert.Equal(("", null), (saved.timezoneID, saved.DisplayTimezone));
+        }
+
         [Theory]
         [InlineData("00D1@17=FF")]
         public void DownloadOfAnEmptyLoggerIsRefused(string edits)
