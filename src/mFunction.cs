@@ -938,9 +938,9 @@ namespace Zalrorex
                 b.Serialize(fs_1, dev);
                 fs_1.Close();
             }
-            catch (Exception)
+            finally
             {
-                throw;
+                fs_1.Close();
             }
         }
         /// <summary>
@@ -977,7 +977,7 @@ namespace Zalrorex
             {
                 // Readings are stored multiplied by 100 and each is followed by a space. The
                 // reader splits on that space and divides by 100, so 25.37 is saved as 2537.
-                x.Append(((dev.myChannelInfo[0].channelData[i]) * 100).ToString() + " ");
+                x.Append(Math.Round((dev.myChannelInfo[0].channelData[i]) * 100).ToString() + " ");
             }
             x.Append("\r\n");
 
@@ -1021,15 +1021,16 @@ namespace Zalrorex
             x.Append("LoggerMax=" + (Math.Round(dev.myChannelInfo[0].channelData.Max() * 100)).ToString() + "\r\n");
             x.Append("LoggerAverage=" + (Math.Round(dev.myChannelInfo[0].channelData.Average() * 100)).ToString() + "\r\n");
             int Count = dev.myChannelInfo[0].channelData.Count;
-            // Takes the middle element, or the mean of the two middle elements, in stored order. 4
-            // readings use indices 1 and 2.
+            double[] sorted = dev.myChannelInfo[0].channelData.OrderBy(v => v).ToArray();
+            // Takes the middle element, or the mean of the two middle elements, of the sorted
+            // readings. 4 readings use indices 1 and 2.
             if (Count % 2 != 0)
             {
-                x.Append("LoggerMedian=" + Math.Round(dev.myChannelInfo[0].channelData[Count / 2] * 100).ToString() + "\r\n");
+                x.Append("LoggerMedian=" + Math.Round(sorted[Count / 2] * 100).ToString() + "\r\n");
             }
             else
             {
-                x.Append("LoggerMedian=" + (Math.Round((dev.myChannelInfo[0].channelData[(Count - 1) / 2] + dev.myChannelInfo[0].channelData[((Count - 1) / 2) + 1]) / 2 * 100).ToString()) + "\r\n");
+                x.Append("LoggerMedian=" + (Math.Round((sorted[(Count - 1) / 2] + sorted[((Count - 1) / 2) + 1]) / 2 * 100).ToString()) + "\r\n");
             }
             // MKT is written only for the long unit names "Fahrenheit" and "Celsius". For any
             // other unit the key is left out, and the reader then sets 0.
@@ -1163,6 +1164,7 @@ namespace Zalrorex
                 catch (Exception)
                 {
                     _err = true;
+                    strTemp = strTemp.Remove(0, strTemp.IndexOf(" ") + 1);
                 }
             }
             if (!string.IsNullOrEmpty(strTemp))

@@ -262,6 +262,25 @@ namespace Zalrorex.Tests
             Assert.Equal(new[] { "Data Information", "6", "21.5" }, new[] { "txt_summaryDeviceType", "txtNumberOfData", "txtCh1MedValue" }.Select(Text));
         }
 
+        /// <summary>Readings are saved in hundredths: 19.1 is 1910.0000000000002 hundredths in floating point. An older file that
+        /// holds such a fractional token loses that reading alone. The saved median is that of the sorted readings.</summary>
+        [Theory]
+        [InlineData(false, "21.5|19.1|26|22|21.5|19")]
+        [InlineData(true, "21.5|26|22|21.5|19")]
+        public void MpElgrFileKeepsEveryReadingAndTheMedianOfTheSortedReadings(bool olderFile, string readings)
+        {
+            var dev = Device(6);
+            dev.myChannelInfo[0].channelData[1] = 19.1;
+            string file = Save("SaveFilePexo41", dev);
+            string text = System.Text.Encoding.ASCII.GetString(Convert.FromBase64String(File.ReadAllText(file)));
+            Assert.Contains("LoggerData=2150 1910 2600 ", text);
+            Assert.Contains("LoggerMedian=2150\r\n", text);
+            if (olderFile) File.WriteAllText(file, Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes(text.Replace(" 1910 ", " 1910.0000000000002 "))));
+            Open(file);
+            Do("tap nav_viewData");
+            Assert.Equal(readings, string.Join("|", Rows().Skip(1).Select(r => r.Split(" | ")[2])));
+        }
+
         [Fact]
         public void SecondMpElgrFileOpenedShowsItsOwnNameTimesAndUnit()
         {
