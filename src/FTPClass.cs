@@ -12,7 +12,7 @@ namespace Zalrorex
 
             FileInfo fileInf = new FileInfo(fileName);
             FtpWebRequest reqFTP;
-            reqFTP = (FtpWebRequest)FtpWebRequest.Create(new Uri(String.Format("{0}/{1}", FtpUrl, fileInf.Name)));
+            reqFTP = (FtpWebRequest)FtpWebRequest.Create(new Uri(String.Format("{0}/{1}", UploadDirectory == "" ? FtpUrl : FtpUrl + "/" + UploadDirectory, fileInf.Name)));
             // A null proxy makes the request go straight to the server.
             reqFTP.Proxy = null;
             reqFTP.Method = WebRequestMethods.Ftp.UploadFile;
@@ -25,15 +25,19 @@ namespace Zalrorex
             // The whole file is read into memory first, so the exact byte count can be sent before
             // writing.
             reqFTP.ContentLength = fileContents.Length;
-            Stream writer = reqFTP.GetRequestStream();
-            writer.Write(fileContents, 0, fileContents.Length);
-            // The request stream must be closed before GetResponse, or the upload is not finished.
-            writer.Close();
+            using (Stream writer = reqFTP.GetRequestStream())
+            {
+                writer.Write(fileContents, 0, fileContents.Length);
+                // The request stream must be closed before GetResponse, or the upload is not finished.
+                writer.Close();
+            }
 
             // A failed transfer makes GetResponse throw a WebException instead of returning a
             // status.
-            FtpWebResponse response = (FtpWebResponse)reqFTP.GetResponse();
-            result = response.StatusDescription;
+            using (FtpWebResponse response = (FtpWebResponse)reqFTP.GetResponse())
+            {
+                result = response.StatusDescription;
+            }
             return result;
         }
 
@@ -49,20 +53,22 @@ namespace Zalrorex
             FtpWebRequest request = CreateFtpWebRequest(ftpSourceFilePath, userName, password, true);
             request.Method = WebRequestMethods.Ftp.DownloadFile;
 
-            Stream reader = request.GetResponse().GetResponseStream();
-            FileStream fileStream = new FileStream(localDestinationFilePath, FileMode.Create);
-
-            while (true)
+            using (WebResponse response = request.GetResponse())
+            using (Stream reader = response.GetResponseStream())
+            using (FileStream fileStream = new FileStream(localDestinationFilePath, FileMode.Create))
             {
-                bytesRead = reader.Read(buffer, 0, buffer.Length);
+                while (true)
+                {
+                    bytesRead = reader.Read(buffer, 0, buffer.Length);
 
-                // Read returning 0 marks the end of the remote stream.
-                if (bytesRead == 0)
-                    break;
+                    // Read returning 0 marks the end of the remote stream.
+                    if (bytesRead == 0)
+                        break;
 
-                fileStream.Write(buffer, 0, bytesRead);
+                    fileStream.Write(buffer, 0, bytesRead);
+                }
+                fileStream.Close();
             }
-            fileStream.Close();
         }
         FtpWebRequest CreateFtpWebRequest(string ftpDirectoryPath, string userName, string password, bool keepAlive = false)
         {

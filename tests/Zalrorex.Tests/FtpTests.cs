@@ -55,13 +55,16 @@ namespace Zalrorex.Tests
             return path;
         }
 
-        [Fact]
-        public void UploadSendsTheWholeFileAndReturnsTheServerStatus()
+        [Theory]
+        [InlineData("")]
+        [InlineData("public_html/Zalrorex")]
+        public void UploadSendsTheWholeFileAndReturnsTheServerStatus(string uploadDirectory)
         {
             string file = Report();
-            string status = FTPClass.UploadFile(url, file, "logger", "s3cret");
+            Directory.CreateDirectory(Path.Combine(root, "served", uploadDirectory));
+            string status = FTPClass.UploadFile(url, file, "logger", "s3cret", uploadDirectory);
             Assert.StartsWith("226 ", status);
-            Assert.Equal(File.ReadAllBytes(file), File.ReadAllBytes(Path.Combine(root, "served", "freezer.hidmpl")));
+            Assert.Equal(File.ReadAllBytes(file), File.ReadAllBytes(Path.Combine(root, "served", uploadDirectory, "freezer.hidmpl")));
         }
 
         [Fact]
