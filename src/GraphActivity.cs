@@ -311,9 +311,11 @@ namespace Zalrorex
 
         private void ExportBitmapAsPNG(Android.Graphics.Bitmap bitmap, string sdCardPath)
         {
-            FileStream fileStream = new FileStream(Path.Combine(sdCardPath, "graph.png"), FileMode.Create);
-            bitmap.Compress(Android.Graphics.Bitmap.CompressFormat.Png, 100, fileStream);
-            fileStream.Close();
+            using (FileStream fileStream = new FileStream(Path.Combine(sdCardPath, "graph.png"), FileMode.Create))
+            {
+                bitmap.Compress(Android.Graphics.Bitmap.CompressFormat.Png, 100, fileStream);
+                fileStream.Close();
+            }
         }
 
 

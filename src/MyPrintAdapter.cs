@@ -59,9 +59,9 @@ namespace Zalrorex
 			height = newAttributes.GetMediaSize().HeightMils;
 			// A new document is made on every layout pass; OnWrite draws into this one.
 			pdfDocument = new PrintedPdfDocument(context, newAttributes);
-			// Compares the new page count with the one from the last layout, so the framework
-			// re-requests pages only when the count changed.
-			bool layoutChanged = !(pageCount == this.pageCount);
+			// Compares the new page count and attributes with those of the last layout, so the
+			// framework re-requests pages when either changed.
+			bool layoutChanged = !(pageCount == this.pageCount) || !newAttributes.Equals(oldAttributes);
 			this.pageCount = pageCount;
 
 			PrintDocumentInfo pdi = new PrintDocumentInfo.Builder("Zalrorex SummaryReport.pdf").

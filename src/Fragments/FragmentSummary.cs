@@ -221,9 +221,9 @@ namespace Zalrorex.Fragments
             }
             else
             {
-                // Without auto-start, startDelay is subtracted from that duration before
+                // Without auto-start, startDelay (minutes) is subtracted from that duration before
                 // comparing.
-                if (dev.timeRun.TotalSeconds > ((dev.durationDay * 24 + dev.durationHour) * 3600) - dev.startDelay)
+                if (dev.timeRun.TotalSeconds > ((dev.durationDay * 24 + dev.durationHour) * 3600) - dev.startDelay * 60)
                 {
                     isEndwithStart = true;
                 }
