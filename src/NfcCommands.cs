@@ -989,7 +989,7 @@ namespace Zalrorex
             dev.timezoneID = mFunction.ArrayToStr(ref respond128, 22, 18);
             foreach (MyTimeZone zone in MyTimeZone.ListTimeZone)
             {
-                if (zone.TimeZoneID.Contains(dev.timezoneID))
+                if (dev.timezoneID != "" && zone.TimeZoneID.Contains(dev.timezoneID))
                 {
                     dev.timezoneID = zone.TimeZoneID;
                     dev.DisplayTimezone = zone.DispalayName;
@@ -1400,7 +1400,7 @@ namespace Zalrorex
             dev.timezoneID = mFunction.ArrayToStr(ref respond, 0, 40);
             foreach (MyTimeZone zone in MyTimeZone.ListTimeZone)
             {
-                if (zone.TimeZoneID.Contains(dev.timezoneID))
+                if (dev.timezoneID != "" && zone.TimeZoneID.Contains(dev.timezoneID))
                 {
                     dev.timezoneID = zone.TimeZoneID;
                     dev.DisplayTimezone = zone.DispalayName;

@@ -299,11 +299,14 @@ namespace Zalrorex.Tests
             Assert.Equal(value, typeof(USBDevice).GetProperty(field).GetValue(Saved()).ToString());
         }
 
-        /// <summary>An empty time zone field takes no zone from the list (GetSetting3).</summary>
-        [Fact]
-        public void EmptyTimeZoneIsSavedEmpty()
+        /// <summary>An empty time zone field takes no zone from the list (GetSetting3, ReadSettingPx55, ReadSettingPexo27).</summary>
+        [Theory]
+        [InlineData(P48, "00D2@0=00")]
+        [InlineData(P55, "00AB02@22=00")]
+        [InlineData(P27, "00D5@128=00")]
+        public void EmptyTimeZoneIsSavedEmpty(string file, string edits)
         {
-            Read("btnReadData", Logger(P48, "00D2@0=00"));
+            Read("btnReadData", Logger(file, edits));
             var saved = Saved();
             Assert.Equal(("", null), (saved.timezoneID, saved.DisplayTimezone));
         }
