@@ -21,8 +21,9 @@ namespace Zalrorex.Fragments
         }
 
         /// <summary>
-        /// Every view filled in OnCreateView reads from this device, so it must be set before the
-        /// fragment is shown.
+        /// Every view filled in OnCreateView reads from this device. A fragment the system recreates
+        /// through the parameterless constructor has none and shows no view until
+        /// GraphActivity.OnStart replaces it.
         /// </summary>
         public FragmentSummary(USBDevice dev)
         {
@@ -34,6 +35,8 @@ namespace Zalrorex.Fragments
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
+            if (dev == null)
+                return null;
             View fragment = inflater.Inflate(Resource.Layout.fragment_summary, container, false);
             //general info
 

@@ -32,6 +32,8 @@ namespace Zalrorex.Fragments
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
+            if (dev == null)
+                return null;
             View fragment = inflater.Inflate(Resource.Layout.fragment_graph, container, false);
             plotViewModel = fragment.FindViewById<PlotView>(Resource.Id.plotView);
             plotViewModel.Model = CreatePlotModel();

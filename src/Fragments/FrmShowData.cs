@@ -52,11 +52,20 @@ namespace Zalrorex.Fragments
             this.dev = dev;
 
         }
+        /// <summary>
+        /// For the system to recreate the fragment; it then has no device and shows no view until
+        /// GraphActivity.OnStart replaces it.
+        /// </summary>
+        public FrmShowData()
+        {
+        }
 
 
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
+            if (dev == null)
+                return null;
             // Clears buttons left from an earlier view creation so the list holds only this view's
             // buttons.
             listAllButton.Clear();
