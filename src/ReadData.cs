@@ -329,7 +329,10 @@ namespace Zalrorex
                     TimeSpan runningTime;
                     // Trims any trailing block padding down to the expected sample count. For
                     // example, 3600 s of running time at a 60 s interval keeps 60 samples.
-                    if (dev.versionHasAutoStart)
+                    // A logger still running has no stop time yet; its run time is used instead.
+                    if (dev.stopTime == default(DateTime) || dev.stopTime == new DateTime(1, 1, 1, 1, 1, 1))
+                        runningTime = dev.timeRun;
+                    else if (dev.versionHasAutoStart)
                         runningTime = dev.stopTime - dev.startTime;
                     else
                         runningTime = dev.stopTime - dev.startTime.AddMinutes(dev.startDelay);
