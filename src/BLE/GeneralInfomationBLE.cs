@@ -257,7 +257,7 @@ namespace Zalrorex.BLE
         /// acknowledged. cmdName tells which read callback belongs to the pending write. An empty
         /// or unknown cmdName, or a failed write status, starts no read, and the chain stops there.
         /// </summary>
-        void WritingHandler_ReceivedWriteResponce1(BluetoothGattCharacteristic characteristic, GattStatus status)
+        void WritingHandler_ReceivedWriteResponce(BluetoothGattCharacteristic characteristic, GattStatus status)
         {
             if (status == GattStatus.Success)
             {
@@ -448,7 +448,7 @@ namespace Zalrorex.BLE
             writingHandler?.Dispose();
             readingHandler = new DeviceReadingHandler(connectionHandler.GattValue, GattClientObserver.Instance);
             writingHandler = new DeviceWritingHandler(connectionHandler.GattValue, GattClientObserver.Instance);
-            writingHandler.ReceivedWriteResponce += WritingHandler_ReceivedWriteResponce1;
+            writingHandler.ReceivedWriteResponce += WritingHandler_ReceivedWriteResponce;
 
             // The progress dialog stays open until OnReadSetting3 finishes or an error dialog is
             // confirmed.

@@ -114,7 +114,7 @@ namespace Zalrorex.BLE
 
             // The flow runs in a fixed order: name, status, setting 1, setting 2, setting 3, then
             // data. Each reply callback sends the next command.
-            this.writingHandler.ReceivedWriteResponce += this.WritingHandler_ReceivedWriteResponce1;
+            this.writingHandler.ReceivedWriteResponce += this.WritingHandler_ReceivedWriteResponce;
             cmdName = "ReadName";
 
             Thread.Sleep(200);
@@ -144,7 +144,7 @@ namespace Zalrorex.BLE
 
         }
 
-        private void WritingHandler_ReceivedWriteResponce1(BluetoothGattCharacteristic characteristic, GattStatus status)
+        private void WritingHandler_ReceivedWriteResponce(BluetoothGattCharacteristic characteristic, GattStatus status)
         {
             // At a minimum, check for a successful request
             if (status == GattStatus.Success)

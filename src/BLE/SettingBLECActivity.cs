@@ -420,7 +420,7 @@ namespace Zalrorex.BLE
         /// has to go through RunOnUiThread, as the callbacks below do. A write that fails at GATT
         /// level is dropped silently, so the chain stops and the progress dialog stays open.
         /// </summary>
-        void WritingHandler_ReceivedWriteResponce1(BluetoothGattCharacteristic characteristic, GattStatus status)
+        void WritingHandler_ReceivedWriteResponce(BluetoothGattCharacteristic characteristic, GattStatus status)
         {
             if (status == GattStatus.Success)
             {
@@ -1527,7 +1527,7 @@ namespace Zalrorex.BLE
             writingHandler = new DeviceWritingHandler(connectionHandler.GattValue, Zalrorex.BLE.Control.GattClientObserver.Instance);
             // This subscription is the only link between a write and its reply read. Without it no
             // read callback ever runs.
-            writingHandler.ReceivedWriteResponce += WritingHandler_ReceivedWriteResponce1;
+            writingHandler.ReceivedWriteResponce += WritingHandler_ReceivedWriteResponce;
             // Passing null sender and args is fine because BtnRead_Click uses neither.
             this.BtnRead_Click(null, null);
 
