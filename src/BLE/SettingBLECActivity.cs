@@ -155,7 +155,7 @@ namespace Zalrorex.BLE
             tvDate.Click += TvDate_Click1;
 
             tvTime = FindViewById<EditText>(Resource.Id.TvTime);
-            tvTime.Click += TvTime_Click1;
+            tvTime.Click += TvTime_Click;
 
             layoutStart = FindViewById<LinearLayout>(Resource.Id.layoutStart);
 
@@ -762,7 +762,7 @@ namespace Zalrorex.BLE
         /// <summary>
         /// The clock dialog opens at the current time in the selected zone, not the phone's zone.
         /// </summary>
-        void TvTime_Click1(object sender, EventArgs e)
+        void TvTime_Click(object sender, EventArgs e)
         {
             try
             {
