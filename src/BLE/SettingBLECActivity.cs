@@ -152,7 +152,7 @@ namespace Zalrorex.BLE
             lnloContiniu = FindViewById<LinearLayout>(Resource.Id.lnlContinueContain);
 
             tvDate = FindViewById<EditText>(Resource.Id.TvDate);
-            tvDate.Click += TvDate_Click1;
+            tvDate.Click += TvDate_Click;
 
             tvTime = FindViewById<EditText>(Resource.Id.TvTime);
             tvTime.Click += TvTime_Click;
@@ -777,7 +777,7 @@ namespace Zalrorex.BLE
 
             timePickerDialog.Show();
         }
-        void TvDate_Click1(object sender, EventArgs e)
+        void TvDate_Click(object sender, EventArgs e)
         {
             try
             {
