@@ -332,11 +332,11 @@ namespace Zalrorex.BLE
             cmdName = "";
             // A failed status ends the chain and shows an error. That error also dismisses the
             // progress dialog.
-            if (status != GattStatus.Success) {ShowErrorSeting3("Read name faulty!");  return;}
+            if (status != GattStatus.Success) {ShowErrorOnUiThread("Read name faulty!");  return;}
                        
             // A reply of 10 bytes or fewer is rejected, and its raw content is shown as ASCII in
             // the error message.
-            if (data.Length <= 10) {ShowErrorSeting3("Read status faulty!" + System.Text.Encoding.ASCII.GetString(data)); return;}
+            if (data.Length <= 10) {ShowErrorOnUiThread("Read status faulty!" + System.Text.Encoding.ASCII.GetString(data)); return;}
                         
             // Reads 8 characters starting after the first byte of the reply.
             dev.deviceStt = mFunction.ArrayToStr(ref data, 1, 8);
@@ -354,9 +354,9 @@ namespace Zalrorex.BLE
             Log.Debug("Setting", $"Read Setting: {status}");
             Log.Debug("Setting", $"Setting data lenght= {dataSetting.Length}");
             cmdName = "";
-            if (status != GattStatus.Success) { ShowErrorSeting3("Read setting 1 faulty!"); return; }
+            if (status != GattStatus.Success) { ShowErrorOnUiThread("Read setting 1 faulty!"); return; }
             
-            if (dataSetting.Length < 60) { ShowErrorSeting3("Read setting 1 faulty!"); return; }
+            if (dataSetting.Length < 60) { ShowErrorOnUiThread("Read setting 1 faulty!"); return; }
 
             // GetSetting1 returns the device object, and the result replaces dev.
             dev = mFunction.GetSetting1(dataSetting.Skip(1).ToArray(), dev);           
@@ -370,9 +370,9 @@ namespace Zalrorex.BLE
         void OnReadSetting2(byte[] dataSetting, GattStatus status)
         {
             cmdName = "";
-            if (status != GattStatus.Success) { ShowErrorSeting3("Read setting 2 faulty!"); return; }
+            if (status != GattStatus.Success) { ShowErrorOnUiThread("Read setting 2 faulty!"); return; }
 
-            if (dataSetting.Length < 49) { ShowErrorSeting3("Read setting 2 faulty!"); return; }
+            if (dataSetting.Length < 49) { ShowErrorOnUiThread("Read setting 2 faulty!"); return; }
 
             Thread.Sleep(200);
             mFunction.GetSetting2(dataSetting.Skip(1).ToArray(), dev);
@@ -386,8 +386,8 @@ namespace Zalrorex.BLE
         void OnReadSetting3(byte[] dataSetting, GattStatus status)
         {
             cmdName = "";
-            if (status != GattStatus.Success) { ShowErrorSeting3("Read setting 3 faulty!"); return; }
-            if (dataSetting.Length < 46) { ShowErrorSeting3("Read setting 3 faulty!"); return; }
+            if (status != GattStatus.Success) { ShowErrorOnUiThread("Read setting 3 faulty!"); return; }
+            if (dataSetting.Length < 46) { ShowErrorOnUiThread("Read setting 3 faulty!"); return; }
 
             mFunction.GetSetting3(dataSetting.Skip(1).ToArray(), dev);
 
@@ -410,7 +410,7 @@ namespace Zalrorex.BLE
         void OnReadName(byte[] dataSetting, GattStatus status)
         {
             cmdName = "";
-            if (status != GattStatus.Success) { ShowErrorSeting3("Read name faulty!"); return; }
+            if (status != GattStatus.Success) { ShowErrorOnUiThread("Read name faulty!"); return; }
 
             dev.myChannelInfo = new List<channelInfo>();
             dev.myChannelInfo.Add(new channelInfo());
@@ -513,7 +513,7 @@ namespace Zalrorex.BLE
         /// The read callbacks do not run on the UI thread, so the dialog is built through
         /// RunOnUiThread. Confirming it closes the progress dialog that ShowProDialog opened.
         /// </summary>
-        public void ShowErrorSeting3(string message)
+        public void ShowErrorOnUiThread(string message)
         {
             RunOnUiThread(() => {
                 Android.App.AlertDialog.Builder dialog = new Android.App.AlertDialog.Builder(this);

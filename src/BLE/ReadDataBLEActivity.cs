@@ -267,7 +267,7 @@ namespace Zalrorex.BLE
                     }
                     else
                     {
-                        ShowErrorSeting3("Empty data!");
+                        ShowErrorOnUiThread("Empty data!");
                     }
 
                     cmdName = "";
@@ -353,7 +353,7 @@ namespace Zalrorex.BLE
                 ReadSetting1();
             }
             else
-                ShowErrorSeting3("Read status error!");
+                ShowErrorOnUiThread("Read status error!");
         }
         void OnReadName(byte[] dataSetting, GattStatus status)
         {
@@ -376,7 +376,7 @@ namespace Zalrorex.BLE
                 ReadStatus();
             }
             else
-                ShowErrorSeting3("Read name error!");
+                ShowErrorOnUiThread("Read name error!");
         }
 
         
@@ -397,7 +397,7 @@ namespace Zalrorex.BLE
                     ReadSetting3();
             }
             else
-                ShowErrorSeting3("Cannot start read data");
+                ShowErrorOnUiThread("Cannot start read data");
 
             
         }
@@ -424,11 +424,11 @@ namespace Zalrorex.BLE
                     ReadSetting2();
                 }
                 else
-                    ShowErrorSeting3("Read Setting 1 error!");
+                    ShowErrorOnUiThread("Read Setting 1 error!");
 
             }
             else
-                ShowErrorSeting3("Read Setting 1 error!");
+                ShowErrorOnUiThread("Read Setting 1 error!");
         }
 
 
@@ -452,10 +452,10 @@ namespace Zalrorex.BLE
                     ReadSetting3();
                 }
                 else
-                    ShowErrorSeting3("Read Setting 2 error!");
+                    ShowErrorOnUiThread("Read Setting 2 error!");
             }
             else
-                ShowErrorSeting3("Read Setting 2 error!");
+                ShowErrorOnUiThread("Read Setting 2 error!");
         }
 
         void OnReadSetting3(byte[] dataSetting, GattStatus status)
@@ -488,14 +488,14 @@ namespace Zalrorex.BLE
                     }
                     else
                     {
-                        ShowErrorSeting3("Device is empty data");
+                        ShowErrorOnUiThread("Device is empty data");
                     }
                 }
                 else
-                    ShowErrorSeting3("Read Setting 3 error!");
+                    ShowErrorOnUiThread("Read Setting 3 error!");
             }
             else
-                ShowErrorSeting3("Read Setting 3 error!");
+                ShowErrorOnUiThread("Read Setting 3 error!");
         }
 
         private void ShowAlertError(string message)
@@ -521,7 +521,7 @@ namespace Zalrorex.BLE
         /// Safe to call from GATT callbacks, since everything runs on the UI thread. OK only closes
         /// the dialog and leaves this screen open.
         /// </summary>
-        public void ShowErrorSeting3(string message)
+        public void ShowErrorOnUiThread(string message)
         {
             RunOnUiThread(() =>
             {

@@ -338,7 +338,7 @@ namespace Zalrorex.BLE
                 // dialog.
                 if (data.Length < 10)
                 {
-                    ShowErrorSeting3("Read status fail!  " + Encoding.ASCII.GetString(data));
+                    ShowErrorOnUiThread("Read status fail!  " + Encoding.ASCII.GetString(data));
                     return;
                 }
                 dev.deviceStt = mFunction.ArrayToStr(ref data, 1, 8);
@@ -412,7 +412,7 @@ namespace Zalrorex.BLE
                     });
                 }
                 else
-                    ShowErrorSeting3("Read setting 3 fail!  " + Encoding.ASCII.GetString(dataSetting));
+                    ShowErrorOnUiThread("Read setting 3 fail!  " + Encoding.ASCII.GetString(dataSetting));
             }
         }
         /// <summary>
@@ -499,7 +499,7 @@ namespace Zalrorex.BLE
             {
                 if (dataSetting.Length < 8)
                 {
-                    ShowErrorSeting3("Read name fail!  " + Encoding.ASCII.GetString(dataSetting));
+                    ShowErrorOnUiThread("Read name fail!  " + Encoding.ASCII.GetString(dataSetting));
                     return;
                 }
                 dev = USBDevice.GetInstance();
@@ -549,13 +549,13 @@ namespace Zalrorex.BLE
             {
                 if (dataSetting.Length < 10)
                 {
-                    ShowErrorSeting3("Write setting 1 fail!  " + Encoding.ASCII.GetString(dataSetting));
+                    ShowErrorOnUiThread("Write setting 1 fail!  " + Encoding.ASCII.GetString(dataSetting));
                     return;
                 }
                 var stt = mFunction.ArrayToStr(ref dataSetting, 1, 8);
                 if (stt == "writeerr")
                 {
-                    ShowErrorSeting3("Write setting 1 error!");
+                    ShowErrorOnUiThread("Write setting 1 error!");
                     return;
                 }
                 if (stt == "write_ok")
@@ -564,13 +564,13 @@ namespace Zalrorex.BLE
                 }
                 else
                 {
-                    ShowErrorSeting3("Master resst first!");
+                    ShowErrorOnUiThread("Master resst first!");
                     return;
                 }
             }
             else
             {
-                ShowErrorSeting3("Write setting 1 Error!");
+                ShowErrorOnUiThread("Write setting 1 Error!");
             }
         }
 
@@ -581,13 +581,13 @@ namespace Zalrorex.BLE
             {
                 if (dataSetting.Length < 10)
                 {
-                    ShowErrorSeting3("Write setting 2 fail!");
+                    ShowErrorOnUiThread("Write setting 2 fail!");
                     return;
                 }
                 string stt = mFunction.ArrayToStr(ref dataSetting, 1, 8);
                 if (stt == "writeerr")
                 {
-                    ShowErrorSeting3("Write setting 2 error!");
+                    ShowErrorOnUiThread("Write setting 2 error!");
                     return;
                 }
                 else if (stt == "write_ok")
@@ -596,14 +596,14 @@ namespace Zalrorex.BLE
                 }
                 else
                 {
-                    ShowErrorSeting3("Master resst first!");
+                    ShowErrorOnUiThread("Master resst first!");
                     return;
                 }
 
             }
             else
             {
-                ShowErrorSeting3("Write setting 2 Error!");
+                ShowErrorOnUiThread("Write setting 2 Error!");
             }
         }
         /// <summary>
@@ -619,7 +619,7 @@ namespace Zalrorex.BLE
             {
                 if (data.Length < 10)
                 {
-                    ShowErrorSeting3("Stop logger faulty!");
+                    ShowErrorOnUiThread("Stop logger faulty!");
                     return;
                 }
                 // The stop reply is decoded directly as ASCII, while other replies go through
@@ -641,7 +641,7 @@ namespace Zalrorex.BLE
             }
             else
             {
-                ShowErrorSeting3("Stop logger faulty!");
+                ShowErrorOnUiThread("Stop logger faulty!");
             }
         }
         /// <summary>
@@ -658,7 +658,7 @@ namespace Zalrorex.BLE
             {
                 if (data.Length < 10)
                 {
-                    ShowErrorSeting3("End setting fail!");
+                    ShowErrorOnUiThread("End setting fail!");
                     return;
                 }
                 var stt = Encoding.ASCII.GetString(data, 1, 8);
@@ -677,7 +677,7 @@ namespace Zalrorex.BLE
             }
             else
             {
-                ShowErrorSeting3("Write end setting Error!");
+                ShowErrorOnUiThread("Write end setting Error!");
             }
         }
 
@@ -1863,13 +1863,13 @@ namespace Zalrorex.BLE
             {
                 if (data.Length < 10)
                 {
-                    ShowErrorSeting3("Master reset fail!");
+                    ShowErrorOnUiThread("Master reset fail!");
                     return;
                 }
                 // This check works on raw ASCII, so the match is case-sensitive.
                 if (Encoding.ASCII.GetString(data, 1, 8) == "singlend")
                 {
-                    ShowErrorSeting3("Device has been configured as SINGLE USE \nCannot be configured any more.");
+                    ShowErrorOnUiThread("Device has been configured as SINGLE USE \nCannot be configured any more.");
                     return;
                 }
                 // Settings are written only after a successful reset reply that does not report
@@ -1878,7 +1878,7 @@ namespace Zalrorex.BLE
             }
             else
             {
-                ShowErrorSeting3("Master reset fail!");
+                ShowErrorOnUiThread("Master reset fail!");
             }
 
         }
@@ -2115,7 +2115,7 @@ namespace Zalrorex.BLE
             ab.Show();
         }
         /// <summary>
-        /// Must be called on the UI thread. Callbacks from Bluetooth use ShowErrorSeting3 instead,
+        /// Must be called on the UI thread. Callbacks from Bluetooth use ShowErrorOnUiThread instead,
         /// which switches threads itself.
         /// </summary>
         public void ShowErrorSetting(string message)
@@ -2135,7 +2135,7 @@ namespace Zalrorex.BLE
         /// <summary>
         /// Safe to call from the Bluetooth callback thread because it marshals onto the UI thread.
         /// </summary>
-        public void ShowErrorSeting3(string message)
+        public void ShowErrorOnUiThread(string message)
         {
             RunOnUiThread(() =>
             {
