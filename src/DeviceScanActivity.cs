@@ -298,7 +298,7 @@ namespace Zalrorex
             {
                 // Blocks the calling thread for 500 ms before service discovery.
                 System.Threading.Thread.Sleep(500);
-                _connectionHandler.DiscoverServices(ondisconvery);
+                _connectionHandler.DiscoverServices(OnServicesDiscovered);
             }
         }
         /// <summary>
@@ -306,7 +306,7 @@ namespace Zalrorex
         /// known ones. Otherwise it shows an error, disconnects, and does not open
         /// BluetoothActivity.
         /// </summary>
-        private void ondisconvery(GattStatus status)
+        private void OnServicesDiscovered(GattStatus status)
         {
             if (status == GattStatus.Success)
             {
