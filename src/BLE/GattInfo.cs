@@ -229,9 +229,9 @@ namespace Zalrorex.BLE
             return u.ToString().Substring(4, 4);
         }
 
-        private static string uuidToName(string uuidStr16)
+        private static string uuidToName(string uuidStr)
         {
-            return gattAttributes[uuidStr16];
+            return gattAttributes[uuidStr];
         }
 
         private void readUuidData(Stream inAddUri)
