@@ -41,12 +41,12 @@ namespace Zalrorex
                         // Any text that does not parse, such as "-" or "1.5", makes the catch
                         // return null, and the edit is kept; a number too large for an int is
                         // dropped.
-                        Int32 input_ = Int32.Parse(input);
-                        if (IsInRange(min, max, input_))
+                        Int32 number = Int32.Parse(input);
+                        if (IsInRange(min, max, number))
                             return null;
                         // A number below a positive range may still grow into it, as "1" does on
                         // the way to "15" in 10..20.
-                        for (long low = input_, high = input_; input_ >= 0 && low <= System.Math.Max(min, max); low *= 10, high = high * 10 + 9)
+                        for (long low = number, high = number; number >= 0 && low <= System.Math.Max(min, max); low *= 10, high = high * 10 + 9)
                             if (high >= System.Math.Min(min, max)) return null;
                     }
                     catch (System.OverflowException) { }
