@@ -1964,14 +1964,14 @@ namespace Zalrorex.BLE
             if (changingDuration)
             {
                 changingInterval = false;
-                string tetRD = this.txtDuraDay.Text.Trim();
+                string dayText = this.txtDuraDay.Text.Trim();
                 string tetRH = this.txtDuraHour.Text.Trim();
 
-                if (tetRD.Length > 0 && tetRH.Length > 0)
+                if (dayText.Length > 0 && tetRH.Length > 0)
                 {
 
                     // Total seconds, e.g. 0 days 4 hours → 14400.
-                    int Duration = ((Int32.Parse(tetRD) * 24 + Int32.Parse(tetRH)) * 3600);
+                    int Duration = ((Int32.Parse(dayText) * 24 + Int32.Parse(tetRH)) * 3600);
 
                     int Interval = ConvertDuration2Interval(Duration, memory);
 
