@@ -1965,13 +1965,13 @@ namespace Zalrorex.BLE
             {
                 changingInterval = false;
                 string dayText = this.txtDuraDay.Text.Trim();
-                string tetRH = this.txtDuraHour.Text.Trim();
+                string hourText = this.txtDuraHour.Text.Trim();
 
-                if (dayText.Length > 0 && tetRH.Length > 0)
+                if (dayText.Length > 0 && hourText.Length > 0)
                 {
 
                     // Total seconds, e.g. 0 days 4 hours → 14400.
-                    int Duration = ((Int32.Parse(dayText) * 24 + Int32.Parse(tetRH)) * 3600);
+                    int Duration = ((Int32.Parse(dayText) * 24 + Int32.Parse(hourText)) * 3600);
 
                     int Interval = ConvertDuration2Interval(Duration, memory);
 
