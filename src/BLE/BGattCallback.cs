@@ -1,14 +1,13 @@
 using Android.Bluetooth;
 using Android.Content;
 using Android.Util;
-using TAG = Zalrorex.BLE.BluetoothLeService;
 using State = Android.Bluetooth.State;
 
 namespace Zalrorex.BLE
 {
     /// <summary>
     /// Turns GATT callbacks into broadcasts through the owning service. Connection state lives in
-    /// static fields of BluetoothLeService, reached through the TAG alias.
+    /// static fields of BluetoothLeService.
     /// </summary>
     internal class BGattCallback : BluetoothGattCallback
     {
@@ -22,25 +21,25 @@ namespace Zalrorex.BLE
             string intentAction;
             if (newState == ProfileState.Connected)
             {
-                intentAction = TAG.ACTION_GATT_CONNECTED;
+                intentAction = BluetoothLeService.ACTION_GATT_CONNECTED;
                 // The state is set before the broadcast, so receivers that read mConnectionState
                 // already see Connected. The status is not checked, and Connecting or
                 // Disconnecting changes send nothing.
-                TAG.mConnectionState = State.Connected;
+                BluetoothLeService.mConnectionState = State.Connected;
 
                 service.BroadcastUpdate(intentAction);
                 // Discovery runs on the stored mBluetoothGatt, not the gatt argument. The logged
                 // bool only says whether the request was started.
-                Log.Info(TAG.TAG, "Connected to GATT server.");
+                Log.Info(BluetoothLeService.TAG, "Connected to GATT server.");
                 // Attempts to discover services after successful connection.
-                Log.Info(TAG.TAG, "Attempting to start service discovery:" + TAG.mBluetoothGatt.DiscoverServices());
+                Log.Info(BluetoothLeService.TAG, "Attempting to start service discovery:" + BluetoothLeService.mBluetoothGatt.DiscoverServices());
 
             }
             else if (newState == ProfileState.Disconnected)
             {
-                intentAction = TAG.ACTION_GATT_DISCONNECTED;
-                TAG.mConnectionState = State.Disconnected;
-                Log.Info(TAG.TAG, "Disconnected from GATT server.");
+                intentAction = BluetoothLeService.ACTION_GATT_DISCONNECTED;
+                BluetoothLeService.mConnectionState = State.Disconnected;
+                Log.Info(BluetoothLeService.TAG, "Disconnected from GATT server.");
                 service.BroadcastUpdate(intentAction);
             }
         }
@@ -50,11 +49,11 @@ namespace Zalrorex.BLE
         {
             if (status == GattStatus.Success)
             {
-                service.BroadcastUpdate(TAG.ACTION_GATT_SERVICES_DISCOVERED);
+                service.BroadcastUpdate(BluetoothLeService.ACTION_GATT_SERVICES_DISCOVERED);
             }
             else
             {
-                Log.Warn(TAG.TAG, "onServicesDiscovered received: " + status);
+                Log.Warn(BluetoothLeService.TAG, "onServicesDiscovered received: " + status);
             }
         }
 
@@ -65,7 +64,7 @@ namespace Zalrorex.BLE
             // A failed read is dropped without a broadcast.
             if (status == GattStatus.Success)
             {
-                service.BroadcastUpdate(TAG.ACTION_DATA_AVAILABLE, characteristic);
+                service.BroadcastUpdate(BluetoothLeService.ACTION_DATA_AVAILABLE, characteristic);
             }
         }
         /// <summary>
@@ -74,7 +73,7 @@ namespace Zalrorex.BLE
         /// </summary>
         public override void OnCharacteristicChanged(BluetoothGatt gatt, BluetoothGattCharacteristic characteristic)
         {
-            service.BroadcastUpdate(TAG.ACTION_DATA_AVAILABLE, characteristic);
+            service.BroadcastUpdate(BluetoothLeService.ACTION_DATA_AVAILABLE, characteristic);
         }
     }
 }
