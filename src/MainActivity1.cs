@@ -140,7 +140,7 @@ namespace Zalrorex
 		{
 			//As Android Operating System version is higher than Version Marshmallow(Android SDK 23)
 			//Ask for the user's permission to register recieverfor NFC event
-			if ((int)Android.OS.Build.VERSION.SdkInt < (int)BuildVersionCodes.M)
+			if (Android.OS.Build.VERSION.SdkInt < BuildVersionCodes.M)
 			{
 				return;
 			}
