@@ -172,7 +172,7 @@ namespace Zalrorex
         {
             // Below API 23 permissions are granted at install, so there is nothing to request at
             // runtime.
-            if ((int)Build.VERSION.SdkInt < 23)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.M)
             {
                 return;
             }
@@ -496,7 +496,7 @@ namespace Zalrorex
                     mHandler.PostDelayed(() =>
                     {
                         mScanning = false;
-                        if ((int)Android.OS.Build.VERSION.SdkInt >= 21)
+                        if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
                         {
                             mBLeScanner.StopScan(mScannCB);
                         }
@@ -510,7 +510,7 @@ namespace Zalrorex
                     }, SCAN_PERIOD);
 
                     mScanning = true;
-                    if ((int)Android.OS.Build.VERSION.SdkInt >= 21)
+                    if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
                     {
                         mBLeScanner.StartScan(mScannCB);
                     }
@@ -525,7 +525,7 @@ namespace Zalrorex
                 if (mBluetoothAdapter.IsEnabled)
                 {
                     mScanning = false;
-                    if ((int)Android.OS.Build.VERSION.SdkInt >= 21)
+                    if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
                     {
                         mBLeScanner.StopScan(mScannCB);
                     }
