@@ -256,8 +256,7 @@ namespace Zalrorex
 
         private void ConnectDevice()
         {
-            BluetoothClient localClient = BluetoothClient.Instance;
-            _connectionHandler.Connect(localClient.SelectedDevice, OnConnectionChanged);
+            _connectionHandler.Connect(BluetoothClient.Instance.SelectedDevice, OnConnectionChanged);
         }
 
         /// <summary>
@@ -322,12 +321,11 @@ namespace Zalrorex
                 // lazy, so this runs during the foreach.
                 var FilteredServices = _connectionHandler.GetServiceList().Where(s =>
                 {
-                    var all = filterUuid.All(uuid =>
+                    return filterUuid.All(uuid =>
                     {
                         return !uuid.Equals(s.Uuid);
                     }
                     );
-                    return all;
                 }
                 );
 
@@ -590,8 +588,6 @@ namespace Zalrorex
             var aa = result.ScanRecord.GetManufacturerSpecificData(13);
             // Can read for RSSI when message data
             bleDeviceInfo = new BleDeviceInfo(result.Device, result.Rssi);
-
-            var Type = result.GetType();
 
             if (!listDevAdapter.DeviceExistsInDiscoveredList(bleDeviceInfo))
             {
