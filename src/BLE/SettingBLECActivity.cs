@@ -1482,7 +1482,7 @@ namespace Zalrorex.BLE
         {
             byte[] BCDArr = new byte[2];
             byte bcd1 = (byte)(number / 100);
-            int mod_cd = (int)(number % 100);
+            int mod_cd = number % 100;
             byte bcd2 = (byte)(((byte)(mod_cd / 10)) << 4 | ((byte)(mod_cd % 10)) & 0x0F);
             BCDArr[0] = bcd1;
             BCDArr[1] = bcd2;
@@ -1666,7 +1666,7 @@ namespace Zalrorex.BLE
                 txtInterHour.Text = "0";
                 duration = ConvertInterval2Duration(2, dev.maxDataDevice);
                 duraDay = Math.Floor(duration / 86400);
-                duraHour = Math.Floor(((double)(duration % 86400)) / 3600);
+                duraHour = Math.Floor((duration % 86400) / 3600);
                 txtDuraDay.Text = (duraDay).ToString();
                 txtDuraHour.Text = (duraHour).ToString();
 
@@ -1681,7 +1681,7 @@ namespace Zalrorex.BLE
                 txtInterHour.Text = "0";
                 duration = ConvertInterval2Duration(2, dev.maxDataDevice);
                 duraDay = Math.Floor(duration / 86400);
-                duraHour = Math.Floor(((double)(duration % 86400)) / 3600);
+                duraHour = Math.Floor((duration % 86400) / 3600);
                 txtDuraDay.Text = (duraDay).ToString();
                 txtDuraHour.Text = (duraHour).ToString();
 
@@ -1983,7 +1983,7 @@ namespace Zalrorex.BLE
                         Interval = 2;
                         double d = ConvertInterval2Duration(Interval, memory);
                         double da = Java.Lang.Math.Floor(d / 86400);
-                        double dh = Java.Lang.Math.Floor(((double)(d % 86400)) / 3600);
+                        double dh = Java.Lang.Math.Floor((d % 86400) / 3600);
                         txtDuraDay.Text = da.ToString();
                         txtDuraHour.Text = dh.ToString();
                     }
@@ -2035,7 +2035,7 @@ namespace Zalrorex.BLE
                 // For example, an interval of 60 s with 7788 slots gives 467280 s, which is 5 days
                 // (432000 s) and 9 hours (35280 / 3600 = 9.8, floored to 9).
                 duraDay = Math.Floor(duration / 86400);
-                duraHour = Math.Floor(((double)(duration % 86400)) / 3600);
+                duraHour = Math.Floor((duration % 86400) / 3600);
                 this.txtDuraDay.Text = duraDay.ToString();
                 this.txtDuraHour.Text = duraHour.ToString();
                 changedByMe = false;
@@ -2079,7 +2079,7 @@ namespace Zalrorex.BLE
         {
             // This is capacity times seconds per record, e.g. 2 × 32400 = 64800 s, or 18 hours,
             // for PEXO48L.
-            return ((double)(interval * memory));
+            return interval * memory;
         }
         /// <summary>
         /// Matches on the displayed text, so the value must be formatted exactly as the spinner
