@@ -1798,16 +1798,16 @@ namespace Zalrorex.BLE
                 return;
             }
             Window.SetSoftInputMode(SoftInput.StateAlwaysHidden);
-            string v = null;
+            string warning = null;
             dev = USBDevice.GetInstance();
             // deviceStt comes from the last status read. The tests are case-sensitive; a
             // 27-series logger reports "Measurem" while recording.
             if ((dev.deviceStt).Contains("stop"))
-                v = "Logger has data!\nDo you want to continue?";
+                warning = "Logger has data!\nDo you want to continue?";
             else if (dev.deviceStt.Contains("run") || dev.deviceStt.Contains("Measurem"))
-                v = "Logger is recording!\nDo you want to stop?";
+                warning = "Logger is recording!\nDo you want to stop?";
             else
-                v = null;
+                warning = null;
 
 
             AlertDialog.Builder ab = new AlertDialog.Builder(this);
@@ -1828,10 +1828,10 @@ namespace Zalrorex.BLE
                 return;
             }
 
-            if (v != null)
+            if (warning != null)
             {
                 ab.SetTitle("Warning!");
-                ab.SetMessage(v);
+                ab.SetMessage(warning);
                 ab.SetPositiveButton("Yes", (a, b) =>
                 {
                     // This path starts the reset without ShowDialog. OnMasterReset and the
