@@ -212,12 +212,12 @@ namespace Zalrorex.BLE
             Console.WriteLine("On destroy");
         }
 
-        void ShowDialog(string v)
+        void ShowDialog(string message)
         {
             RunOnUiThread(() =>
             {
                 currentDialog = new Android.App.ProgressDialog(this);
-                currentDialog.SetMessage(v);
+                currentDialog.SetMessage(message);
                 currentDialog.SetCanceledOnTouchOutside(false);
                 currentDialog.Show();
             });
