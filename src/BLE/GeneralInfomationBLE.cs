@@ -478,10 +478,10 @@ namespace Zalrorex.BLE
             }
         }
 
-        void ShowProDialog(string v)
+        void ShowProDialog(string message)
         {
             currentDialog = new ProgressDialog(this);
-            currentDialog.SetMessage(v);
+            currentDialog.SetMessage(message);
             currentDialog.SetCanceledOnTouchOutside(false);
             currentDialog.Show();
         }
