@@ -355,8 +355,8 @@ namespace Zalrorex
             // Serial number = one ASCII letter, a two-digit field, a one-digit field, then a
             // five-digit counter. The counter weights buf[33] by 512, not 65536, so bytes 1,1,1
             // give 1+256+512 = 00769. The text is cut at the first null character.
-            string num12a = System.Text.Encoding.UTF8.GetString(buf, 34, 1);
-            dev.serialNumber = num12a + buf[29].ToString("00") + buf[30].ToString() + (buf[31] + buf[32] * 256 + buf[33] * 512).ToString("00000");
+            string serialLetter = System.Text.Encoding.UTF8.GetString(buf, 34, 1);
+            dev.serialNumber = serialLetter + buf[29].ToString("00") + buf[30].ToString() + (buf[31] + buf[32] * 256 + buf[33] * 512).ToString("00000");
             if (dev.serialNumber.Contains("\0"))
             {
                 dev.serialNumber = dev.serialNumber.Remove(dev.serialNumber.IndexOf('\0'));
