@@ -637,10 +637,10 @@ namespace Zalrorex
 
             }
             //Command byte[31:70] is TimeZoneID (40bytes)
-            string num12a = ArrayToStr(ref buf, 31, 40);
+            string timezoneText = ArrayToStr(ref buf, 31, 40);
             foreach (MyTimeZone t in MyTimeZone.ListTimeZone)
             {
-                if (num12a != "" && t.TimeZoneID.Contains(num12a))
+                if (timezoneText != "" && t.TimeZoneID.Contains(timezoneText))
                 {
                     dev.DisplayTimezone = t.DispalayName;
                     dev.timezoneID = t.TimeZoneID;
