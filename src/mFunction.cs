@@ -671,8 +671,8 @@ namespace Zalrorex
                 dev.myChannelInfo[1].hasAlarm = true;
             }
             //Command byte[100:103] is serialnumber
-            long num98 = (long)((ulong)buf[100] + ((ulong)buf[101] << 8) + ((ulong)buf[102] << 16) + ((ulong)buf[103] << 24));
-            dev.serialNumber = num98.ToString("000000000");
+            long serialValue = (long)((ulong)buf[100] + ((ulong)buf[101] << 8) + ((ulong)buf[102] << 16) + ((ulong)buf[103] << 24));
+            dev.serialNumber = serialValue.ToString("000000000");
             dev.deviceType = ArrayToStr(ref buf, 104, 6);
             if (buf[91] == 1)
             {
