@@ -504,8 +504,8 @@ namespace Zalrorex
                 // Bytes are joined without zero padding, so the parse format uses single-letter
                 // fields. 23,5,7,9,3,0 gives "23-5-7 9:3:0", which parses as 2023-05-07 09:03:00.
                 // Invalid values fall back to the default DateTime.
-                string xString1 = buf[46] + "-" + buf[45] + "-" + buf[44] + " " + buf[43] + ":" + buf[42] + ":" + buf[41];
-                dev.startAt = DateTime.ParseExact(xString1, "yy-M-d H:m:s",
+                string startAtText = buf[46] + "-" + buf[45] + "-" + buf[44] + " " + buf[43] + ":" + buf[42] + ":" + buf[41];
+                dev.startAt = DateTime.ParseExact(startAtText, "yy-M-d H:m:s",
                                    CultureInfo.InvariantCulture);
             }
             catch
