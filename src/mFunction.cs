@@ -202,14 +202,14 @@ namespace Zalrorex
             dev.interval = System.TimeSpan.FromSeconds(buf[15] + buf[14] * 60 + buf[13] * 3600);
             // Planned duration in seconds. When it is not a whole multiple of the interval, one is
             // added to the quotient. Example: 1 day at a 600 s interval gives 86400 / 600 = 144.
-            int tam = (dev.durationDay * 24 + dev.durationHour) * 3600;
-            if (tam % dev.interval.TotalSeconds == 0)
+            int durationSeconds = (dev.durationDay * 24 + dev.durationHour) * 3600;
+            if (durationSeconds % dev.interval.TotalSeconds == 0)
             {
-                dev.maxDataPexo = tam / dev.interval.TotalSeconds;
+                dev.maxDataPexo = durationSeconds / dev.interval.TotalSeconds;
             }
             else
             {
-                dev.maxDataPexo = tam / dev.interval.TotalSeconds + 1;
+                dev.maxDataPexo = durationSeconds / dev.interval.TotalSeconds + 1;
             }
             // Dates are built up from DateTime's year 1, January 1. Day and month bytes are
             // 1-based, so one is taken off. Adding byte − 1 + 2000 years gives the year 2000 +
