@@ -920,15 +920,15 @@ namespace Zalrorex
         }
         public static void WriteObject(USBDevice dev)
         {
-            string fileName_1 = "";
+            string fileName = "";
             DateTime e = DateTime.Now;
-            fileName_1 = e.Year + "_" + e.Month + "_" + e.Day + "_" + e.Hour + "_" + e.Minute + "_" + e.Second + ".hidmpl";
+            fileName = e.Year + "_" + e.Month + "_" + e.Day + "_" + e.Hour + "_" + e.Minute + "_" + e.Second + ".hidmpl";
             var path_1 = Android.OS.Environment.ExternalStorageDirectory.Path + "/Zalrorex/Data";
             if (!System.IO.Directory.Exists(path_1))
             {
                 System.IO.Directory.CreateDirectory(path_1);
             }
-            filePath = Path.Combine(path_1, fileName_1);
+            filePath = Path.Combine(path_1, fileName);
             FileStream fs_1;
             fs_1 = File.Open(filePath, FileMode.OpenOrCreate, FileAccess.Read | FileAccess.Write);
             BinaryFormatter b = new BinaryFormatter();
@@ -950,15 +950,15 @@ namespace Zalrorex
         public static void SaveFilePexo41(USBDevice dev)
         {
             //Saved to .Mp_Elgr
-            string fileName_1 = "";
+            string fileName = "";
             DateTime e = DateTime.Now;
-            fileName_1 = e.Year + "_" + e.Month + "_" + e.Day + "_" + e.Hour + "_" + e.Minute + "_" + e.Second + ".Mp_Elgr";
+            fileName = e.Year + "_" + e.Month + "_" + e.Day + "_" + e.Hour + "_" + e.Minute + "_" + e.Second + ".Mp_Elgr";
             var path_1 = Android.OS.Environment.ExternalStorageDirectory.Path + "/Zalrorex/Data";
             if (!System.IO.Directory.Exists(path_1))
             {
                 System.IO.Directory.CreateDirectory(path_1);
             }
-            filePath = Path.Combine(path_1, fileName_1);
+            filePath = Path.Combine(path_1, fileName);
 
 
 
