@@ -923,12 +923,12 @@ namespace Zalrorex
             string fileName = "";
             DateTime e = DateTime.Now;
             fileName = e.Year + "_" + e.Month + "_" + e.Day + "_" + e.Hour + "_" + e.Minute + "_" + e.Second + ".hidmpl";
-            var path_1 = Android.OS.Environment.ExternalStorageDirectory.Path + "/Zalrorex/Data";
-            if (!System.IO.Directory.Exists(path_1))
+            var dataDir = Android.OS.Environment.ExternalStorageDirectory.Path + "/Zalrorex/Data";
+            if (!System.IO.Directory.Exists(dataDir))
             {
-                System.IO.Directory.CreateDirectory(path_1);
+                System.IO.Directory.CreateDirectory(dataDir);
             }
-            filePath = Path.Combine(path_1, fileName);
+            filePath = Path.Combine(dataDir, fileName);
             FileStream fs_1;
             fs_1 = File.Open(filePath, FileMode.OpenOrCreate, FileAccess.Read | FileAccess.Write);
             BinaryFormatter b = new BinaryFormatter();
@@ -953,12 +953,12 @@ namespace Zalrorex
             string fileName = "";
             DateTime e = DateTime.Now;
             fileName = e.Year + "_" + e.Month + "_" + e.Day + "_" + e.Hour + "_" + e.Minute + "_" + e.Second + ".Mp_Elgr";
-            var path_1 = Android.OS.Environment.ExternalStorageDirectory.Path + "/Zalrorex/Data";
-            if (!System.IO.Directory.Exists(path_1))
+            var dataDir = Android.OS.Environment.ExternalStorageDirectory.Path + "/Zalrorex/Data";
+            if (!System.IO.Directory.Exists(dataDir))
             {
-                System.IO.Directory.CreateDirectory(path_1);
+                System.IO.Directory.CreateDirectory(dataDir);
             }
-            filePath = Path.Combine(path_1, fileName);
+            filePath = Path.Combine(dataDir, fileName);
 
 
 
