@@ -929,18 +929,18 @@ namespace Zalrorex
                 System.IO.Directory.CreateDirectory(dataDir);
             }
             filePath = Path.Combine(dataDir, fileName);
-            FileStream fs_1;
-            fs_1 = File.Open(filePath, FileMode.OpenOrCreate, FileAccess.Read | FileAccess.Write);
+            FileStream fileStream;
+            fileStream = File.Open(filePath, FileMode.OpenOrCreate, FileAccess.Read | FileAccess.Write);
             BinaryFormatter b = new BinaryFormatter();
-            fs_1.Position = 0;
+            fileStream.Position = 0;
             try
             {
-                b.Serialize(fs_1, dev);
-                fs_1.Close();
+                b.Serialize(fileStream, dev);
+                fileStream.Close();
             }
             finally
             {
-                fs_1.Close();
+                fileStream.Close();
             }
         }
         /// <summary>
