@@ -914,9 +914,9 @@ namespace Zalrorex
 
             int day = Convert.ToInt32(sec) / 86400;
             int hour = int.Parse(Math.Truncate((decimal)(sec % 86400) / 3600).ToString());
-            int minus = int.Parse(Math.Truncate(((sec % 86400) % 3600) / new decimal(60)).ToString());
+            int minute = int.Parse(Math.Truncate(((sec % 86400) % 3600) / new decimal(60)).ToString());
             int second = int.Parse((sec % 60).ToString());
-            return day.ToString() + " Day " + hour.ToString("00") + ":" + minus.ToString("00") + ":" + second.ToString("00");
+            return day.ToString() + " Day " + hour.ToString("00") + ":" + minute.ToString("00") + ":" + second.ToString("00");
         }
         public static void WriteObject(USBDevice dev)
         {
