@@ -964,104 +964,104 @@ namespace Zalrorex
 
             String headerText = null;
             int i = 0;
-            System.Text.StringBuilder x = new System.Text.StringBuilder();
+            System.Text.StringBuilder content = new System.Text.StringBuilder();
 
             // Channel 0 data must not be empty: Min, Max and Average below throw on an empty
             // sequence.
             headerText = "File was created by Zalrorex Android App Ver: " + dev.Appver + "\r\n" + "Windows Version " + " - Release: " + DateTime.Now.ToString("MMM dd, yyyy") + "\r\n" + "Data_size=" + dev.myChannelInfo[0].channelData.Count + "\r\n";
-            x.Append(headerText);
+            content.Append(headerText);
             // Write log data:  channelData
-            x.Append("LoggerData=");
+            content.Append("LoggerData=");
 
             for (i = 0; i < dev.myChannelInfo[0].channelData.Count; i++)
             {
                 // Readings are stored multiplied by 100 and each is followed by a space. The
                 // reader splits on that space and divides by 100, so 25.37 is saved as 2537.
-                x.Append(Math.Round((dev.myChannelInfo[0].channelData[i]) * 100).ToString() + " ");
+                content.Append(Math.Round((dev.myChannelInfo[0].channelData[i]) * 100).ToString() + " ");
             }
-            x.Append("\r\n");
+            content.Append("\r\n");
 
-            x.Append("Setting_MeasDuration=0" + "\r\n");
-            x.Append("Setting_MaximumAlarm=" + ((dev.myChannelInfo[0].channelHA) * 100).ToString() + "\r\n");
-            x.Append("Setting_MinimumAlarm=" + ((dev.myChannelInfo[0].channelLA) * 100).ToString() + "\r\n");
-            x.Append("Setting_DelayStart=" + dev.startDelay + "\r\n");
-            x.Append("Setting_TrackingNumber=" + "\r\n");
-            x.Append("Setting_TimeZone=" + dev.DisplayTimezone + "\r\n");
+            content.Append("Setting_MeasDuration=0" + "\r\n");
+            content.Append("Setting_MaximumAlarm=" + ((dev.myChannelInfo[0].channelHA) * 100).ToString() + "\r\n");
+            content.Append("Setting_MinimumAlarm=" + ((dev.myChannelInfo[0].channelLA) * 100).ToString() + "\r\n");
+            content.Append("Setting_DelayStart=" + dev.startDelay + "\r\n");
+            content.Append("Setting_TrackingNumber=" + "\r\n");
+            content.Append("Setting_TimeZone=" + dev.DisplayTimezone + "\r\n");
 
             //   Setting_UsageMode=Multi or
             //_UsageMode=Single
             if (dev.UsageMode == "Multiple use")
             {
-                x.Append("Setting_UsageMode=Multi" + "\r\n");
+                content.Append("Setting_UsageMode=Multi" + "\r\n");
             }
             else if (dev.UsageMode == "Single use" || dev.UsageMode == "The End")
             {
-                x.Append("Setting_UsageMode=Single" + "\r\n");
+                content.Append("Setting_UsageMode=Single" + "\r\n");
             }
             else
             {
-                x.Append(("Setting_UsageMode=" + (dev.UsageMode)) + "\r\n");
+                content.Append(("Setting_UsageMode=" + (dev.UsageMode)) + "\r\n");
             }
 
 
             //FirmwareVersion=xxx 
-            x.Append("FirmwareVersion=" + dev.firmwareString + "\r\n");
-            x.Append("Description=" + dev.description + "\r\n");
+            content.Append("FirmwareVersion=" + dev.firmwareString + "\r\n");
+            content.Append("Description=" + dev.description + "\r\n");
 
             if (dev.stopKey == "No")
             {
-                x.Append("StopKeyDisable=True" + "\r\n");
+                content.Append("StopKeyDisable=True" + "\r\n");
             }
             else
             {
-                x.Append("StopKeyDisable=False" + "\r\n");
+                content.Append("StopKeyDisable=False" + "\r\n");
             }
 
-            x.Append("LoggerMin=" + (Math.Round(dev.myChannelInfo[0].channelData.Min() * 100)).ToString() + "\r\n");
-            x.Append("LoggerMax=" + (Math.Round(dev.myChannelInfo[0].channelData.Max() * 100)).ToString() + "\r\n");
-            x.Append("LoggerAverage=" + (Math.Round(dev.myChannelInfo[0].channelData.Average() * 100)).ToString() + "\r\n");
+            content.Append("LoggerMin=" + (Math.Round(dev.myChannelInfo[0].channelData.Min() * 100)).ToString() + "\r\n");
+            content.Append("LoggerMax=" + (Math.Round(dev.myChannelInfo[0].channelData.Max() * 100)).ToString() + "\r\n");
+            content.Append("LoggerAverage=" + (Math.Round(dev.myChannelInfo[0].channelData.Average() * 100)).ToString() + "\r\n");
             int Count = dev.myChannelInfo[0].channelData.Count;
             double[] sorted = dev.myChannelInfo[0].channelData.OrderBy(v => v).ToArray();
             // Takes the middle element, or the mean of the two middle elements, of the sorted
             // readings. 4 readings use indices 1 and 2.
             if (Count % 2 != 0)
             {
-                x.Append("LoggerMedian=" + Math.Round(sorted[Count / 2] * 100).ToString() + "\r\n");
+                content.Append("LoggerMedian=" + Math.Round(sorted[Count / 2] * 100).ToString() + "\r\n");
             }
             else
             {
-                x.Append("LoggerMedian=" + (Math.Round((sorted[(Count - 1) / 2] + sorted[((Count - 1) / 2) + 1]) / 2 * 100).ToString()) + "\r\n");
+                content.Append("LoggerMedian=" + (Math.Round((sorted[(Count - 1) / 2] + sorted[((Count - 1) / 2) + 1]) / 2 * 100).ToString()) + "\r\n");
             }
             // MKT is written only for the long unit names "Fahrenheit" and "Celsius". For any
             // other unit the key is left out, and the reader then sets 0.
             if (dev.myChannelInfo[0].channelUnit == "Fahrenheit")
             {
-                x.Append("InternalMKT=" + (GetMKTinF(dev.myChannelInfo[0].channelData).ToString()) + "\r\n");
+                content.Append("InternalMKT=" + (GetMKTinF(dev.myChannelInfo[0].channelData).ToString()) + "\r\n");
 
             }
             else if (dev.myChannelInfo[0].channelUnit == "Celsius")
             {
-                x.Append("InternalMKT=" + (GetMKTinC(dev.myChannelInfo[0].channelData).ToString()) + "\r\n");
+                content.Append("InternalMKT=" + (GetMKTinC(dev.myChannelInfo[0].channelData).ToString()) + "\r\n");
 
             }
 
 
-            x.Append("Duration_Text=" + dev.durationDay + " Day " + dev.durationHour + " Hour" + "\r\n");
-            x.Append("DelayStart_Value=" + dev.startDelay + "\r\n");
-            x.Append("DelayStart_text=" + dev.startDelay + " Min" + "\r\n");
-            x.Append("LoggerInterval=" + dev.intervalTime + "\r\n");
-            x.Append("LoggerInterval_text=" + dev.intervalHour + " hr " + dev.intervalMin + " min " + dev.intervalSec + " sec" + "\r\n");
-            x.Append("SerialNumber=" + dev.serialNumber + "\r\n");
-            x.Append("BelowLimitTime=" + (dev.lowAlarmNtc.TotalSeconds).ToString() + "\r\n");
+            content.Append("Duration_Text=" + dev.durationDay + " Day " + dev.durationHour + " Hour" + "\r\n");
+            content.Append("DelayStart_Value=" + dev.startDelay + "\r\n");
+            content.Append("DelayStart_text=" + dev.startDelay + " Min" + "\r\n");
+            content.Append("LoggerInterval=" + dev.intervalTime + "\r\n");
+            content.Append("LoggerInterval_text=" + dev.intervalHour + " hr " + dev.intervalMin + " min " + dev.intervalSec + " sec" + "\r\n");
+            content.Append("SerialNumber=" + dev.serialNumber + "\r\n");
+            content.Append("BelowLimitTime=" + (dev.lowAlarmNtc.TotalSeconds).ToString() + "\r\n");
             // Time above the limit is the total alarm time minus the time below it. 600 s total
             // with 200 s below gives 400 s.
-            x.Append("AboveLimitTime=" + ((dev.tttAlarmNtc - dev.lowAlarmNtc).TotalSeconds).ToString() + "\r\n");
-            x.Append("AlarmTime=" + (dev.tttAlarmNtc.TotalSeconds).ToString() + "\r\n");
-            x.Append("RunTime=" + (dev.timeRun.TotalSeconds).ToString() + "\r\n");
+            content.Append("AboveLimitTime=" + ((dev.tttAlarmNtc - dev.lowAlarmNtc).TotalSeconds).ToString() + "\r\n");
+            content.Append("AlarmTime=" + (dev.tttAlarmNtc.TotalSeconds).ToString() + "\r\n");
+            content.Append("RunTime=" + (dev.timeRun.TotalSeconds).ToString() + "\r\n");
             // The device name is fixed. The reader turns "pexo11n" back into the PEXO-41P type.
-            x.Append("Device name=pexo11n" + "\r\n");
-            x.Append("Quarantine set=" + dev.quarantine + "\r\n");
-            x.Append("Quarantine counter=" + dev.quarantineCounter + "\r\n");
+            content.Append("Device name=pexo11n" + "\r\n");
+            content.Append("Quarantine set=" + dev.quarantine + "\r\n");
+            content.Append("Quarantine counter=" + dev.quarantineCounter + "\r\n");
             // SettingTime=2019/11/13 10:44:01
             //  StartTime=2019/11/13 10:44:20
             //  StopTime=2019/11/13 16:20:20
@@ -1070,42 +1070,42 @@ namespace Zalrorex
             //  DownLoadTZone=(GMT+07:00) Bangkok, Hanoi, Jakarta
             //  PCSoftVersion=
 
-            x.Append("SettingTime=" + dev.settingTime.ToString("yyyy/MM/dd HH:mm:ss") + "\r\n");
+            content.Append("SettingTime=" + dev.settingTime.ToString("yyyy/MM/dd HH:mm:ss") + "\r\n");
 
-            x.Append("StartTime=" + dev.startTime.ToString("yyyy/MM/dd HH:mm:ss") + "\r\n");
-            x.Append("StopTime=" + dev.stopTime.ToString("yyyy/MM/dd HH:mm:ss") + "\r\n");
-            x.Append("Unit=" + dev.myChannelInfo[0].channelUnit + "\r\n");
-            x.Append("DownLoadDate=" + DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss") + "\r\n");
-            x.Append("DownLoadTZone=" + dev.DisplayTimezone + "\r\n");
-            x.Append("PCSoftVersion=" + "\r\n");
-            x.Append("FinalComment=" + dev.comment + "\r\n");
-            x.Append("DownLoadWhileRunning=False" + "\r\n");
-            x.Append("VGrid=True" + "\r\n");
-            x.Append("HGrid=True" + "\r\n");
-            x.Append("ElapsedTime=False" + "\r\n");
-            x.Append("GraphTittle=" + "\r\n");
-            x.Append("LineColorR=0" + "\r\n"); //color
-            x.Append("LineColorG=0" + "\r\n"); //color
-            x.Append("LineColorB=139" + "\r\n"); //color
+            content.Append("StartTime=" + dev.startTime.ToString("yyyy/MM/dd HH:mm:ss") + "\r\n");
+            content.Append("StopTime=" + dev.stopTime.ToString("yyyy/MM/dd HH:mm:ss") + "\r\n");
+            content.Append("Unit=" + dev.myChannelInfo[0].channelUnit + "\r\n");
+            content.Append("DownLoadDate=" + DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss") + "\r\n");
+            content.Append("DownLoadTZone=" + dev.DisplayTimezone + "\r\n");
+            content.Append("PCSoftVersion=" + "\r\n");
+            content.Append("FinalComment=" + dev.comment + "\r\n");
+            content.Append("DownLoadWhileRunning=False" + "\r\n");
+            content.Append("VGrid=True" + "\r\n");
+            content.Append("HGrid=True" + "\r\n");
+            content.Append("ElapsedTime=False" + "\r\n");
+            content.Append("GraphTittle=" + "\r\n");
+            content.Append("LineColorR=0" + "\r\n"); //color
+            content.Append("LineColorG=0" + "\r\n"); //color
+            content.Append("LineColorB=139" + "\r\n"); //color
 
             //OverMemory=True 
             //ContinuousMemory=False
             if (dev.overMemory == "Yes")
             {
-                x.Append("OverMemory=True" + "\r\n");
+                content.Append("OverMemory=True" + "\r\n");
             }
             else
             {
-                x.Append("OverMemory=False" + "\r\n");
+                content.Append("OverMemory=False" + "\r\n");
             }
 
             if (dev.runMode == "Continuous")
             {
-                x.Append("ContinuousMemory=True" + "\r\n");
+                content.Append("ContinuousMemory=True" + "\r\n");
             }
             else
             {
-                x.Append("ContinuousMemory=False" + "\r\n");
+                content.Append("ContinuousMemory=False" + "\r\n");
             }
 
 
@@ -1113,7 +1113,7 @@ namespace Zalrorex
             {
                 // Appends to the file, so a second save within the same second would join two
                 // Base64 blocks in one file.
-                File.AppendAllText(filePath, EncodeTo64(x.ToString()));
+                File.AppendAllText(filePath, EncodeTo64(content.ToString()));
             }
             catch (Exception ex)
             {
