@@ -843,8 +843,8 @@ namespace Zalrorex
             double[] sample = source.ToArray();
             for (int i = 0; i < sample.Length; i++)
             {
-                double sample2 = ((sample[i] - 32) * 5) / 9;
-                exp_dH_div_R += Math.Exp(-83.144 / (R * (sample2 + kelvin)));
+                double sampleCelsius = ((sample[i] - 32) * 5) / 9;
+                exp_dH_div_R += Math.Exp(-83.144 / (R * (sampleCelsius + kelvin)));
             }
             MKT = -Math.Log(exp_dH_div_R / source.Count());
             double mkt = ((83.144 / R) / MKT) - kelvin;
