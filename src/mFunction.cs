@@ -301,7 +301,7 @@ namespace Zalrorex
             }
 
             dev.stopTime = new DateTime();
-            dev.stopTime = dev.stopTime.AddSeconds(Convert.ToInt32(buf[6].ToString()));
+            dev.stopTime = dev.stopTime.AddSeconds(buf[6]);
             dev.stopTime = dev.stopTime.AddMinutes(buf[7]);
             dev.stopTime = dev.stopTime.AddHours(buf[8]);
 
@@ -341,8 +341,8 @@ namespace Zalrorex
 
             // Each duration is five bytes: seconds, minutes, hours, then a two-byte day count read
             // with getData.
-            dev.tttAlarmNtc = new TimeSpan((int)getData(buf[16], buf[15]), (int)buf[14], (int)buf[13], (int)buf[12]);
-            dev.timeRun = new TimeSpan((int)getData(buf[21], buf[20]), (int)buf[19], (int)buf[18], (int)buf[17]);
+            dev.tttAlarmNtc = new TimeSpan((int)getData(buf[16], buf[15]), buf[14], buf[13], buf[12]);
+            dev.timeRun = new TimeSpan((int)getData(buf[21], buf[20]), buf[19], buf[18], buf[17]);
 
             // A seconds byte of 255 means the run time is unset, so it becomes zero.
             if (buf[17] == 255)
@@ -350,7 +350,7 @@ namespace Zalrorex
                 dev.timeRun = new TimeSpan();
             }
 
-            dev.lowAlarmNtc = new TimeSpan((int)getData(buf[26], buf[25]), (int)buf[24], (int)buf[23], (int)buf[22]);
+            dev.lowAlarmNtc = new TimeSpan((int)getData(buf[26], buf[25]), buf[24], buf[23], buf[22]);
 
             // Serial number = one ASCII letter, a two-digit field, a one-digit field, then a
             // five-digit counter. The counter weights buf[33] by 512, not 65536, so bytes 1,1,1
@@ -373,8 +373,8 @@ namespace Zalrorex
             {
                 dev.quarantineCounter = buf[41] + (buf[42] << 8) + (buf[43] << 16) + (buf[44] << 24);
             }
-            dev.tttAlarmRtd = new TimeSpan((int)getData(buf[49], buf[48]), (int)buf[47], (int)buf[46], (int)buf[45]);
-            dev.lowAlarmRtd = new TimeSpan((int)getData(buf[54], buf[53]), (int)buf[52], (int)buf[51], (int)buf[50]);
+            dev.tttAlarmRtd = new TimeSpan((int)getData(buf[49], buf[48]), buf[47], buf[46], buf[45]);
+            dev.lowAlarmRtd = new TimeSpan((int)getData(buf[54], buf[53]), buf[52], buf[51], buf[50]);
 
             // Only multi-channel loggers have a second channel. It takes the unit of channel 0,
             // and a high alarm of 200 or 1000 marks it as having no alarm.
@@ -762,7 +762,7 @@ namespace Zalrorex
             for (int i = 1; i < 61; i += 2)
             {
                 //buff=1:60 
-                data.Add((double)getData2(buf[i], buf[i+1]) / 10.0f);
+                data.Add(getData2(buf[i], buf[i+1]) / 10.0f);
             }
             return data;
         }
@@ -772,7 +772,7 @@ namespace Zalrorex
             for (int i = 1; i < 61; i += 2)
             {
                 //buff=1:60 
-                data.Add((double)getData2(buf[i], buf[i+1]) / 1000.0f);
+                data.Add(getData2(buf[i], buf[i+1]) / 1000.0f);
             }
             return data;
         }
