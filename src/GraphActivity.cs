@@ -110,11 +110,11 @@ namespace Zalrorex
 
             if (dev.deviceType == "PEXO-45" && dev.myChannelInfo[0].hasAlarm && dev.quarantine != 0 && dev.overMemory == "No")
             {
-                int counter1 = dev.myChannelInfo[0].channelData.Where(x => x > dev.myChannelInfo[0].channelHA).Count();
+                int highCount = dev.myChannelInfo[0].channelData.Where(x => x > dev.myChannelInfo[0].channelHA).Count();
                 int counter2 = dev.myChannelInfo[0].channelData.Where(x => x < dev.myChannelInfo[0].channelLA).Count();
-                if (dev.quarantineCounter < counter1 + counter2)
+                if (dev.quarantineCounter < highCount + counter2)
                 {
-                    dev.quarantineCounter = counter2 + counter1;
+                    dev.quarantineCounter = counter2 + highCount;
                 }
             }
 
@@ -127,11 +127,11 @@ namespace Zalrorex
             {
                 if (dev.myChannelInfo[i].hasAlarm)
                 {
-                    int counter1 = dev.myChannelInfo[i].channelData.Where(x => x > dev.myChannelInfo[i].channelHA).Count();
+                    int highCount = dev.myChannelInfo[i].channelData.Where(x => x > dev.myChannelInfo[i].channelHA).Count();
                     int counter2 = dev.myChannelInfo[i].channelData.Where(x => x < dev.myChannelInfo[i].channelLA).Count();
-                    dev.myChannelInfo[i].timesAlarm = TimeSpan.FromSeconds((counter2 + counter1) * dev.interval.TotalSeconds);
+                    dev.myChannelInfo[i].timesAlarm = TimeSpan.FromSeconds((counter2 + highCount) * dev.interval.TotalSeconds);
                     dev.myChannelInfo[i].timesLowAlarm = TimeSpan.FromSeconds((counter2) * dev.interval.TotalSeconds);
-                    dev.myChannelInfo[i].timesHighAlarm = TimeSpan.FromSeconds((counter1) * dev.interval.TotalSeconds);
+                    dev.myChannelInfo[i].timesHighAlarm = TimeSpan.FromSeconds((highCount) * dev.interval.TotalSeconds);
                 }
                 else
                 {
