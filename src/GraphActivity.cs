@@ -111,10 +111,10 @@ namespace Zalrorex
             if (dev.deviceType == "PEXO-45" && dev.myChannelInfo[0].hasAlarm && dev.quarantine != 0 && dev.overMemory == "No")
             {
                 int highCount = dev.myChannelInfo[0].channelData.Where(x => x > dev.myChannelInfo[0].channelHA).Count();
-                int counter2 = dev.myChannelInfo[0].channelData.Where(x => x < dev.myChannelInfo[0].channelLA).Count();
-                if (dev.quarantineCounter < highCount + counter2)
+                int lowCount = dev.myChannelInfo[0].channelData.Where(x => x < dev.myChannelInfo[0].channelLA).Count();
+                if (dev.quarantineCounter < highCount + lowCount)
                 {
-                    dev.quarantineCounter = counter2 + highCount;
+                    dev.quarantineCounter = lowCount + highCount;
                 }
             }
 
@@ -128,9 +128,9 @@ namespace Zalrorex
                 if (dev.myChannelInfo[i].hasAlarm)
                 {
                     int highCount = dev.myChannelInfo[i].channelData.Where(x => x > dev.myChannelInfo[i].channelHA).Count();
-                    int counter2 = dev.myChannelInfo[i].channelData.Where(x => x < dev.myChannelInfo[i].channelLA).Count();
-                    dev.myChannelInfo[i].timesAlarm = TimeSpan.FromSeconds((counter2 + highCount) * dev.interval.TotalSeconds);
-                    dev.myChannelInfo[i].timesLowAlarm = TimeSpan.FromSeconds((counter2) * dev.interval.TotalSeconds);
+                    int lowCount = dev.myChannelInfo[i].channelData.Where(x => x < dev.myChannelInfo[i].channelLA).Count();
+                    dev.myChannelInfo[i].timesAlarm = TimeSpan.FromSeconds((lowCount + highCount) * dev.interval.TotalSeconds);
+                    dev.myChannelInfo[i].timesLowAlarm = TimeSpan.FromSeconds((lowCount) * dev.interval.TotalSeconds);
                     dev.myChannelInfo[i].timesHighAlarm = TimeSpan.FromSeconds((highCount) * dev.interval.TotalSeconds);
                 }
                 else
