@@ -583,11 +583,11 @@ namespace Zalrorex
                 pdfPCellInfo.Border = 0;
                 pdfPTableInfo.AddCell(pdfPCellInfo);
 
-                string str1 = "Elapsed time: " + dev.timeRun.ToString(@"d\d\.h\h\:m\m\:s\s", CultureInfo.InvariantCulture);
+                string runTime = "Elapsed time: " + dev.timeRun.ToString(@"d\d\.h\h\:m\m\:s\s", CultureInfo.InvariantCulture);
                 string str2 = "Number of Data: " + dev.myChannelInfo[0].channelData.Count.ToString();
 
 
-                pdfPCellInfo = new PdfPCell(new Phrase(str1, font));
+                pdfPCellInfo = new PdfPCell(new Phrase(runTime, font));
                 pdfPCellInfo.FixedHeight = 20;
                 pdfPCellInfo.Border = 0;
                 pdfPTableInfo.AddCell(pdfPCellInfo);
