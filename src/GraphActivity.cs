@@ -584,14 +584,14 @@ namespace Zalrorex
                 pdfPTableInfo.AddCell(pdfPCellInfo);
 
                 string runTime = "Elapsed time: " + dev.timeRun.ToString(@"d\d\.h\h\:m\m\:s\s", CultureInfo.InvariantCulture);
-                string str2 = "Number of Data: " + dev.myChannelInfo[0].channelData.Count.ToString();
+                string numberOfData = "Number of Data: " + dev.myChannelInfo[0].channelData.Count.ToString();
 
 
                 pdfPCellInfo = new PdfPCell(new Phrase(runTime, font));
                 pdfPCellInfo.FixedHeight = 20;
                 pdfPCellInfo.Border = 0;
                 pdfPTableInfo.AddCell(pdfPCellInfo);
-                pdfPCellInfo = new PdfPCell(new Phrase(str2, font));
+                pdfPCellInfo = new PdfPCell(new Phrase(numberOfData, font));
                 pdfPCellInfo.Border = 0;
                 pdfPTableInfo.AddCell(pdfPCellInfo);
 
