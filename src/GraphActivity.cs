@@ -427,9 +427,7 @@ namespace Zalrorex
                 Font headFont = new Font(Font.HELVETICA, 15, Font.BOLDITALIC, iTextSharp.text.BaseColor.Blue);
 
                 Document document = new Document(PageSize.A4, 30f, 10, 20, 20);
-                // step 2
                 PdfWriter writer = PdfWriter.GetInstance(document, fileStream);
-                // step 3
                 document.Open();
 
                 Paragraph title = new Paragraph("Maxthermal 2 Data Logger", headFont);
