@@ -96,10 +96,10 @@ namespace Zalrorex
 				drawDataPage1(2, mpage.Canvas);
 				pdfDocument.FinishPage(mpage);
 			}
-			// vitri is the index of the first sample on the next data page. It grows by 40 for
+			// firstRow is the index of the first sample on the next data page. It grows by 40 for
 			// each middle page even if that page is not drawn, so the last page still starts at
 			// the right row.
-			int vitri = 38;
+			int firstRow = 38;
 			// Middle pages exist only when the data goes past the first page and at least one full
 			// page of 40; they run from page index 3 up to pageCount - 2.
 			if (numofData > 78)
@@ -111,10 +111,10 @@ namespace Zalrorex
 						PdfDocument.Page mpage = pdfDocument.StartPage(i);
 						Canvas canv = mpage.Canvas;
 
-						drawAllData(i, canv, vitri);
+						drawAllData(i, canv, firstRow);
 						pdfDocument.FinishPage(mpage);
 					}
-					vitri = vitri + 40;
+					firstRow = firstRow + 40;
 				}
 			}
 			// With 38 samples or fewer the first data page is also the last page, so no end page
@@ -126,7 +126,7 @@ namespace Zalrorex
 				{
 					PdfDocument.Page mpage = pdfDocument.StartPage(lastpage);
 
-					drawDataPageEnd(lastpage, mpage.Canvas, vitri);
+					drawDataPageEnd(lastpage, mpage.Canvas, firstRow);
 					pdfDocument.FinishPage(mpage);
 				}
 			}
@@ -380,7 +380,7 @@ namespace Zalrorex
 			canvas.DrawText("Page " + (pageNumber + 1).ToString() + "/" + pageCount.ToString(), 277, 810, paintData);
 		}
 
-		private void drawAllData(int pageNumber, Canvas canvas, int vitri)
+		private void drawAllData(int pageNumber, Canvas canvas, int firstRow)
 		{
 			int positionYStart = 54;
 			int positionXStart = 54;
@@ -388,9 +388,9 @@ namespace Zalrorex
 			Paint paintData = new Paint();
 			if (dev.myChannelInfo.Count > 1)
 			{
-				// Draws exactly 40 rows from vitri onward; callers use this only for full middle
-				// pages, so vitri + 39 is within the data.
-				for (int i = vitri; i < vitri + 40; i++)
+				// Draws exactly 40 rows from firstRow onward; callers use this only for full middle
+				// pages, so firstRow + 39 is within the data.
+				for (int i = firstRow; i < firstRow + 40; i++)
 				{
 					positionYStart = positionYStart + 18;
 					canvas.DrawText((i + 1).ToString(), positionXStart + 12, positionYStart, paintData);
@@ -401,7 +401,7 @@ namespace Zalrorex
 			}
 			else
 			{
-				for (int i = vitri; i < vitri + 40; i++)
+				for (int i = firstRow; i < firstRow + 40; i++)
 				{
 					positionYStart = positionYStart + 18;
 					canvas.DrawText((i + 1).ToString(), positionXStart + 12, positionYStart, paintData);
