@@ -135,12 +135,12 @@ namespace Zalrorex
 			{
 				// The document is written to a memory buffer first, then copied to the print
 				// destination in one write.
-				OutputStreamInvoker outa = new OutputStreamInvoker(new FileOutputStream(destination.FileDescriptor));
+				OutputStreamInvoker output = new OutputStreamInvoker(new FileOutputStream(destination.FileDescriptor));
 				using (System.IO.MemoryStream memory = new System.IO.MemoryStream())
 				{
 					pdfDocument.WriteTo(memory);
 					byte[] bytes = memory.ToArray();
-					outa.Write(bytes, 0, bytes.Length);
+					output.Write(bytes, 0, bytes.Length);
 				}
 			}
 			catch (System.IO.IOException ex)
