@@ -233,14 +233,14 @@ namespace Zalrorex
 
 			string unit = "Unit: " + dev.myChannelInfo[0].channelUnit;
 			string timeSetting = "Setting time: " + dev.settingTime.ToString();
-			string extra = "Start delay: " + dev.startDelay.ToString() + " minute";
+			string startDelay = "Start delay: " + dev.startDelay.ToString() + " minute";
 			string runmode = "Run mode: " + dev.runMode;
 
 			canvas.DrawText(unit, positionXStart, positionYStart + 125, paintattr);
 			if (dev.deviceType != "PEXO-55A")
 				canvas.DrawText(runmode, positionXStart + 250, positionYStart + 125, paintattr);
 			canvas.DrawText(timeSetting, positionXStart, positionYStart + 150, paintattr);
-			canvas.DrawText(extra, positionXStart + 250, positionYStart + 150, paintattr);
+			canvas.DrawText(startDelay, positionXStart + 250, positionYStart + 150, paintattr);
 
 			canvas.DrawText("Measurement: ", positionXStart - 10, positionYStart + 180, paint);
 			string startTime = "Start time: " + dev.startTime.ToString();
