@@ -37,14 +37,14 @@ namespace Zalrorex.Fragments
         /// </summary>
         private void BtnPage_Click(object sender, EventArgs e)
         {
-            Button c = (Button)sender;
+            Button pageButton = (Button)sender;
             foreach (Button item in listAllButton)
             {
                 item.SetTextColor(Color.White);
             }
-            c.SetTextColor(Color.OrangeRed);
+            pageButton.SetTextColor(Color.OrangeRed);
             // The button Id is the zero-based page index assigned when the buttons are created.
-            addItem(c.Id);
+            addItem(pageButton.Id);
         }
 
         public FrmShowData(USBDevice dev)
@@ -81,18 +81,18 @@ namespace Zalrorex.Fragments
             }
             for (int i = 0; i < size; i++)
             {
-                Button c = new Button(this.Context);
+                Button pageButton = new Button(this.Context);
                 LinearLayout.LayoutParams layoutParams = new LinearLayout.LayoutParams(120, ViewGroup.LayoutParams.WrapContent);
                 layoutParams.SetMargins(5, 2, 2, 2);
-                c.SetTextColor(Color.White);
+                pageButton.SetTextColor(Color.White);
                 // A page button's Id is its zero-based page index, and addItem uses it to find the
                 // first row; the label is one-based.
-                c.Id = i;
-                c.Text = (i + 1).ToString();
+                pageButton.Id = i;
+                pageButton.Text = (i + 1).ToString();
 
-                mLinearScroll.AddView(c, layoutParams);
-                c.Click += this.BtnPage_Click;
-                listAllButton.Add(c);
+                mLinearScroll.AddView(pageButton, layoutParams);
+                pageButton.Click += this.BtnPage_Click;
+                listAllButton.Add(pageButton);
 
             }
             // The first page is loaded when the view opens; its button keeps the default white
