@@ -18,7 +18,7 @@ namespace Zalrorex.Fragments
         DataMaxi dataMAxi;
         private List<DataMaxi> listMaxiTemp;
         private USBDevice dev;
-        private int size;
+        private int pageCount;
         /// <summary>
         /// Page size; the paging arithmetic and the index of each row depend on it.
         /// </summary>
@@ -74,12 +74,12 @@ namespace Zalrorex.Fragments
             mListView = fragment.FindViewById<ListView>(Resource.Id.list_alldata);
             // Rounds the page count up, so 250 readings give 2 full pages plus 1, which is 3
             // buttons; zero readings give no buttons.
-            size = (dev.myChannelInfo[0].channelData.Count / rowSize);
+            pageCount = (dev.myChannelInfo[0].channelData.Count / rowSize);
             if (dev.myChannelInfo[0].channelData.Count % rowSize != 0)
             {
-                size = size + 1;
+                pageCount = pageCount + 1;
             }
-            for (int i = 0; i < size; i++)
+            for (int i = 0; i < pageCount; i++)
             {
                 Button pageButton = new Button(this.Context);
                 LinearLayout.LayoutParams layoutParams = new LinearLayout.LayoutParams(120, ViewGroup.LayoutParams.WrapContent);
@@ -137,7 +137,7 @@ namespace Zalrorex.Fragments
             }
             // The last page runs to the end of channel 0 and may be short, e.g. rows 201 to 250 of
             // 250.
-            if (btnId >= size - 1)
+            if (btnId >= pageCount - 1)
             {
                 if (dev.myChannelInfo.Count > 1)
                 {
