@@ -139,8 +139,8 @@ namespace Zalrorex
 
         void BtnGenerralInfo_Click(object sender, EventArgs e)
         {
-            Intent intent1 = new Intent(this, typeof(GeneralInfomation));
-            StartActivity(intent1);
+            Intent intent = new Intent(this, typeof(GeneralInfomation));
+            StartActivity(intent);
         }
 
         void BtnOpen_Click(object sender, EventArgs e)
@@ -163,17 +163,17 @@ namespace Zalrorex
 
         void BtnReadData_Click(object sender, EventArgs e)
         {
-            Intent intent1 = new Intent(this, typeof(ReadNFCActivity));
-            StartActivity(intent1);
+            Intent intent = new Intent(this, typeof(ReadNFCActivity));
+            StartActivity(intent);
         }
 
         void BtnSetting_Click(object sender, EventArgs e)
         {          
-            Intent intent1 = new Intent(this, typeof(SettingNFCActivity));
+            Intent intent = new Intent(this, typeof(SettingNFCActivity));
             // ClearTop reuses an existing SettingNFCActivity in this task and closes the
             // activities above it.
-            intent1.SetFlags(ActivityFlags.ClearTop);
-            StartActivity(intent1);
+            intent.SetFlags(ActivityFlags.ClearTop);
+            StartActivity(intent);
         }
 
         // Screen 'OFF'
