@@ -44,12 +44,12 @@ namespace Zalrorex
 
             Button btnWriteData = FindViewById<Button>(Resource.Id.btnStatusMonitoring);
             Button btnReadData = FindViewById<Button>(Resource.Id.btnReadData);
-            Button btnAbout = FindViewById<Button>(Resource.Id.btnExit);
+            Button btnExit = FindViewById<Button>(Resource.Id.btnExit);
             Button btnOpen = FindViewById<Button>(Resource.Id.btnOpen);
             btnWriteData.Click += BtnSetting_Click;
             btnReadData.Click += BtnReadData_Click;
             btnOpen.Click += BtnOpen_Click;
-            btnAbout.Click += delegate { OnBackPressed(); };
+            btnExit.Click += delegate { OnBackPressed(); };
 
             Button btnGeneral = FindViewById<Button>(Resource.Id.btnGeneralInformation);
             btnGeneral.Click += BtnGenerralInfo_Click;
