@@ -133,18 +133,18 @@ namespace Zalrorex
         /// </summary>
         protected override Java.Lang.Object DoInBackground(params Java.Lang.Object[] @params)
         {
-            double loggingDate;
+            double sampleCount;
             // Number of logged samples. Without auto-start, the start delay and one interval are
             // taken off first. For example, 3660 s of run time, a 1 min delay and a 60 s interval
             // give (3660-60-60)/60 = 59.
-            if (dev.versionHasAutoStart) loggingDate = dev.timeRun.TotalSeconds / dev.interval.TotalSeconds;
+            if (dev.versionHasAutoStart) sampleCount = dev.timeRun.TotalSeconds / dev.interval.TotalSeconds;
             else
-                loggingDate = (dev.timeRun.TotalSeconds - dev.startDelay * 60 - dev.interval.TotalSeconds) / dev.interval.TotalSeconds;
+                sampleCount = (dev.timeRun.TotalSeconds - dev.startDelay * 60 - dev.interval.TotalSeconds) / dev.interval.TotalSeconds;
 
             int size = 0;
             // If the count fits within memory, only the filled blocks are read. Otherwise the
             // memory has wrapped, and the whole memory is read in the else branch below.
-            if (loggingDate <= dev.maxDataPexo)
+            if (sampleCount <= dev.maxDataPexo)
             {
                 // These types store 32 samples per 64-byte block, one channel at 2 bytes each. The
                 // others store 16 samples per block, two channels at 4 bytes each.
@@ -152,17 +152,17 @@ namespace Zalrorex
                 {
                     //PEXOA
 
-                    size = (int)loggingDate / 32;
+                    size = (int)sampleCount / 32;
                     // Rounds up. For example, 59 samples at 16 per block need 3 full blocks plus 1
                     // partial block, so 4 blocks.
-                    if (loggingDate % 32 != 0)
+                    if (sampleCount % 32 != 0)
                         size += 1;
                 }
                 else
                 {
                     //PEXO
-                    size = (int)loggingDate / 16;
-                    if (loggingDate % 16 != 0)
+                    size = (int)sampleCount / 16;
+                    if (sampleCount % 16 != 0)
                         size += 1;
                 }
 
