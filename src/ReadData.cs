@@ -548,8 +548,8 @@ namespace Zalrorex
                 dev.belowAlarmMinute = dev.lowAlarmNtc.Minutes;
                 dev.belowAlarmSecond = dev.lowAlarmNtc.Seconds;
                 mFunction.WriteObject(dev);
-                Intent intCalendar = new Intent(activity, typeof(GraphActivity));
-                activity.StartActivityForResult(intCalendar, 0);
+                Intent graphIntent = new Intent(activity, typeof(GraphActivity));
+                activity.StartActivityForResult(graphIntent, 0);
             }
             else
                 ShowDialog("Tag was lost, Plese try again!");
