@@ -291,7 +291,7 @@ namespace Zalrorex
                         {
                             // Only channel 0 gets a second division by 10, so its values end up in
                             // hundredths of the raw reading.
-                            dev.myChannelInfo[0].channelData[j] /= 10; ;
+                            dev.myChannelInfo[0].channelData[j] /= 10;
                         }
                     }
                     else
@@ -481,7 +481,7 @@ namespace Zalrorex
 
                         for (int j = 0; j < dev.myChannelInfo[0].channelData.Count; j++)
                         {
-                            dev.myChannelInfo[0].channelData[j] /= 10; ;
+                            dev.myChannelInfo[0].channelData[j] /= 10;
                         }
                     }
 
