@@ -289,9 +289,9 @@ namespace Zalrorex
                 if (ptr <= absEnd)
                 {
                     tmp = mfu.ReadPages(absEnd - 3);
-                    byte[] dangtru = new byte[16 - ((ptr - (absEnd - 3)) * 4)];
-                    Array.Copy(tmp, (ptr - (absEnd - 3)) * 4, dangtru, 0, 16 - ((ptr - (absEnd - 3)) * 4));
-                    eeprom = concat(eeprom, dangtru);
+                    byte[] tail = new byte[16 - ((ptr - (absEnd - 3)) * 4)];
+                    Array.Copy(tmp, (ptr - (absEnd - 3)) * 4, tail, 0, 16 - ((ptr - (absEnd - 3)) * 4));
+                    eeprom = concat(eeprom, tail);
                 }
             }
             finally
