@@ -402,8 +402,8 @@ namespace Zalrorex
                         e.PrintStackTrace();
                     }
                 }
-                byte[] dangtru = readSRAMBlock();
-                totalBuf = concat(totalBuf, dangtru);
+                byte[] block = readSRAMBlock();
+                totalBuf = concat(totalBuf, block);
             }
             answer = totalBuf;
             return totalBuf;
