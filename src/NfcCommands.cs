@@ -1051,16 +1051,16 @@ namespace Zalrorex
             else
             {
                 bintime_temp = Convert.ToString(mFunction.Bcd2Number(respond128[76]), 2).PadLeft(8, '0');
-                char[] bintime_temp1_cahr = bintime_temp.ToCharArray();
+                char[] byteBits = bintime_temp.ToCharArray();
                 bintime_temp = "";
                 for (int i = 2; i < 8; i++)
-                    bintime_temp += bintime_temp1_cahr[i];
+                    bintime_temp += byteBits[i];
                 time_run_hour = Convert.ToInt32(bintime_temp, 2);
 
                 // Builds the two high bits into a binary number from chars[1] and chars[0]. That
                 // number gives the hundreds of days, and the last byte written as hex gives the
                 // remaining days.
-                bintime_temp1 = bintime_temp1_cahr[1] + bintime_temp1_cahr[0].ToString();
+                bintime_temp1 = byteBits[1] + byteBits[0].ToString();
                 bintime_temp_25 = Convert.ToString(respond128[77], 16);
                 // A days byte that gives no decimal digits when written as hex makes the parse
                 // throw. That case is read as 0 days.
@@ -1090,13 +1090,13 @@ namespace Zalrorex
             else
             {
                 bintime_temp = Convert.ToString(mFunction.Bcd2Number(respond128[80]), 2).PadLeft(8, '0');
-                char[] bintime_temp1_cahr = bintime_temp.ToCharArray();
+                char[] byteBits = bintime_temp.ToCharArray();
                 bintime_temp = "";
                 for (int i = 2; i < 8; i++)
-                    bintime_temp += bintime_temp1_cahr[i];
+                    bintime_temp += byteBits[i];
                 time_run_hour = Convert.ToInt32(bintime_temp, 2);
 
-                bintime_temp1 = bintime_temp1_cahr[1] + bintime_temp1_cahr[0].ToString();
+                bintime_temp1 = byteBits[1] + byteBits[0].ToString();
                 bintime_temp_25 = Convert.ToString(respond128[81], 16);
                 day_time = Convert.ToInt32(bintime_temp1, 2) * 100 + Convert.ToInt32(bintime_temp_25, 10);
                 dev.timeRun = new TimeSpan(day_time, time_run_hour, mFunction.Bcd2Number(respond128[79]), mFunction.Bcd2Number(respond128[78]));
@@ -1110,13 +1110,13 @@ namespace Zalrorex
             else
             {
                 bintime_temp = Convert.ToString(mFunction.Bcd2Number(respond128[84]), 2).PadLeft(8, '0');
-                char[] bintime_temp1_cahr = bintime_temp.ToCharArray();
+                char[] byteBits = bintime_temp.ToCharArray();
                 bintime_temp = "";
                 for (int i = 2; i < 8; i++)
-                    bintime_temp += bintime_temp1_cahr[i];
+                    bintime_temp += byteBits[i];
                 time_run_hour = Convert.ToInt32(bintime_temp, 2);
 
-                bintime_temp1 = bintime_temp1_cahr[1] + bintime_temp1_cahr[0].ToString();
+                bintime_temp1 = byteBits[1] + byteBits[0].ToString();
                 bintime_temp_25 = Convert.ToString(respond128[85], 16);
                 day_time = Convert.ToInt32(bintime_temp1, 2) * 100 + Convert.ToInt32(bintime_temp_25, 10);
                 dev.lowAlarmNtc = new TimeSpan(day_time, time_run_hour, mFunction.Bcd2Number(respond128[83]), mFunction.Bcd2Number(respond128[82]));
@@ -1170,13 +1170,13 @@ namespace Zalrorex
                 else
                 {
                     bintime_temp = Convert.ToString(mFunction.Bcd2Number(respond128[102]), 2).PadLeft(8, '0');
-                    char[] bintime_temp1_cahr = bintime_temp.ToCharArray();
+                    char[] byteBits = bintime_temp.ToCharArray();
                     bintime_temp = "";
                     for (int i = 2; i < 8; i++)
-                        bintime_temp += bintime_temp1_cahr[i];
+                        bintime_temp += byteBits[i];
                     time_run_hour = Convert.ToInt32(bintime_temp, 2);
 
-                    bintime_temp1 = bintime_temp1_cahr[1] + bintime_temp1_cahr[0].ToString();
+                    bintime_temp1 = byteBits[1] + byteBits[0].ToString();
                     bintime_temp_25 = Convert.ToString(respond128[103], 16);
                     try
                     {
@@ -1194,13 +1194,13 @@ namespace Zalrorex
                 else
                 {
                     bintime_temp = Convert.ToString(mFunction.Bcd2Number(respond128[106]), 2).PadLeft(8, '0');
-                    char[] bintime_temp1_cahr = bintime_temp.ToCharArray();
+                    char[] byteBits = bintime_temp.ToCharArray();
                     bintime_temp = "";
                     for (int i = 2; i < 8; i++)
-                        bintime_temp += bintime_temp1_cahr[i];
+                        bintime_temp += byteBits[i];
                     time_run_hour = Convert.ToInt32(bintime_temp, 2);
 
-                    bintime_temp1 = bintime_temp1_cahr[1] + bintime_temp1_cahr[0].ToString();
+                    bintime_temp1 = byteBits[1] + byteBits[0].ToString();
                     bintime_temp_25 = Convert.ToString(respond128[107], 16);
                     try
                     {
