@@ -1040,7 +1040,7 @@ namespace Zalrorex
             if (mFunction.Bcd2Number(respond128[68]) >= 60)
                 dev.stopTime = new DateTime(1, 1, 1, 1, 1, 1);
 
-            string bintime_temp = "", dayHundredsBits = "", bintime_temp_25 = "";
+            string bintime_temp = "", dayHundredsBits = "", dayDigits = "";
             int day_time = 0;
             int time_run_hour = 0;
 
@@ -1061,12 +1061,12 @@ namespace Zalrorex
                 // number gives the hundreds of days, and the last byte written as hex gives the
                 // remaining days.
                 dayHundredsBits = byteBits[1] + byteBits[0].ToString();
-                bintime_temp_25 = Convert.ToString(respond128[77], 16);
+                dayDigits = Convert.ToString(respond128[77], 16);
                 // A days byte that gives no decimal digits when written as hex makes the parse
                 // throw. That case is read as 0 days.
                 try
                 {
-                    day_time = Convert.ToInt32(dayHundredsBits, 2) * 100 + Convert.ToInt32(bintime_temp_25, 10);
+                    day_time = Convert.ToInt32(dayHundredsBits, 2) * 100 + Convert.ToInt32(dayDigits, 10);
                 }
                 catch
                 {
@@ -1097,8 +1097,8 @@ namespace Zalrorex
                 time_run_hour = Convert.ToInt32(bintime_temp, 2);
 
                 dayHundredsBits = byteBits[1] + byteBits[0].ToString();
-                bintime_temp_25 = Convert.ToString(respond128[81], 16);
-                day_time = Convert.ToInt32(dayHundredsBits, 2) * 100 + Convert.ToInt32(bintime_temp_25, 10);
+                dayDigits = Convert.ToString(respond128[81], 16);
+                day_time = Convert.ToInt32(dayHundredsBits, 2) * 100 + Convert.ToInt32(dayDigits, 10);
                 dev.timeRun = new TimeSpan(day_time, time_run_hour, mFunction.Bcd2Number(respond128[79]), mFunction.Bcd2Number(respond128[78]));
 
                 if (respond128[78] == 255)
@@ -1117,8 +1117,8 @@ namespace Zalrorex
                 time_run_hour = Convert.ToInt32(bintime_temp, 2);
 
                 dayHundredsBits = byteBits[1] + byteBits[0].ToString();
-                bintime_temp_25 = Convert.ToString(respond128[85], 16);
-                day_time = Convert.ToInt32(dayHundredsBits, 2) * 100 + Convert.ToInt32(bintime_temp_25, 10);
+                dayDigits = Convert.ToString(respond128[85], 16);
+                day_time = Convert.ToInt32(dayHundredsBits, 2) * 100 + Convert.ToInt32(dayDigits, 10);
                 dev.lowAlarmNtc = new TimeSpan(day_time, time_run_hour, mFunction.Bcd2Number(respond128[83]), mFunction.Bcd2Number(respond128[82]));
             }
             //dev.serialNumber
@@ -1177,10 +1177,10 @@ namespace Zalrorex
                     time_run_hour = Convert.ToInt32(bintime_temp, 2);
 
                     dayHundredsBits = byteBits[1] + byteBits[0].ToString();
-                    bintime_temp_25 = Convert.ToString(respond128[103], 16);
+                    dayDigits = Convert.ToString(respond128[103], 16);
                     try
                     {
-                        day_time = Convert.ToInt32(dayHundredsBits, 2) * 100 + Convert.ToInt32(bintime_temp_25, 10);
+                        day_time = Convert.ToInt32(dayHundredsBits, 2) * 100 + Convert.ToInt32(dayDigits, 10);
                     }
                     catch
                     {
@@ -1201,10 +1201,10 @@ namespace Zalrorex
                     time_run_hour = Convert.ToInt32(bintime_temp, 2);
 
                     dayHundredsBits = byteBits[1] + byteBits[0].ToString();
-                    bintime_temp_25 = Convert.ToString(respond128[107], 16);
+                    dayDigits = Convert.ToString(respond128[107], 16);
                     try
                     {
-                        day_time = Convert.ToInt32(dayHundredsBits, 2) * 100 + Convert.ToInt32(bintime_temp_25, 10);
+                        day_time = Convert.ToInt32(dayHundredsBits, 2) * 100 + Convert.ToInt32(dayDigits, 10);
                     }
                     catch
                     {
