@@ -1122,19 +1122,19 @@ namespace Zalrorex
                 dev.lowAlarmNtc = new TimeSpan(day_time, time_run_hour, mFunction.Bcd2Number(respond128[83]), mFunction.Bcd2Number(respond128[82]));
             }
             //dev.serialNumber
-            string C = "";
+            string serialPrefix = "";
             if (dev.deviceType == "PEXO-41P")
             {
-                C = "A";
+                serialPrefix = "A";
             }
             else
             {
-                C = "G";
+                serialPrefix = "G";
             }
             // The serial is a prefix letter, two 2-digit fields and a 5-digit number. For example,
             // with [87] = 21, [86] = 5, [88] = 16 and [89] = 1, the result is "G" + "21" + "05" +
             // "00272".
-            dev.serialNumber = C + respond128[87].ToString("00") + respond128[86].ToString("00")
+            dev.serialNumber = serialPrefix + respond128[87].ToString("00") + respond128[86].ToString("00")
     + (respond128[88] + respond128[89] * 256 + respond128[90] * 512).ToString("00000");
 
             // Everything from the first NUL character onward is dropped.
