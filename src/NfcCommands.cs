@@ -1364,9 +1364,9 @@ namespace Zalrorex
             else dev.lowAlarmNtc = new TimeSpan(0, 0, 0);
 
             //read series
-            char B = (char)respond[33];
+            char serialPrefix = (char)respond[33];
             // The prefix letter is taken from the device itself rather than fixed by model.
-            dev.serialNumber = B.ToString() + respond[29].ToString("00") + respond[28].ToString("00")
+            dev.serialNumber = serialPrefix.ToString() + respond[29].ToString("00") + respond[28].ToString("00")
                 + (respond[30] + respond[31] * 256 + respond[32] * 512).ToString("00000");
             if (dev.serialNumber.Contains('\0'))
                 dev.serialNumber = dev.serialNumber.Remove(dev.serialNumber.IndexOf('\0'));
