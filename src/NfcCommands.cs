@@ -956,12 +956,12 @@ namespace Zalrorex
 
             // Expected record count is duration ÷ interval, rounded up. For example, 1 day with a
             // 60 s interval gives 86400 / 60 = 1440.
-            int x = (dev.durationDay * 24 + dev.durationHour) * 3600;
+            int durationSeconds = (dev.durationDay * 24 + dev.durationHour) * 3600;
 
-            if ((x % (dev.interval.TotalSeconds)) == 0)
-                dev.maxDataPexo = x / (dev.interval.TotalSeconds);
+            if ((durationSeconds % (dev.interval.TotalSeconds)) == 0)
+                dev.maxDataPexo = durationSeconds / (dev.interval.TotalSeconds);
             else
-                dev.maxDataPexo = x / (dev.interval.TotalSeconds) + 1;
+                dev.maxDataPexo = durationSeconds / (dev.interval.TotalSeconds) + 1;
             //check start time and stop time
             dev.settingTime = new DateTime();
             // Dates are built up from DateTime(1,1,1). Day and month are stored starting at 1, so
@@ -1387,12 +1387,12 @@ namespace Zalrorex
             // Two seconds are always added to the stored interval, which also keeps the divisor
             // below above zero.
             dev.interval = TimeSpan.FromSeconds(respond[43] + respond[42] * 60 + respond[41] * 3600 + 2);
-            int x = (dev.durationDay * 24 + dev.durationHour) * 3600;
+            int durationSeconds = (dev.durationDay * 24 + dev.durationHour) * 3600;
 
-            if ((x % (dev.interval.TotalSeconds)) == 0)
-                dev.maxDataPexo = x / (dev.interval.TotalSeconds);
+            if ((durationSeconds % (dev.interval.TotalSeconds)) == 0)
+                dev.maxDataPexo = durationSeconds / (dev.interval.TotalSeconds);
             else
-                dev.maxDataPexo = x / (dev.interval.TotalSeconds) + 1;
+                dev.maxDataPexo = durationSeconds / (dev.interval.TotalSeconds) + 1;
 
             Java.Lang.Thread.Sleep(20);
             // Third block: the time zone ID, up to 40 bytes long.
