@@ -478,20 +478,20 @@ namespace Zalrorex
 
             if (CheckTwoChannel(dev.deviceType) == true)
             {
-                channelInfo temp = new channelInfo();
-                temp.tempUnit = 0xAC;
-                temp.Sensor = 1;
+                channelInfo secondChannel = new channelInfo();
+                secondChannel.tempUnit = 0xAC;
+                secondChannel.Sensor = 1;
 
                 // On these two models the second channel is humidity instead of a second
                 // temperature sensor.
                 if (dev.deviceType == "PEXO48RHBLE" || dev.deviceType == "PEXO20NEW")
                 {
-                    temp.tempUnit = 0;
-                    temp.Sensor = 2;
-                    temp.channelUnit = "%RH";
+                    secondChannel.tempUnit = 0;
+                    secondChannel.Sensor = 2;
+                    secondChannel.channelUnit = "%RH";
                 }
-                temp.channelData = new List<double>();
-                dev.myChannelInfo.Add(temp);
+                secondChannel.channelData = new List<double>();
+                dev.myChannelInfo.Add(secondChannel);
             }
             dev.version = 3;
             return true;
@@ -548,18 +548,18 @@ namespace Zalrorex
 
             if (CheckTwoChannel(dev.deviceType) == true)
             {
-                channelInfo temp = new channelInfo();
-                temp.tempUnit = 0xAC;
-                temp.Sensor = 1;
+                channelInfo secondChannel = new channelInfo();
+                secondChannel.tempUnit = 0xAC;
+                secondChannel.Sensor = 1;
 
                 if (dev.deviceType == "PEXO48RHBLE" || dev.deviceType == "PEXO20NEW")
                 {
-                    temp.tempUnit = 0;
-                    temp.Sensor = 2;
-                    temp.channelUnit = "%RH";
+                    secondChannel.tempUnit = 0;
+                    secondChannel.Sensor = 2;
+                    secondChannel.channelUnit = "%RH";
                 }
-                temp.channelData = new List<double>();
-                dev.myChannelInfo.Add(temp);
+                secondChannel.channelData = new List<double>();
+                dev.myChannelInfo.Add(secondChannel);
             }
             dev.version = 3;
             return true;
