@@ -1289,11 +1289,11 @@ namespace Zalrorex
                 buffers[12] = (byte)double.Parse(txtDuraHour.Text, enuCulture);
 
                 //Inteval hour
-                buffers[13] = (byte)byte.Parse(txtInterHour.Text);
+                buffers[13] = byte.Parse(txtInterHour.Text);
                 //Interval min
-                buffers[14] = (byte)byte.Parse(txtInterMin.Text);
+                buffers[14] = byte.Parse(txtInterMin.Text);
                 //Interval sec
-                buffers[15] = (byte)byte.Parse(txtInterSec.Text);
+                buffers[15] = byte.Parse(txtInterSec.Text);
                 //Reset clock
                 try
                 {
