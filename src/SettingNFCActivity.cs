@@ -553,9 +553,9 @@ namespace Zalrorex
                 lnloQuarantine.Visibility = ViewStates.Gone;
                 // startDelay is in minutes. For example, 1500 becomes 1 day (1440), then 60 left
                 // gives 1 hour and 0 minutes.
-                int day = (int)dev.startDelay / (24 * 60);
-                int hour = (int)(dev.startDelay - day * (24 * 60)) / 60;
-                int min = (int)(dev.startDelay - day * (24 * 60) - hour * 60);
+                int day = dev.startDelay / (24 * 60);
+                int hour = (dev.startDelay - day * (24 * 60)) / 60;
+                int min = dev.startDelay - day * (24 * 60) - hour * 60;
                 txtDelayDay.Text = day.ToString("00");
                 txtDelayHour.Text = hour.ToString("00");
                 txtDelayMin.Text = min.ToString("00");
