@@ -1648,9 +1648,9 @@ namespace Zalrorex
                 {
                     // Days are written as a BCD low byte at [10] and a plain hundreds byte at
                     // [11].
-                    byte[] tmpArr = Number2BcdArr(int.Parse(txtDuraDay.Text, enuCulture));
-                    buffers[10] = tmpArr[1];
-                    buffers[11] = tmpArr[0];
+                    byte[] dayBytes = Number2BcdArr(int.Parse(txtDuraDay.Text, enuCulture));
+                    buffers[10] = dayBytes[1];
+                    buffers[11] = dayBytes[0];
                 }
                 catch (Java.Lang.Exception)
                 {
@@ -1836,9 +1836,9 @@ namespace Zalrorex
 
                 try
                 {
-                    byte[] tmpArr = Number2BcdArr(int.Parse(txtDuraDay.Text, enuCulture));
-                    buffers[10] = tmpArr[1];
-                    buffers[11] = tmpArr[0];
+                    byte[] dayBytes = Number2BcdArr(int.Parse(txtDuraDay.Text, enuCulture));
+                    buffers[10] = dayBytes[1];
+                    buffers[11] = dayBytes[0];
                 }
                 catch (Java.Lang.Exception)
                 {
@@ -2018,9 +2018,9 @@ namespace Zalrorex
 
                 try
                 {
-                    byte[] tmpArr = Number2BcdArr(int.Parse(txtDuraDay.Text, enuCulture));
-                    buffers[10] = tmpArr[1];
-                    buffers[11] = tmpArr[0];
+                    byte[] dayBytes = Number2BcdArr(int.Parse(txtDuraDay.Text, enuCulture));
+                    buffers[10] = dayBytes[1];
+                    buffers[11] = dayBytes[0];
                 }
                 catch (Java.Lang.Exception)
                 {
