@@ -188,7 +188,7 @@ namespace Zalrorex
             lnloContiniu = FindViewById<LinearLayout>(Resource.Id.lnloContiniu);
 
             tvDate = FindViewById<EditText>(Resource.Id.tvDate);
-            tvDate.Click += TvDate_Click1;
+            tvDate.Click += TvDate_Click;
             tvTime = FindViewById<EditText>(Resource.Id.tvTime);
             tvTime.Click += TvTime_Click1;
 
@@ -317,7 +317,7 @@ namespace Zalrorex
             timePickerDialog.Show();
         }
 
-        private void TvDate_Click1(object sender, EventArgs e)
+        private void TvDate_Click(object sender, EventArgs e)
         {
             try
             {
