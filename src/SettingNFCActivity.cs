@@ -190,7 +190,7 @@ namespace Zalrorex
             tvDate = FindViewById<EditText>(Resource.Id.tvDate);
             tvDate.Click += TvDate_Click;
             tvTime = FindViewById<EditText>(Resource.Id.tvTime);
-            tvTime.Click += TvTime_Click1;
+            tvTime.Click += TvTime_Click;
 
             layoutStart = FindViewById<LinearLayout>(Resource.Id.lnlStart);
 
@@ -299,7 +299,7 @@ namespace Zalrorex
             }
         }
 
-        private void TvTime_Click1(object sender, EventArgs e)
+        private void TvTime_Click(object sender, EventArgs e)
         {
             // Converts with the zone's first system id and falls back to the second if the first
             // is unknown on this platform. The same pattern is used everywhere the logger clock or
