@@ -2995,9 +2995,9 @@ namespace Zalrorex
         /// True hides the second-channel section and relabels the first alarm as the temperature
         /// alarm.
         /// </summary>
-        void VisibleChannel2Alarm(bool ispx53)
+        void VisibleChannel2Alarm(bool singleChannel)
         {
-            if (ispx53)
+            if (singleChannel)
             {
                 tvAbientAlarm.Text = "Temperature Alarm:";
                 lnlHumid1.Visibility = ViewStates.Gone;
