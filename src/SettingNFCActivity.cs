@@ -1196,7 +1196,7 @@ namespace Zalrorex
         /// </summary>
         private bool Writesetting1()
         {
-            double a, b;
+            double low, high;
             byte[] buffers = new byte[64];
 
             //overide the last setting
@@ -1243,35 +1243,35 @@ namespace Zalrorex
                 if (ckbNtc.Checked == false)
                 {
                     //max Temp
-                    b = (double.Parse(txtHighNtc.Text, enuCulture)) * 10;
+                    high = (double.Parse(txtHighNtc.Text, enuCulture)) * 10;
                     //min temp
-                    a = (double.Parse(txtLowNtc.Text, enuCulture)) * 10;
+                    low = (double.Parse(txtLowNtc.Text, enuCulture)) * 10;
 
-                    if (b < 0)
+                    if (high < 0)
                     {
-                        b = b + 32768;
+                        high = high + 32768;
                     }
-                    if (a < 0)
+                    if (low < 0)
                     {
-                        a = a + 32768;
+                        low = low + 32768;
                     }
-                    buffers[5] = (byte)((b) / 256);
-                    buffers[4] = (byte)((b) % 256);
+                    buffers[5] = (byte)((high) / 256);
+                    buffers[4] = (byte)((high) % 256);
 
-                    buffers[7] = (byte)((a) / 256);
-                    buffers[6] = (byte)((a) % 256);
+                    buffers[7] = (byte)((low) / 256);
+                    buffers[6] = (byte)((low) % 256);
                 }
                 else
                 {
                     // A fixed 2000 (high byte 7, low byte 208) is written for both limits when the
                     // alarm is off.
-                    b = 2000;
-                    a = 2000;
-                    buffers[5] = (byte)((b) / 256);
-                    buffers[4] = (byte)((b) % 256);
+                    high = 2000;
+                    low = 2000;
+                    buffers[5] = (byte)((high) / 256);
+                    buffers[4] = (byte)((high) % 256);
 
-                    buffers[7] = (byte)((a) / 256);
-                    buffers[6] = (byte)((a) % 256);
+                    buffers[7] = (byte)((low) / 256);
+                    buffers[6] = (byte)((low) % 256);
                 }
 
                 //start delay
@@ -1354,7 +1354,7 @@ namespace Zalrorex
         /// </summary>
         private bool WriteSetting2()
         {
-            double a, b;
+            double low, high;
             byte[] buffers = new byte[64];
 
             //write setting 2
@@ -1368,43 +1368,43 @@ namespace Zalrorex
                 if (ckbRtd.Checked == false)
                 {
                     //max probe
-                    b = (double.Parse(txtHighProbe.Text, enuCulture)) * 10;
+                    high = (double.Parse(txtHighProbe.Text, enuCulture)) * 10;
                     //min probe
-                    a = (Double.Parse(txtLowProbe.Text, enuCulture)) * 10;
+                    low = (Double.Parse(txtLowProbe.Text, enuCulture)) * 10;
 
 
                     // Same tenths-of-a-degree encoding with the 32768 offset as in Writesetting1.
-                    if (b < 0)
+                    if (high < 0)
                     {
-                        b = b + 32768;
+                        high = high + 32768;
                     }
-                    if (a < 0)
+                    if (low < 0)
                     {
-                        a = a + 32768;
+                        low = low + 32768;
                     }
-                    buffers[3] = (byte)((b) / 256);
-                    buffers[2] = (byte)((b) % 256);
+                    buffers[3] = (byte)((high) / 256);
+                    buffers[2] = (byte)((high) % 256);
 
-                    buffers[5] = (byte)((a) / 256);
-                    buffers[4] = (byte)((a) % 256);
+                    buffers[5] = (byte)((low) / 256);
+                    buffers[4] = (byte)((low) % 256);
                 }
                 else
                 {
-                    b = 2000;
-                    a = 2000;
+                    high = 2000;
+                    low = 2000;
 
                     // On PX48RTD units that support auto start, 10000 is written instead of 2000
                     // when the alarm is off.
                     if (dev.versionHasAutoStart && dev.deviceType == "PX48RTD")
                     {
-                        b = 10000;
-                        a = 10000;
+                        high = 10000;
+                        low = 10000;
                     }
-                    buffers[3] = (byte)(b / 256);
-                    buffers[2] = (byte)(b % 256);
+                    buffers[3] = (byte)(high / 256);
+                    buffers[2] = (byte)(high % 256);
 
-                    buffers[5] = (byte)(a / 256);
-                    buffers[4] = (byte)(a % 256);
+                    buffers[5] = (byte)(low / 256);
+                    buffers[4] = (byte)(low % 256);
                 }
 
 
@@ -1551,7 +1551,7 @@ namespace Zalrorex
         /// </summary>
         private bool WriteSettingPx55A()
         {
-            double a, b;
+            double low, high;
             byte[] buffers = new byte[64];
 
             //overide the last setting
@@ -1585,34 +1585,34 @@ namespace Zalrorex
                 if (ckbNtc.Checked == false)
                 {
                     //max Temp
-                    b = (double.Parse(txtHighNtc.Text, enuCulture)) * 10;
+                    high = (double.Parse(txtHighNtc.Text, enuCulture)) * 10;
                     //min temp
-                    a = (double.Parse(txtLowNtc.Text, enuCulture)) * 10;
+                    low = (double.Parse(txtLowNtc.Text, enuCulture)) * 10;
                     // 4096 offset: -5.5 becomes -55, then 4041, so the high byte is 15 and the low
                     // byte is 201.
-                    if (b < 0)
+                    if (high < 0)
                     {
-                        b = b + 4096;
+                        high = high + 4096;
                     }
-                    if (a < 0)
+                    if (low < 0)
                     {
-                        a = a + 4096;
+                        low = low + 4096;
                     }
-                    buffers[5] = (byte)((b) / 256);
-                    buffers[4] = (byte)((b) % 256);
+                    buffers[5] = (byte)((high) / 256);
+                    buffers[4] = (byte)((high) % 256);
 
-                    buffers[7] = (byte)((a) / 256);
-                    buffers[6] = (byte)((a) % 256);
+                    buffers[7] = (byte)((low) / 256);
+                    buffers[6] = (byte)((low) % 256);
                 }
                 else
                 {
-                    b = 1500;
-                    a = 1500;
-                    buffers[5] = (byte)((b) / 256);
-                    buffers[4] = (byte)((b) % 256);
+                    high = 1500;
+                    low = 1500;
+                    buffers[5] = (byte)((high) / 256);
+                    buffers[4] = (byte)((high) % 256);
 
-                    buffers[7] = (byte)((a) / 256);
-                    buffers[6] = (byte)((a) % 256);
+                    buffers[7] = (byte)((low) / 256);
+                    buffers[6] = (byte)((low) % 256);
                 }
 
                 //start delay
@@ -1735,7 +1735,7 @@ namespace Zalrorex
         /// </summary>
         private bool WriteSettingPx41P()
         {
-            double a, b;
+            double low, high;
             byte[] buffers = new byte[64];
 
             //overide the last setting
@@ -1767,32 +1767,32 @@ namespace Zalrorex
                 if (ckbNtc.Checked == false)
                 {
                     //max Temp
-                    b = (double.Parse(txtHighNtc.Text, enuCulture)) * 10;
+                    high = (double.Parse(txtHighNtc.Text, enuCulture)) * 10;
                     //min temp
-                    a = (double.Parse(txtLowNtc.Text, enuCulture)) * 10;
-                    if (b < 0)
+                    low = (double.Parse(txtLowNtc.Text, enuCulture)) * 10;
+                    if (high < 0)
                     {
-                        b = b + 4096;
+                        high = high + 4096;
                     }
-                    if (a < 0)
+                    if (low < 0)
                     {
-                        a = a + 4096;
+                        low = low + 4096;
                     }
-                    buffers[5] = (byte)((b) / 256);
-                    buffers[4] = (byte)((b) % 256);
+                    buffers[5] = (byte)((high) / 256);
+                    buffers[4] = (byte)((high) % 256);
 
-                    buffers[7] = (byte)((a) / 256);
-                    buffers[6] = (byte)((a) % 256);
+                    buffers[7] = (byte)((low) / 256);
+                    buffers[6] = (byte)((low) % 256);
                 }
                 else
                 {
-                    b = 1500;
-                    a = 1500;
-                    buffers[5] = (byte)((b) / 256);
-                    buffers[4] = (byte)((b) % 256);
+                    high = 1500;
+                    low = 1500;
+                    buffers[5] = (byte)((high) / 256);
+                    buffers[4] = (byte)((high) % 256);
 
-                    buffers[7] = (byte)((a) / 256);
-                    buffers[6] = (byte)((a) % 256);
+                    buffers[7] = (byte)((low) / 256);
+                    buffers[6] = (byte)((low) % 256);
                 }
 
                 //start delay
@@ -1921,7 +1921,7 @@ namespace Zalrorex
         /// </summary>
         private bool WriteSettingPx65LN()
         {
-            double a, b;
+            double low, high;
             byte[] buffers = new byte[66];
 
             //overide the last setting
@@ -1953,29 +1953,29 @@ namespace Zalrorex
                 if (ckbNtc.Checked == false)
                 {
                     //max Temp
-                    b = (double.Parse(txtHighNtc.Text, enuCulture)) * 10;
+                    high = (double.Parse(txtHighNtc.Text, enuCulture)) * 10;
                     //min temp
-                    a = (double.Parse(txtLowNtc.Text, enuCulture)) * 10;
-                    if (b < 0)
+                    low = (double.Parse(txtLowNtc.Text, enuCulture)) * 10;
+                    if (high < 0)
                     {
-                        b = b + 4096;
+                        high = high + 4096;
                     }
-                    if (a < 0)
+                    if (low < 0)
                     {
-                        a = a + 4096;
+                        low = low + 4096;
                     }
                 }
                 else
                 {
-                    b = 1500;
-                    a = 1500;
+                    high = 1500;
+                    low = 1500;
                 }
                 // Written after both branches, so the enabled and disabled alarm values use the
                 // same byte layout.
-                buffers[5] = (byte)((b) / 256);
-                buffers[4] = (byte)((b) % 256);
-                buffers[7] = (byte)((a) / 256);
-                buffers[6] = (byte)((a) % 256);
+                buffers[5] = (byte)((high) / 256);
+                buffers[4] = (byte)((high) % 256);
+                buffers[7] = (byte)((low) / 256);
+                buffers[6] = (byte)((low) % 256);
 
                 //start delay
                 switch (spnDelay.SelectedItem.ToString())
@@ -2078,28 +2078,28 @@ namespace Zalrorex
                 if (ckbRtd.Checked == false)
                 {
                     //max Temp
-                    b = (double.Parse(txtHighProbe.Text, enuCulture)) * 10;
+                    high = (double.Parse(txtHighProbe.Text, enuCulture)) * 10;
                     //min temp
-                    a = (double.Parse(txtLowProbe.Text, enuCulture)) * 10;
-                    if (b < 0)
+                    low = (double.Parse(txtLowProbe.Text, enuCulture)) * 10;
+                    if (high < 0)
                     {
-                        b = b + 4096;
+                        high = high + 4096;
                     }
-                    if (a < 0)
+                    if (low < 0)
                     {
-                        a = a + 4096;
+                        low = low + 4096;
                     }
                 }
                 else
                 {
-                    b = 1500;
-                    a = 1500;
+                    high = 1500;
+                    low = 1500;
                 }
                 // The RTD limits use the same 4096 offset and 1500 off value as the NTC limits.
-                buffers[61] = (byte)((b) / 256);
-                buffers[60] = (byte)((b) % 256);
-                buffers[63] = (byte)((a) / 256);
-                buffers[62] = (byte)((a) % 256);
+                buffers[61] = (byte)((high) / 256);
+                buffers[60] = (byte)((high) % 256);
+                buffers[63] = (byte)((low) / 256);
+                buffers[62] = (byte)((low) % 256);
                 //Write
                 try
                 {
@@ -2130,7 +2130,7 @@ namespace Zalrorex
         /// </summary>
         private bool WritesettingPx27()
         {
-            double a, b;
+            double low, high;
             byte[] buffers = new byte[64];
 
             //overide the last setting
@@ -2151,63 +2151,63 @@ namespace Zalrorex
             if (ckbNtc.Checked == false)
             {
                 //max value
-                b = (double.Parse(txtHighNtc.Text, enuCulture)) * 100;
+                high = (double.Parse(txtHighNtc.Text, enuCulture)) * 100;
                 //min temp
-                a = (double.Parse(txtLowNtc.Text, enuCulture)) * 100;
-                buffers[5] = (byte)(b / 256);
-                buffers[4] = (byte)(b % 256);
-                buffers[7] = (byte)(a / 256);
-                buffers[6] = (byte)(a % 256);
+                low = (double.Parse(txtLowNtc.Text, enuCulture)) * 100;
+                buffers[5] = (byte)(high / 256);
+                buffers[4] = (byte)(high % 256);
+                buffers[7] = (byte)(low / 256);
+                buffers[6] = (byte)(low % 256);
 
-                if (b < 0)
+                if (high < 0)
                 {
-                    buffers[5] = (byte)((b + 32768) / 256);
-                    buffers[4] = (byte)((b + 32768) % 256);
+                    buffers[5] = (byte)((high + 32768) / 256);
+                    buffers[4] = (byte)((high + 32768) % 256);
                 }
-                if (a < 0)
+                if (low < 0)
                 {
-                    buffers[7] = (byte)((a + 32768) / 256);
-                    buffers[6] = (byte)((a + 32768) % 256);
+                    buffers[7] = (byte)((low + 32768) / 256);
+                    buffers[6] = (byte)((low + 32768) % 256);
                 }
             }
             else
             {
                 // 16000 is written for both limits when the alarm is off.
-                b = 16000;
-                a = 16000;
-                buffers[5] = (byte)(b / 256);
-                buffers[4] = (byte)(b % 256);
-                buffers[7] = (byte)(a / 256);
-                buffers[6] = (byte)(a % 256);
+                high = 16000;
+                low = 16000;
+                buffers[5] = (byte)(high / 256);
+                buffers[4] = (byte)(high % 256);
+                buffers[7] = (byte)(low / 256);
+                buffers[6] = (byte)(low % 256);
             }
 
             //Probe alarm
             if (ckbRtd.Checked == false)
             {
                 // The probe alarm uses tenths of a degree, unlike the NTC alarm above.
-                b = (double.Parse(txtHighProbe.Text, enuCulture)) * 10;
-                a = (double.Parse(txtLowProbe.Text, enuCulture)) * 10;
-                if (b < 0)
+                high = (double.Parse(txtHighProbe.Text, enuCulture)) * 10;
+                low = (double.Parse(txtLowProbe.Text, enuCulture)) * 10;
+                if (high < 0)
                 {
-                    b = b + 32768;
+                    high = high + 32768;
                 }
-                if (a < 0)
+                if (low < 0)
                 {
-                    a = a + 32768;
+                    low = low + 32768;
                 }
-                buffers[9] = (byte)(b / 256);
-                buffers[8] = (byte)(b % 256);
-                buffers[11] = (byte)(a / 256);
-                buffers[10] = (byte)(a % 256);
+                buffers[9] = (byte)(high / 256);
+                buffers[8] = (byte)(high % 256);
+                buffers[11] = (byte)(low / 256);
+                buffers[10] = (byte)(low % 256);
             }
             else
             {
-                b = 16000;
-                a = 16000;
-                buffers[9] = (byte)(b / 256);
-                buffers[8] = (byte)(b % 256);
-                buffers[11] = (byte)(a / 256);
-                buffers[10] = (byte)(a % 256);
+                high = 16000;
+                low = 16000;
+                buffers[9] = (byte)(high / 256);
+                buffers[8] = (byte)(high % 256);
+                buffers[11] = (byte)(low / 256);
+                buffers[10] = (byte)(low % 256);
             }
             try
             {
