@@ -2062,9 +2062,7 @@ namespace Zalrorex.BLE
             {
                 Console.WriteLine(e);
             }
-            if (getCeilInt == 0)
-                interval = interval;
-            else
+            if (getCeilInt != 0)
                 interval = interval + 1;
 
             return interval;
@@ -2259,9 +2257,9 @@ namespace Zalrorex.BLE
         /// BtnWrite_Click both test that visibility to decide whether the second channel is
         /// included.
         /// </summary>
-        void VisibleChannel2Alarm(bool ispx53)
+        void VisibleChannel2Alarm(bool singleChannel)
         {
-            if (ispx53)
+            if (singleChannel)
             {
                 tvAbientAlarm.Text = "Temperature Alarm:";
                 lnlHumid1.Visibility = ViewStates.Gone;
